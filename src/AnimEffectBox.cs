@@ -113,6 +113,91 @@ public partial class AnimEffectBox : MonoBehaviour {
     }
 
     /// <summary>
+    /// Animates the box at rect by the current AnimType through GUI.matrix (scale, rotation and
+    /// offset around the box centre) and GUI.color (alpha), and returns whether the box is to be
+    /// drawn. Callers restore GUI.matrix afterwards. Finished animations end in their resting
+    /// state: FadeOut in Invisible, FadeOutToOff in Off, FadeOutIn fades in again after
+    /// fadeOutInDelay, all others in None.
+    /// </summary>
+    public bool AnimateBoxEffects(Rect rect) {
+        float t = CurrentAnimTime;
+        float alpha = 1f;
+        float offset = 0f;
+        currentScale = Vector2.one;
+        currentRotation = 0f;
+        switch (currentAnimType) {
+            case AnimType.Off:
+            case AnimType.Invisible:
+                SetAlpha(1f);
+                return false;
+            case AnimType.FadeIn:
+                if (t >= fadeInTime) {
+                    FinishAnimation();
+                } else {
+                    alpha = t / fadeInTime;
+                }
+                currentScale = Vector2.one * alpha;
+                break;
+            case AnimType.FadeOut:
+            case AnimType.FadeOutToOff:
+            case AnimType.FadeOutIn:
+                if (t >= fadeOutTime) {
+                    if (currentAnimType == AnimType.FadeOutIn)
+                        StartCoroutine(StartFadeInDelayed());
+                    StartAnimation(currentAnimType == AnimType.FadeOutToOff ? AnimType.Off : AnimType.Invisible, false);
+                    SetAlpha(1f);
+                    return false;
+                }
+                alpha = 1f - t / fadeOutTime;
+                currentScale = Vector2.one * alpha;
+                break;
+            case AnimType.RotateFadeLeft:
+            case AnimType.RotateFadeRight:
+                if (t >= rotationTime) {
+                    FinishAnimation();
+                    break;
+                }
+                // one full turn, fading out to half and back in on the way
+                currentRotation = (currentAnimType == AnimType.RotateFadeLeft ? -360f : 360f) * t / rotationTime;
+                alpha = 1f - 0.5f * Mathf.Sin(Mathf.PI * t / rotationTime);
+                currentScale = Vector2.one * alpha;
+                break;
+            case AnimType.Bump:
+                if (t >= bumpTime) {
+                    FinishAnimation();
+                    break;
+                }
+                // damped swinging of size and angle
+                float damping = 1f - t / bumpTime;
+                currentScale = Vector2.one * (1f + bumpAmplitude * damping * Mathf.Sin(2f * Mathf.PI * bumpFrequency * t));
+                currentRotation = bumpRotationDegrees * damping * Mathf.Sin(2f * Mathf.PI * bumpRotationFrequency * t);
+                break;
+            case AnimType.SlideUp:
+            case AnimType.SlideDown:
+                if (t >= fadeInTime) {
+                    FinishAnimation();
+                    break;
+                }
+                // slides in from a quarter box height below (up) or above (down)
+                alpha = t / fadeInTime;
+                offset = (currentAnimType == AnimType.SlideUp ? 0.25f : -0.25f) * rect.height * (1f - alpha);
+                break;
+        }
+        Vector3 pivot = new Vector3(rect.x + 0.5f * rect.width, rect.y + 0.5f * rect.height, 0f);
+        GUI.matrix = Matrix4x4.TRS(pivot + new Vector3(0f, offset, 0f), Quaternion.Euler(0f, 0f, currentRotation),
+                                   new Vector3(currentScale.x, currentScale.y, 1f))
+                     * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
+        SetAlpha(alpha);
+        return true;
+    }
+
+    private static void SetAlpha(float alpha) {
+        Color color = GUI.color;
+        color.a = alpha;
+        GUI.color = color;
+    }
+
+    /// <summary>
     /// Must be run through StartCoroutine. WaitForSeconds uses scaled game time, unlike
     /// CurrentAnimTime.
     /// </summary>
@@ -134,6 +219,8 @@ public partial class AnimEffectBox : MonoBehaviour {
         FadeOutIn = 4,
         RotateFadeLeft = 5,
         RotateFadeRight = 6,
-        Bump = 7
+        Bump = 7,
+        SlideUp = 8,
+        SlideDown = 9
     }
 }

@@ -109,6 +109,32 @@ public class GUILevelStatus : ResizableWindow {
 	}
 	
 	/// <summary>
+	/// Draws what the game type calls for: the velocity; in the tutorial its HUD and current
+	/// message; else the single-player HUD and messages (single-player only) and the player list
+	/// window, at least as large as its content.
+	/// </summary>
+	void OnGUI () {
+		GUI.depth = myDepth;
+		GUI.skin = mySkin;
+		RenderVelocity ();
+		if (GUIMainConfig.Instance.selectedGameType == GUIMainConfig.GameType.Tutorial) {
+			RenderTutorialHUD ();
+			if (!String.IsNullOrEmpty (TutorialStateManager.Instance.CurrentMessage)) {
+				RenderMainMessage (TutorialStateManager.Instance.CurrentMessage, null, true);
+			}
+			return;
+		}
+		if (GUIMainConfig.Instance.selectedGameType == GUIMainConfig.GameType.SinglePlayer) {
+			RenderSinglePlayerLevelGUI ();
+		}
+		window.width = Mathf.Max (window.width, currentWidth);
+		if (!this.Minimized) {
+			window.height = Mathf.Max (window.height, height);
+		}
+		GUI.Window (myHint, window, RenderPlayerList, "Players");
+	}
+	
+	/// <summary>
 	/// Renders the velocity.
 	/// </summary>
 	public void RenderVelocity() { 

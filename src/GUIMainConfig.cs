@@ -835,8 +835,11 @@ public class GUIMainConfig : AnimEffectBox {
                         guiTitleStyle.normal.textColor = GUI.skin.FindStyle("mainmenutitle").normal.textColor;
                         guiTitleStyle.margin.bottom = GUI.skin.FindStyle("guititle").margin.bottom;
 
-                        // Configuration Type Chooser:
-                        if (currentConfigType != ConfigurationType.DebugView) {
+                        // Configuration Type Chooser (the Game page begins with the name and
+                        // colour, which draw the chooser themselves):
+                        if (currentConfigType == ConfigurationType.Game) {
+                            DrawIndividualization(guiTitleStyle, true);
+                        } else if (currentConfigType != ConfigurationType.DebugView) {
                             GUILayout.Space(10);
                             GUILayout.BeginHorizontal();
                             {
@@ -1075,6 +1078,9 @@ public class GUIMainConfig : AnimEffectBox {
         ConfigurationType newConfigType = currentConfigType;
         if (GUILayout.Toggle(newConfigType == ConfigurationType.Game, "Game Configuration")) {
             newConfigType = ConfigurationType.Game;
+        }
+        if (GUILayout.Toggle(newConfigType == ConfigurationType.Level, "Select Level")) {
+            newConfigType = ConfigurationType.Level;
         }
         // The tracer page can be chosen only in Practice, or in Multiplayer with an active
         // network.
@@ -1567,6 +1573,15 @@ public class GUIMainConfig : AnimEffectBox {
                     {
                         GameType oldGameType = selectedGameType;
                         // select game type:
+                        if (GUILayout.Toggle(selectedGameType == GameType.Tutorial, "[T]utorial") 
+                            || (JCsInputManager.InputCtrlKey && Input.GetKeyDown("t")))
+                        { selectedGameType = GameType.Tutorial; }
+                        if (GUILayout.Toggle(selectedGameType == GameType.Practice, "P[r]actice") 
+                            || (JCsInputManager.InputCtrlKey && Input.GetKeyDown("r")))
+                        { selectedGameType = GameType.Practice; }
+                        if (GUILayout.Toggle(selectedGameType == GameType.SinglePlayer, "[S]ingle-Player") 
+                            || (JCsInputManager.InputCtrlKey && Input.GetKeyDown("s")))
+                        { selectedGameType = GameType.SinglePlayer; }
                         if (GUILayout.Toggle(selectedGameType == GameType.Multiplayer, "[M]ultiplayer") 
                             || (JCsInputManager.InputCtrlKey && Input.GetKeyDown("m")))
                         { selectedGameType = GameType.Multiplayer; isValid = false; }

@@ -18,6 +18,10 @@ public class HiResScreenShots : MonoBehaviour {
     }
 
      void Update () {
+        if (takeHiResShot) {
+            Application.CaptureScreenshot(ScreenShotName(resWidth, resHeight));
+            takeHiResShot = false;
+        }
     }
 
     public void TakeHiResShot() {

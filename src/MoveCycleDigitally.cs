@@ -644,6 +644,13 @@ public class MoveCycleDigitally : MonoBehaviour
 	
 	private void CheckControlKeys()
 	{
+		Direction keyTurn = Input.GetKeyDown(this.wasdMouse ? "a" : "left") ? Direction.Left : (Input.GetKeyDown(this.wasdMouse ? "d" : "right") ? Direction.Right : Direction.None);
+		// an immediate turn waits for the next motion step, which lays the new wall after it
+		if (keyTurn != Direction.None) { if (this.powerUpHandler.ImmediateTurns) this.QueueTurn(keyTurn); else this.ScheduleDelayedTurn(keyTurn); }
+		// one key per power-up type, in PowerUp.PowerUpType order: DropWall, Jump, Map, ShootWall, SloMo, SlowDown, Smoke, SpeedUp
+		string[] powerUpKeys = { "c", "space", "m", "x", "b", "down", "v", "up" };
+		for (int i = 0; i < powerUpKeys.Length; i++) if (Input.GetKeyDown(powerUpKeys[i])) this.powerUpHandler.ActivatePowerUp((PowerUp.PowerUpType)i);
+
 		if(Input.GetKeyDown ("y") || Input.GetKeyDown ("z"))
 		{
 				CameraManager.Instance.CameraMainFollowSide.ToggleSide();

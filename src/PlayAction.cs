@@ -110,7 +110,7 @@ public class PlayAction : MonoBehaviour {
 			if (useReferenceType == ReferenceType.ForceLocationAtTime) { // cycle should be at next location not matter what (dirty!)
 				playerTransform.position = transform.position;
 			}
-			if (turnDirection != MoveCycleDigitally.Direction.Undefined) {
+			if (turnDirection != MoveCycleDigitally.Direction.None) {
 				// Location-based actions pass this action's position so the turn happens at that
 				// point rather than immediately.
 				if (useReferenceType != ReferenceType.OnlyTime) {
@@ -132,7 +132,7 @@ public class PlayAction : MonoBehaviour {
 		switch (specialAction) {
 		case SpecialAction.Crash:
 			if (cycle != null) {
-				cycle.MoveCycleDigitally.CycleCollisions.CycleCrashed(cycle.collider);
+				cycle.MoveCycleDigitally.CycleCollisions.CycleCrashed(cycle.collider, null);
 			}
 			break;
 		case SpecialAction.Screenshot:

@@ -44,6 +44,49 @@ public class ResizableWindow : MonoBehaviour {
         lastScreenSize.y = Screen.height;
     }
 
+    /// <summary>
+    /// Called at the end of the window function (window-local coordinates): the button at the top
+    /// right minimizes and restores, a press on the bottom right corner resizes, a press anywhere
+    /// else drags. Sizes stay within minWidth/minHeight (minimizedHeight while minimized); place
+    /// and state are stored when they change.
+    /// </summary>
+    protected void HandleDragOrResize(int id) {
+        if (GUI.Button(new Rect(window.width - 20f, 2f, 18f, 16f), minimized ? "+" : "-")) {
+            minimized = !minimized;
+            if (minimized) {
+                lastWindowsHeight = window.height;
+            }
+            window.height = minimized ? minimizedHeight : Mathf.Max(lastWindowsHeight, minHeight);
+            GamePreferences.Instance.SetBool("window.minimized." + gameObject.name, minimized);
+        }
+        Event e = Event.current;
+        if (e.type == EventType.MouseDown) {
+            Rect resizeCorner = new Rect(window.width - 15f, window.height - 15f, 15f, 15f);
+            currentDragMode = (!minimized && resizeCorner.Contains(e.mousePosition)) ? DragMode.Resizing : DragMode.Dragging;
+        } else if (e.type == EventType.MouseDrag && currentDragMode == DragMode.Dragging) {
+            window.x += e.delta.x;
+            window.y += e.delta.y;
+        } else if (e.type == EventType.MouseDrag && currentDragMode == DragMode.Resizing) {
+            window.width += e.delta.x;
+            window.height += e.delta.y;
+        } else if (e.type == EventType.MouseUp && currentDragMode != DragMode.Undefined) {
+            currentDragMode = DragMode.Undefined;
+            GamePreferences.Instance.SetRect("window.pos." + gameObject.name, window);
+        }
+        window.width = Mathf.Max(window.width, minWidth);
+        window.height = minimized ? minimizedHeight : Mathf.Max(window.height, minHeight);
+        // keep the window on screen after the screen size changed (moved along with it if asked)
+        if (lastScreenSize.x != Screen.width || lastScreenSize.y != Screen.height) {
+            if (doResizeOnScreenResize) {
+                window.x *= Screen.width / lastScreenSize.x;
+                window.y *= Screen.height / lastScreenSize.y;
+            }
+            window.x = Mathf.Clamp(window.x, 0f, Mathf.Max(0f, Screen.width - window.width));
+            window.y = Mathf.Clamp(window.y, 0f, Mathf.Max(0f, Screen.height - window.height));
+            InitLastScreenSize();
+        }
+    }
+
     private enum DragMode {
         Undefined = -1,
         Dragging = 1,

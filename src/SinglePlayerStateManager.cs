@@ -313,8 +313,8 @@ public class SinglePlayerStateManager : MonoBehaviour {
 			yield return current.Current;
 		}			
 		
-		// Wait for user action before tidying up...
-		while (isWaitingForUserAction) {
+		// Wait for user action before tidying up (only registered users get the Continue button)...
+		while (isWaitingForUserAction && GameManager.Instance.PlayerSelfData.SecurityLevel >= NetworkManager.SecurityLevel.RegisteredUser) {
 			yield return new WaitForEndOfFrame();
 		}
 	
@@ -356,7 +356,7 @@ public class SinglePlayerStateManager : MonoBehaviour {
 		isSavingHiScore = false;
 		hasSavedHiScore = false;
 		// Only significant security levels require user action - prevent these when getting to know the app
-		if (GameManager.Instance.PlayerSelfData.SecurityLevel >= PlayerData.SecurityLevels.Observer) {
+		if (GameManager.Instance.PlayerSelfData.SecurityLevel >= NetworkManager.SecurityLevel.RegisteredUser) {
 			// Only at this security level or above does the next level wait for UserActionOccured;
 			// below it the loop is skipped and the next level starts at once.
 			isWaitingForUserAction = true;

@@ -8,7 +8,7 @@ using System.Collections;
 public class TutorialStep
 {
 	public delegate bool TutorialStepCheckContinue ();
-	public delegate void TutorialStepInitMethod ();
+	public delegate IEnumerator TutorialStepInitMethod ();
 	
 	private TutorialStepInitMethod initMethod;
 	private KeyCode? keyCode;

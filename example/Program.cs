@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// Plays the engine player's part: settings, the stand-in servers on loopback, the scenes, the
+/// frame loop, and typed commands from standard input (one per line):
+///   wait SECONDS | frames N | click TEXT | key [ctrl+]KEY | type OLD NEW | slide N VALUE | screen | quit
+/// End of input ends the run.
+/// </summary>
+public static class Program
+{
+    static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+    public static int Main(string[] args)
+    {
+        Settings settings = Settings.Load(args);
+        if (!string.IsNullOrEmpty(settings.PrefsFile)) {
+            Environment.SetEnvironmentVariable("GAME_PREFS_FILE", settings.PrefsFile);
+        }
+        if (settings.Debug) {
+            Environment.SetEnvironmentVariable("JCS_LOG_DEBUG", "1");
+        }
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+
+        Scenes.Setup(settings);
+        Engine.LoadScene(settings.TestPlay ? Scenes.TestPlayScene : Scenes.BootScene);
+
+        bool realTime = settings.RealTime == "on" || (settings.RealTime == "auto" && !Console.IsInputRedirected);
+        Thread reader = new Thread(ReadInput);
+        reader.IsBackground = true;
+        reader.Start();
+
+        try {
+            Loop(realTime);
+        } finally {
+            Servers.Stop();
+        }
+        return 0;
+    }
+
+    static void ReadInput()
+    {
+        string line;
+        while ((line = Console.In.ReadLine()) != null) {
+            lines.Add(line);
+        }
+        lines.CompleteAdding();
+    }
+
+    static void Loop(bool realTime)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        double frameEnd = 0;
+        while (!Engine.QuitRequested) {
+            string line;
+            if (realTime) {
+                // between commands, frames run at the pace of the simulated clock
+                if (!lines.TryTake(out line)) {
+                    if (lines.IsCompleted) {
+                        break;
+                    }
+                    Engine.Step();
+                    frameEnd += 0.02;
+                    double ahead = frameEnd - clock.Elapsed.TotalSeconds;
+                    if (ahead > 0) {
+                        Thread.Sleep(TimeSpan.FromSeconds(ahead));
+                    } else if (ahead < -0.5) {
+                        frameEnd = clock.Elapsed.TotalSeconds;
+                    }
+                    continue;
+                }
+            } else {
+                try {
+                    line = lines.Take();
+                } catch (InvalidOperationException) {
+                    break;  // end of input
+                }
+            }
+            if (!Execute(line)) {
+                break;
+            }
+            frameEnd = clock.Elapsed.TotalSeconds;
+        }
+        if (!Engine.QuitRequested) {
+            // the player window closes: the game gets OnApplicationQuit
+            Application.Quit();
+            Engine.Step();
+        }
+    }
+
+    /// <summary>Runs one command; false ends the run.</summary>
+    public static bool Execute(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) {
+            return true;
+        }
+        List<string> words = Split(line);
+        string cmd = words[0].ToLowerInvariant();
+        try {
+            switch (cmd) {
+                case "wait":
+                    Engine.Run(Float(words, 1));
+                    break;
+                case "frames":
+                    Engine.Frames((int)Float(words, 1));
+                    break;
+                case "click":
+                    GUIHost.Click(Rest(line, words, 1));
+                    Engine.Step();
+                    break;
+                case "key":
+                    Engine.PressKey(Rest(line, words, 1).ToLowerInvariant());
+                    Engine.Step();
+                    break;
+                case "type":
+                    if (words.Count < 3) {
+                        throw new FormatException("type OLD NEW");
+                    }
+                    GUIHost.Type(words[1], words[2]);
+                    Engine.Step();
+                    break;
+                case "slide":
+                    GUIHost.Slide((int)Float(words, 1), Float(words, 2));
+                    Engine.Step();
+                    break;
+                case "screen":
+                    Console.Write(GUIHost.Screen());
+                    Console.Out.Flush();
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Console.WriteLine("Unknown command: {0} (wait SECONDS, frames N, click TEXT, key [ctrl+]KEY, type OLD NEW, slide N VALUE, screen, quit)", words[0]);
+                    break;
+            }
+        } catch (FormatException e) {
+            Console.WriteLine("Bad command '{0}': {1}", line, e.Message);
+        } catch (ArgumentOutOfRangeException) {
+            Console.WriteLine("Bad command '{0}': missing value", line);
+        }
+        Console.Out.Flush();
+        return true;
+    }
+
+    static float Float(List<string> words, int index)
+    {
+        return float.Parse(words[index], CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The text after the command word: a quoted word, else the rest of the line as typed.</summary>
+    static string Rest(string line, List<string> words, int index)
+    {
+        if (words.Count <= index) {
+            throw new FormatException("missing text");
+        }
+        string trimmed = line.Substring(words[0].Length).Trim();
+        if (trimmed.StartsWith("\"")) {
+            return words[index];
+        }
+        return trimmed;
+    }
+
+    /// <summary>Splits on blanks; "double quotes" keep blanks inside one word.</summary>
+    static List<string> Split(string line)
+    {
+        List<string> words = new List<string>();
+        int i = 0;
+        while (i < line.Length) {
+            while (i < line.Length && char.IsWhiteSpace(line[i])) i++;
+            if (i >= line.Length) break;
+            if (line[i] == '"') {
+                int end = line.IndexOf('"', i + 1);
+                if (end < 0) end = line.Length;
+                words.Add(line.Substring(i + 1, end - i - 1));
+                i = end + 1;
+            } else {
+                int start = i;
+                while (i < line.Length && !char.IsWhiteSpace(line[i])) i++;
+                words.Add(line.Substring(start, i - start));
+            }
+        }
+        return words;
+    }
+}

@@ -1,0 +1,16 @@
+/// <summary>
+/// Describes one level (arena): its names, its scene and the messages of the level chooser. One
+/// object per level is shared by the game group and the level's LevelStatus.
+/// </summary>
+[System.Serializable]
+public class LevelData {
+    public string shortName;
+    public string fullName;
+    /// <summary>Name of the level's scene.</summary>
+    public string fileName;
+    public int levelID;
+    /// <summary>Shown when the player has not qualified for the level yet.</summary>
+    public string notQualifiedMsg;
+    /// <summary>Shown for the first level that cannot be played yet.</summary>
+    public string notAvailableMsg;
+}

@@ -1,0 +1,68 @@
+// Stand-in for the engine's Input and KeyCode (plain): keys the host presses or holds, by the engine's key names.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static HashSet<string> queued = new HashSet<string>(), down = new HashSet<string>();
+        static readonly HashSet<string> held = new HashSet<string>();
+
+        /// <summary>True in a frame in which the host pressed a key (the GUI part makes Event.current a KeyDown then).</summary>
+        public static bool AnyKeyDownThisFrame { get { return down.Count > 0; } }
+
+        /// <summary>"c", "return", "left ctrl", ...; "ctrl+c" is left ctrl and c together.</summary>
+        internal static void Press(string key)
+        {
+            foreach (string part in key.ToLowerInvariant().Split('+')) queued.Add(part == "ctrl" ? "left ctrl" : part);
+        }
+        internal static void Hold(string key, bool isHeld)
+        {
+            if (isHeld) held.Add(key.ToLowerInvariant()); else held.Remove(key.ToLowerInvariant());
+        }
+        internal static void BeginFrame() { down = queued; queued = new HashSet<string>(); }
+        internal static void EndFrame() { down.Clear(); }
+        internal static void Reset() { queued.Clear(); down.Clear(); held.Clear(); }
+
+        public static bool GetKeyDown(string name) { return down.Contains(name.ToLowerInvariant()); }
+        public static bool GetKey(string name) { return GetKeyDown(name) || held.Contains(name.ToLowerInvariant()); }
+        public static bool GetKeyDown(KeyCode key) { return GetKeyDown(Name(key)); }
+        public static bool GetKey(KeyCode key) { return GetKey(Name(key)); }
+        public static bool GetMouseButton(int button) { return GetKey("mouse " + button); }
+
+        /// <summary>-1, 0 or 1 from the keys held or pressed for the axis; mouse axes are 0.</summary>
+        public static float GetAxis(string axisName)
+        {
+            if (axisName == "Horizontal") return (GetKey("right") || GetKey("d") ? 1f : 0f) - (GetKey("left") || GetKey("a") ? 1f : 0f);
+            if (axisName == "Vertical") return (GetKey("up") || GetKey("w") ? 1f : 0f) - (GetKey("down") || GetKey("s") ? 1f : 0f);
+            return 0f;
+        }
+
+        internal static string Name(KeyCode key)
+        {
+            switch (key)
+            {
+                case KeyCode.Return: return "return";
+                case KeyCode.Space: return "space";
+                case KeyCode.Escape: return "escape";
+                case KeyCode.UpArrow: return "up";
+                case KeyCode.DownArrow: return "down";
+                case KeyCode.RightArrow: return "right";
+                case KeyCode.LeftArrow: return "left";
+                case KeyCode.RightControl: return "right ctrl";
+                case KeyCode.LeftControl: return "left ctrl";
+                default: return ((char)(int)key).ToString();
+            }
+        }
+    }
+
+    /// <summary>Key codes with the engine's values; ASCII ones name the key by their character.</summary>
+    public enum KeyCode
+    {
+        None = 0, Return = 13, Escape = 27, Space = 32, Period = 46,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+        RightControl = 305, LeftControl = 306
+    }
+}

@@ -1,0 +1,12 @@
+// Stands in for the engine's RPCMode (legacy networking): who receives an RPC.
+namespace UnityEngine
+{
+    public enum RPCMode
+    {
+        Server = 0,
+        Others = 1,
+        OthersBuffered = 5,
+        All = 2,
+        AllBuffered = 6
+    }
+}

@@ -1,0 +1,67 @@
+// Stands in for the engine's WWW: a GET (no form) or POST (form) that runs on a background thread
+// with HttpClient while frames go on; isDone, text, error, bytes.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class WWW
+    {
+        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+        private readonly string requestUrl;
+        private readonly Task task;
+        private volatile bool done;
+        private string answer = "";
+        private byte[] data = new byte[0];
+        private string failure;
+
+        public WWW(string url) : this(url, (WWWForm)null)
+        {
+        }
+
+        public WWW(string url, WWWForm form)
+        {
+            requestUrl = url;
+            List<KeyValuePair<string, string>> fields = form != null ? new List<KeyValuePair<string, string>>(form.fields) : null;
+            task = Task.Run(async delegate {
+                try
+                {
+                    HttpResponseMessage response = fields == null
+                        ? await client.GetAsync(url)
+                        : await client.PostAsync(url, new FormUrlEncodedContent(fields));
+                    byte[] body = await response.Content.ReadAsByteArrayAsync();
+                    if (response.IsSuccessStatusCode)
+                    {
+                        data = body;
+                        answer = System.Text.Encoding.UTF8.GetString(body);
+                    }
+                    else
+                    {
+                        failure = string.Format("{0} {1}", (int)response.StatusCode, response.ReasonPhrase);
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e.InnerException != null ? e.InnerException.Message : e.Message;
+                }
+                finally
+                {
+                    done = true;
+                }
+            });
+        }
+
+        public string url { get { return requestUrl; } }
+
+        public bool isDone { get { return done; } }
+
+        public string text { get { return done ? answer : ""; } }
+
+        public byte[] bytes { get { return done ? data : new byte[0]; } }
+
+        public string error { get { return done ? failure : null; } }
+    }
+}
