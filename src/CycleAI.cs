@@ -46,12 +46,12 @@ public class CycleAI : MonoBehaviour
 
 		int ignored = LayerBit("PowerUps") | LayerBit("PlaneTransitions") | LayerBit("Ignore Raycast");
 		this.obstacleMask = ~ignored;
+		this.groundMask = ~(ignored | LayerBit("Vehicles") | LayerBit("VehicleWalls"));
 		BoxCollider box = this.collider as BoxCollider;
 		if (box != null)
 		{
 			this.bodyHalfWidth = box.size.x * 0.5f + 0.1f;
 		}
-		this.groundMask = ~(ignored | LayerBit("Vehicles") | LayerBit("VehicleWalls"));
 	}
 
 

@@ -39,6 +39,9 @@ public partial class TutorialStateManager : AnimEffectBox
 	// Bumped on every step (re)start and stop; coroutines of an older run end at their next yield.
 	int stepRun;
 	string currentMessage;
+	// where the user's cycle started riding; a crash puts it back there
+	Vector3 startPosition;
+	Quaternion startRotation;
 	bool isExited;
 	bool isFinished;
 
@@ -228,6 +231,9 @@ public partial class TutorialStateManager : AnimEffectBox
 	/// <summary> Called once the tutorial level has spawned the user's cycle </summary>
 	public void StartLevel()
 	{
+		Transform player = GameManager.Instance.PlayerSelfData.CycleParameters.transform;
+		startPosition = player.position;
+		startRotation = player.rotation;
 		AEBInstance.StartAnimation(AnimType.FadeIn);
 		StartCoroutine(ShowSpecialEffect());
 		if (!isExited)
@@ -241,10 +247,13 @@ public partial class TutorialStateManager : AnimEffectBox
 		return !isExited && !isFinished;
 	}
 
-	/// <summary> The user's cycle crashed: the current step starts again </summary>
+	/// <summary> The user's cycle crashed: it is put back to its start and the current step starts again </summary>
 	public void RegisterCrash()
 	{
 		log.InfoFormat("{0} crashed - restarting step {1}: {2}", PlayerName, CurrentStepHuman, CurrentStepName);
+		Transform player = GameManager.Instance.PlayerSelfData.CycleParameters.transform;
+		player.position = startPosition;
+		player.rotation = startRotation;
 		StartStep();
 	}
 
