@@ -106,10 +106,10 @@ public static class Program
         try {
             switch (cmd) {
                 case "wait":
-                    Engine.Run(Float(words, 1));
+                    RunFrames((int)Math.Ceiling(Float(words, 1) / 0.02 - 1e-6));
                     break;
                 case "frames":
-                    Engine.Frames((int)Float(words, 1));
+                    RunFrames((int)Float(words, 1));
                     break;
                 case "click":
                     GUIHost.Click(Rest(line, words, 1));
@@ -147,6 +147,14 @@ public static class Program
         }
         Console.Out.Flush();
         return true;
+    }
+
+    /// <summary>Runs frames; the game's own Quit ends them early, as it ends the player.</summary>
+    static void RunFrames(int n)
+    {
+        for (int i = 0; i < n && !Engine.QuitRequested; i++) {
+            Engine.Step();
+        }
     }
 
     static float Float(List<string> words, int index)

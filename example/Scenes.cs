@@ -108,7 +108,6 @@ public static class Scenes
         loader.mySkin = Skin();
         loader.levelWhenCompleted = StartupScene;
         loader.showProgress = true;
-        loader.progress = 0.25f;
         loader.myDepth = 0;
         SetBoxAnimation(loader, go.transform);
         loader.fadeInTime = 0.3f;

@@ -102,12 +102,6 @@ public class CycleParameters : MonoBehaviour
 		}
 		this.moveCycleDigitally.cycleCollisions.SetReady();
 
-		// with startImmediately, MoveCycleDigitally.Start starts the engine
-		if (!this.startImmediately)
-		{
-			this.StartEngine();
-		}
-
 		log.DebugFormat("RPC-Call finished: RPCPullCycleInformation({0})", pd.PlayerName);
 	}
 

@@ -23,13 +23,13 @@ public partial class TutorialStateManager : AnimEffectBox
 	// Offsets local to the player: x is right, y is up, z is forward.
 	public Vector3[] powerUpSpeedUpCycle = { new Vector3(-5f, 0f, 20f), new Vector3(5f, 0f, 20f) };
 	public Vector3[] powerUpPositionsShootWall = { new Vector3(-4f, 2f, 30f), new Vector3(0f, 2f, 40f), new Vector3(4f, 2f, 50f), new Vector3(0f, 2f, 60f), new Vector3(-4f, 2f, 70f) };
-	public Vector3[] powerUpInitVelocityShootWall = { new Vector3(0f, 12f, 0f), new Vector3(0f, 12f, 0f), new Vector3(0f, 12f, 0f), new Vector3(0f, 12f, 0f), new Vector3(0f, 12f, 0f) };
+	public Vector3[] powerUpInitVelocityShootWall = { new Vector3(0f, 12f, 20f), new Vector3(0f, 12f, 20f), new Vector3(0f, 12f, 20f), new Vector3(0f, 12f, 20f), new Vector3(0f, 12f, 20f) };
 	// The shoot-wall cycles start left (heading right) or right (heading left) of the player's
 	// path, so their trace-walls cross it; they are crashed when the challenge time is over.
 	public Vector3[] cyclePositionsShootWall = { new Vector3(-20f, 0f, 30f), new Vector3(20f, 0f, 60f) };
 	public float shootWallChallengeTime = 30f;
 	public float powerUpGravity = 20f;
-	public float powerUpFallingSpeed = 30f;
+	public float powerUpFallingSpeed = 100f;
 
 	TutorialLevel currentTutorialLevel = TutorialLevel.Newbie;
 	List<NamedStep>[] levels;
@@ -42,6 +42,7 @@ public partial class TutorialStateManager : AnimEffectBox
 	// where the user's cycle started riding; a crash puts it back there
 	Vector3 startPosition;
 	Quaternion startRotation;
+	float lastCrashTime = -100f;
 	bool isExited;
 	bool isFinished;
 
@@ -148,9 +149,7 @@ public partial class TutorialStateManager : AnimEffectBox
 			// Newbie: turning left and right, the impact of walls
 			new List<NamedStep> {
 				new NamedStep("Welcome", () => Steps(
-					new TutorialStep(waitTimeUsual, "Welcome to the tutorial, {0}!", PlayerName),
-					new TutorialStep(waitTimeUsual, "Your cycle rides ahead on its own - all you do is steer it."),
-					new TutorialStep(waitTimeUsual, "Use < and > in the box at the top left to go back or ahead, and Exit Tutorial to leave."))),
+					new TutorialStep(waitTimeUsual, "Welcome to the tutorial, {0}! Your cycle rides on its own - you steer it.", PlayerName))),
 				new NamedStep("Turning Left", () => Steps(
 					new TutorialStep(waitTimeLong, KeyCode.LeftArrow, KeyCode.A, "Press the LEFT cursor key (or A) to turn left!"),
 					new TutorialStep(waitTimeUsual, "Well done - every turn is a sharp 90 degrees."))),
@@ -161,13 +160,13 @@ public partial class TutorialStateManager : AnimEffectBox
 					new TutorialStep(waitTimeUsual, "Your cycle leaves a trace-wall behind it, in your color."),
 					new TutorialStep(waitTimeUsual, "Riding into a wall crashes your cycle - your own trace-wall as well as any other."),
 					new TutorialStep(waitTimeUsual, "Here a crash only restarts the step - in a game it ends your round!"),
-					new TutorialStep(waitTimeLong, "So keep clear of walls, and let the others crash into yours. Next: Part 2, Amateur!")))
+					new TutorialStep(waitTimeUsual, "So keep clear of walls, and let the others crash into yours."),
+					new TutorialStep(waitTimeLong, "Use < and > at the top left to repeat a step. Next: Part 2, Amateur!")))
 			},
 			// Amateur: the camera
 			new List<NamedStep> {
 				new NamedStep("The Camera", () => Steps(
-					new TutorialStep(waitTimeUsual, "Welcome, {0} - this part is about the camera.", PlayerName),
-					new TutorialStep(waitTimeUsual, "The camera follows your cycle from behind, looking from one side."))),
+					new TutorialStep(waitTimeUsual, "Welcome, {0} - this part is about the camera that follows your cycle.", PlayerName))),
 				new NamedStep("Switching Sides", () => Steps(
 					new TutorialStep(waitTimeLong, KeyCode.Y, KeyCode.Z, "Press Y (or Z) to move the camera to the other side of your cycle!"),
 					new TutorialStep(waitTimeUsual, "Good - always look from the side where the action is."))),
@@ -247,9 +246,17 @@ public partial class TutorialStateManager : AnimEffectBox
 		return !isExited && !isFinished;
 	}
 
-	/// <summary> The user's cycle crashed: it is put back to its start and the current step starts again </summary>
+	/// <summary>
+	/// The user's cycle crashed: it is put back to its start and the current step starts again. A
+	/// crash within 2 s of the last one (into walls still sinking) only explodes.
+	/// </summary>
 	public void RegisterCrash()
 	{
+		if (Time.time < lastCrashTime + 2f)
+		{
+			return;
+		}
+		lastCrashTime = Time.time;
 		log.InfoFormat("{0} crashed - restarting step {1}: {2}", PlayerName, CurrentStepHuman, CurrentStepName);
 		Transform player = GameManager.Instance.PlayerSelfData.CycleParameters.transform;
 		player.position = startPosition;
@@ -261,7 +268,7 @@ public partial class TutorialStateManager : AnimEffectBox
 	public void InstantKarma()
 	{
 		StopStep();
-		StartCoroutine(WhileStepRuns(ShowInstantKarma(), stepRun));
+		StartCoroutine(ShowInstantKarma());
 	}
 
 	IEnumerator ShowInstantKarma()
@@ -444,13 +451,13 @@ public partial class TutorialStateManager : AnimEffectBox
 		list.Add(powerUp);
 	}
 
-	/// <summary> Drops power-ups of one type from above onto the player's way, one a beat </summary>
+	/// <summary> Drops power-ups of one type from above onto the player's way ahead, one a beat </summary>
 	IEnumerator InitSpawnPowerUps(PowerUp.PowerUpType type)
 	{
 		CycleParameters player = GameManager.Instance.PlayerSelfData.CycleParameters;
 		for (int i = 0; i < powerUpPositionsShootWall.Length; i++)
 		{
-			Vector3 pos = player.transform.position + player.transform.forward * powerUpPositionsShootWall[i].z + player.transform.up * 100f + player.transform.right * powerUpPositionsShootWall[i].x;
+			Vector3 pos = player.transform.position + player.transform.forward * powerUpPositionsShootWall[i].z + player.transform.up * 50f + player.transform.right * powerUpPositionsShootWall[i].x;
 			SpawnPowerUp(type, pos, fallingPowerups);
 			yield return new WaitForSeconds(MusicManager.Instance.TimeToNextBeat);
 		}

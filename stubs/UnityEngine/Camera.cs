@@ -13,8 +13,10 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Object o in Engine.FindAll(typeof(Camera), false))
-                    if (((Camera)o).enabled) return (Camera)o;
+                foreach (GameObject g in Engine.live)
+                    if (!g.destroyed && g.isActive)
+                        foreach (Component c in g.components)
+                            if (c is Camera && !c.destroyed && ((Camera)c).isEnabled) return (Camera)c;
                 return null;
             }
         }

@@ -18,9 +18,10 @@ namespace UnityEngine
         static readonly List<string> sceneNames = new List<string>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static List<Component> building;
-        static readonly List<KeyValuePair<Object, double>> pendingDestroy = new List<KeyValuePair<Object, double>>();
+        static readonly List<Object> pendingDestroy = new List<Object>();
         internal static string pendingLevel;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static double time, realTime, fixedTime, levelTime;
 
@@ -115,6 +116,7 @@ namespace UnityEngine
                 if (g.trans == null || g.trans.par == null) DestroyNow(g);
             live.Clear();
             coroutines.Clear();
+            unstarted.Clear();
             pendingDestroy.Clear();
             scenes.Clear();
             sceneNames.Clear();
@@ -230,8 +232,13 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (MonoBehaviour b in Behaviours())
-                if (!b.started && !b.destroyed && b.isEnabled && b.go.isActive)
+            if (unstarted.Count == 0) return;
+            List<MonoBehaviour> due = unstarted;
+            unstarted = new List<MonoBehaviour>();
+            foreach (MonoBehaviour b in due)
+                if (b.destroyed || b.started) continue;
+                else if (!b.isEnabled || !b.go.isActive || !b.go.IsLive) unstarted.Add(b);
+                else
                 {
                     b.started = true;
                     Send(b, "Start", null);
@@ -259,6 +266,7 @@ namespace UnityEngine
             c.awoken = true;
             if (c is MonoBehaviour)
             {
+                unstarted.Add((MonoBehaviour)c);
                 Send(c, "Awake", null);
                 if (((Behaviour)c).isEnabled && !c.destroyed && c.go.isActive) Send(c, "OnEnable", null);
             }
@@ -289,20 +297,15 @@ namespace UnityEngine
             if (g != null) g.trans.root.go.keep = true;
         }
 
-        internal static void Destroy(Object obj, float delay)
+        internal static void Destroy(Object obj)
         {
-            if (!Object.IsNull(obj)) pendingDestroy.Add(new KeyValuePair<Object, double>(obj, time + delay));
+            if (!Object.IsNull(obj)) pendingDestroy.Add(obj);
         }
 
         static void DestroyDue()
         {
-            for (int i = 0; i < pendingDestroy.Count; i++)
-                if (pendingDestroy[i].Value <= time + 1e-6)
-                {
-                    Object o = pendingDestroy[i].Key;
-                    pendingDestroy.RemoveAt(i--);
-                    DestroyNow(o);
-                }
+            for (int i = 0; i < pendingDestroy.Count; i++) DestroyNow(pendingDestroy[i]); // OnDestroy may add more
+            pendingDestroy.Clear();
         }
 
         internal static void DestroyNow(Object obj)
@@ -318,8 +321,8 @@ namespace UnityEngine
                     if (g.trans.par != null) g.trans.par.kids.Remove(g.trans);
                     g.trans.destroyed = true;
                 }
-                g.destroyed = true;
                 live.Remove(g);
+                g.destroyed = true;
             }
             else if (obj is Component)
             {
@@ -501,7 +504,7 @@ namespace UnityEngine
             if (v is Array)
             {
                 Array a = (Array)((Array)v).Clone();
-                for (int i = 0; i < a.Length; i++) a.SetValue(CopyValue(a.GetValue(i), map), i);
+                for (int i = 0; a.Rank == 1 && i < a.Length; i++) a.SetValue(CopyValue(a.GetValue(i), map), i);
                 return a;
             }
             if (v is IList)
