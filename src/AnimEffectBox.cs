@@ -127,9 +127,11 @@ public partial class AnimEffectBox : MonoBehaviour {
         currentRotation = 0f;
         switch (currentAnimType) {
             case AnimType.Off:
-            case AnimType.Invisible:
                 SetAlpha(1f);
                 return false;
+            case AnimType.Invisible:
+                SetAlpha(0f);
+                return true;
             case AnimType.FadeIn:
                 if (t >= fadeInTime) {
                     FinishAnimation();

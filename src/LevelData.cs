@@ -13,4 +13,8 @@ public class LevelData {
     public string notQualifiedMsg;
     /// <summary>Shown for the first level that cannot be played yet.</summary>
     public string notAvailableMsg;
+
+    // Instantiate copies the group's levels by value: a copy is the same level.
+    public override bool Equals(object obj) { LevelData other = obj as LevelData; return other != null && other.levelID == levelID && other.fileName == fileName; }
+    public override int GetHashCode() { return levelID; }
 }

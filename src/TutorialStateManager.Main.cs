@@ -225,6 +225,8 @@ public partial class TutorialStateManager : AnimEffectBox
 		jumpingPowerups.Clear();
 		jumpingPowerupsVelocities.Clear();
 		fallingPowerups.Clear();
+		// the user steers in the tutorial, even after the test client's login made the player computer-controlled
+		GameManager.Instance.PlayerSelfData.IsUserControlled = true;
 	}
 
 	/// <summary> Called once the tutorial level has spawned the user's cycle </summary>
