@@ -98,7 +98,6 @@ public class TutorialTests
         foreach (PowerUp p in Object.FindObjectsOfType(typeof(PowerUp))) {
             if (p.powerUpType == PowerUp.PowerUpType.ShootWall) shootWallPowerUps++;
         }
-        System.Console.WriteLine("SWPU " + shootWallPowerUps);
         Assert.True(shootWallPowerUps > 2, "the step spawned no shoot-wall power-ups");
         int shots = GameManager.Instance.PlayerSelfData.PowerUpCount(PowerUp.PowerUpType.ShootWall);
         Assert.True(shots > 0, "no shoot-wall power-up collected");
