@@ -22,6 +22,9 @@ public static class Program
         if (!string.IsNullOrEmpty(settings.PrefsFile)) {
             Environment.SetEnvironmentVariable("GAME_PREFS_FILE", settings.PrefsFile);
         }
+        if (!string.IsNullOrEmpty(settings.DataPath)) {
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", settings.DataPath);
+        }
         if (settings.Debug) {
             Environment.SetEnvironmentVariable("JCS_LOG_DEBUG", "1");
         }

@@ -5,7 +5,7 @@ using System.IO;
 
 /// <summary>
 /// The runner's settings: read from a small ini file (key = value, # comments), then from
-/// command-line flags (--key=value or --key value) which win. See /work/notes/EXAMPLE.md.
+/// command-line flags (--key=value or --key value) which win. See README.md.
 /// </summary>
 public class Settings
 {
@@ -30,6 +30,8 @@ public class Settings
     public int PlaySessionID = 0;
     /// <summary>GameManager.isTestPlay.</summary>
     public bool TestPlay = false;
+    /// <summary>Application.dataPath (screenshots go to its screenshots folder); empty: "Data" next to the program.</summary>
+    public string DataPath = "";
 
     /// <summary>on: frames run in real time between commands; off: only as commands say; auto: on for a keyboard, off for piped input.</summary>
     public string RealTime = "auto";
@@ -111,6 +113,7 @@ public class Settings
             case "playsession": PlaySession = Bool(value); break;
             case "playsession.id": PlaySessionID = Int(value); break;
             case "testplay": TestPlay = Bool(value); break;
+            case "datapath": DataPath = value; break;
             case "realtime": RealTime = value.ToLowerInvariant(); break;
             case "debug": Debug = Bool(value); break;
             default: Console.Error.WriteLine("Unknown setting: " + key); break;

@@ -171,6 +171,7 @@ public class CameraManager : MonoBehaviour
         
         spectatorMode = true;
         isAliveForSpectatorMode = true;
+        if (star == null) return;   // overview: the caller has switched to the overview cameras
         CameraBlackActivation(false);
         CameraJumpActivation(false);
         CameraOverviewActivation(false);

@@ -663,7 +663,7 @@ public class GUILevelStatus : ResizableWindow {
 			if (GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Practice
 				&& GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Multiplayer
 				&&
-				playerCount == 0) {
+				playerCount == 0 && GameManager.Instance.CurrentGameGroup.IsSpawningFinished) {
 				GUILayout.Label (
 					"You WON!!! ",
 					"alive");

@@ -468,8 +468,8 @@ public class LevelStatus : MonoBehaviour
                 }
                 else
                 {
-                    // practice mode: only check if player is alive
-                    gameIsPlaying = GameManager.Instance.PlayerSelfData.IsAlive;
+                    // practice mode: only check if player is alive (or still watching as spectator)
+                    gameIsPlaying = GameManager.Instance.PlayerSelfData.IsAlive || cameraManager.IsSpectatorMode;
                 }
             }
             else if (!NetworkManager.Instance.IsStandaloneServer)

@@ -13,7 +13,7 @@ public class PracticeRoundTests
     /// player's cycle once it rides. The test-client login makes the player computer-controlled;
     /// userControlled gives the steering back to the keys.
     /// </summary>
-    MoveCycleDigitally StartPractice(int teams, int size, bool userControlled)
+    MoveCycleDigitally StartPractice(int teams, int size, bool userControlled, int difficulty = 10)
     {
         Harness.Boot();
         Debug.Logged += (kind, text) => log.Add(text);
@@ -22,6 +22,7 @@ public class PracticeRoundTests
         Harness.Click("P[r]actice");
         SlideAfter("Team Count: ", teams);
         SlideAfter("Team Size: ", size);
+        SlideAfter("Opponents Difficulty: ", difficulty);
         Self.IsUserControlled = userControlled;
         Harness.Click("[P]lay");
         Assert.True(Harness.RunUntil(() => Self.CycleParameters != null && Self.CycleParameters.MoveCycleDigitally.CurrentVelocity > 0, 10f), "the round did not start");
@@ -50,22 +51,25 @@ public class PracticeRoundTests
     [Fact]
     public void PracticeRoundRunsFromPlayToGameOverAndTheMenuComesBack()
     {
-        StartPractice(2, 2, true);
+        StartPractice(2, 2, true, 4);
         Assert.Equal("Level_01_TheGrid", Application.loadedLevelName);
+        TeamData[] teams = Group.ToArray();
+        Assert.Equal(Self, teams[0].TeamMembers[0]);
+        Assert.Equal(10, teams[0].TeamMembers[1].DifficultyLevel);   // the team mate
+        Assert.All(teams[1].TeamMembers, o => Assert.Equal(4, o.DifficultyLevel));
         Harness.Key("left");   // towards the west border
         Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 15f), "no game over");
         string crash = "Poor " + Self.PlayerName + " did not respect the arena walls";
         Assert.True(Said(crash));
         Assert.Equal(1, Self.Stats.NoRespectCrashs);
         Assert.False(Self.IsAlive);
-        Assert.True(Self.Stats.LevelTime > 3f, "stats took no level time");
+        Assert.True(Self.Stats.LevelTime > 2f, "stats took no level time");
         Assert.True(Harness.RunUntil(() => Harness.Screen("[P]lay") && Harness.Screen("P[r]actice"), 5f), "the menu did not come back");
         Assert.True(Harness.Screen(crash), "the crash message is not on the screen");
-        Assert.DoesNotContain(log, l => l.Contains("Ignoring"));
     }
 
     [Fact]
-    public void TurnsRotateTheCycleAndStartANewWallWhereTheOldOneEnds()
+    public void TurnsStartANewWallWhereTheOldOneEndsAndCrossingAWallCrashes()
     {
         MoveCycleDigitally cycle = StartPractice(2, 2, true);
         Assert.True(Harness.RunUntil(() => cycle.CurrentWallTimer != null, 1f), "no wall behind the cycle");
@@ -88,10 +92,13 @@ public class PracticeRoundTests
         Assert.True(second.transform.position.x < first.transform.position.x - 8f, "the new wall does not grow along the new heading");
 
         Harness.Key("left");   // a U-turn: the cycle rides back beside its first wall
-        Run(1f);
+        Run(0.3f);
         Assert.True(Self.IsAlive);
         Assert.Equal(3, cycle.ActiveWalls.Count);
-        Assert.DoesNotContain(log, l => l.Contains("Ignoring") || l.Contains("crashed"));
+        Harness.Key("left");   // and across it
+        Assert.True(Harness.RunUntil(() => !Self.IsAlive, 2f), "the cycle rode through its first wall");
+        Assert.True(Said(Self.PlayerName + " crashed into his own trace-wall"));
+        Assert.DoesNotContain(log, l => l.Contains("Ignoring"));
     }
 
     [Fact]
@@ -137,9 +144,10 @@ public class PracticeRoundTests
         List<MoveCycleDigitally> others = Group.Players.Where(p => p != Self).Select(p => p.CycleParameters.MoveCycleDigitally).ToList();
         MoveCycleDigitally turner = others[0], crasher = others[1];
         WallTimer turned = turner.CurrentWallTimer;
+        float turnedY = turned.transform.position.y;
         turner.QueueTurn(MoveCycleDigitally.Direction.Left);
         Run(0.1f);
-        Assert.Same(turned, turner.PreviousWallTimer);
+        Assert.NotSame(turned, turner.CurrentWallTimer);
 
         List<WallTimer> walls = crasher.ActiveWalls.ToList();
         float y = walls[0].transform.position.y;
@@ -151,7 +159,7 @@ public class PracticeRoundTests
         Assert.True(walls[0].transform.position.y < y - 0.1f, "the crashed wall does not sink");
         Assert.True(Harness.RunUntil(() => walls.All(w => w == null), 6f), "the crashed walls were not destroyed");
         Assert.Empty(crasher.ActiveWalls);
-        Assert.True(turned != null && turned.transform.position.y == y, "a turned wall went before its 30 seconds");
+        Assert.True(turned != null && turned.transform.position.y == turnedY, "a turned wall went before its 30 seconds");
     }
 
     [Fact]

@@ -15,8 +15,8 @@ public class SinglePlayerTests
     static GameGroupData Group { get { return GameManager.Instance.CurrentGameGroup; } }
     static SinglePlayerStateManager Sp { get { return SinglePlayerStateManager.Instance; } }
 
-    /// <summary>Boots, registers the player when asked (the test's own setup), chooses Single-Player and plays.</summary>
-    static void StartCampaign(bool registered)
+    /// <summary>Boots and registers the player when asked (the test's own setup).</summary>
+    static void Boot(bool registered)
     {
         Harness.Boot(webService: true);
         if (registered) {
@@ -25,10 +25,21 @@ public class SinglePlayerTests
             WebAccess.Instance.StartCoroutine(WebAccess.Instance.CheckWebSession());
             Assert.True(WaitForWeb(() => Self.SecurityLevel == NetworkManager.SecurityLevel.RegisteredUser), "not registered");
         }
+    }
+
+    /// <summary>Chooses Single-Player and plays, as a player does.</summary>
+    static void Play()
+    {
         Assert.True(Harness.RunUntil(() => Harness.Screen("[S]ingle-Player"), 30f), GUIHost.Screen());
         Harness.Click("[S]ingle-Player");
         Harness.Click("[P]lay");
         AwaitLevel(1);
+    }
+
+    static void StartCampaign(bool registered)
+    {
+        Boot(registered);
+        Play();
     }
 
     /// <summary>The HUD of that level is up, the player rides and its play session got its logging id.</summary>
@@ -47,7 +58,7 @@ public class SinglePlayerTests
                 return false;
             }
             Engine.Step();
-            System.Threading.Thread.Sleep(1);
+            System.Threading.Thread.Sleep(5);
         }
         return true;
     }
@@ -180,11 +191,12 @@ public class SinglePlayerTests
     [Fact]
     public void SaveTimeShowsThePositionAmongEarlierTimesOrWhyItFailed()
     {
-        StartCampaign(true);
-        // one earlier time is faster than any level here, one slower
+        Boot(true);
+        // two earlier times are faster than any level here, one slower
         StoreTime("BT_Level_01", 0.01f);
         StoreTime("BT_Level_01", 0.02f);
         StoreTime("BT_Level_01", 900f);
+        Play();
         WinLevel();
         Harness.Click("Save Time!");
         Assert.True(WaitForWeb(() => Harness.Screen("Congratulations - you're at position 3 for Level 1: The Grid!")), GUIHost.Screen());

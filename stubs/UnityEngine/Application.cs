@@ -12,7 +12,8 @@ namespace UnityEngine
         public static string loadedLevelName { get; internal set; }
         public static int loadedLevel { get; internal set; }
         public static bool runInBackground;
-        public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Data").Replace('\\', '/'); } }
+        /// <summary>$GAME_DATA_PATH when set, else "Data" next to the program.</summary>
+        public static string dataPath { get { return (Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "Data")).Replace('\\', '/'); } }
         public static RuntimePlatform platform
         {
             get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }

@@ -51,7 +51,8 @@ namespace UnityEngine
         }
 
         static Dictionary<string, object> Prefs { get { if (prefs == null) Load(); return prefs; } }
-        static void Set(string key, object value) { Prefs[key] = value; Save(); }
+        // menus set their values every frame: only a change is written
+        static void Set(string key, object value) { if (value.Equals(Get(key))) return; Prefs[key] = value; Save(); }
         static object Get(string key) { object v; return Prefs.TryGetValue(key, out v) ? v : null; }
 
         public static void SetInt(string key, int value) { Set(key, value); }

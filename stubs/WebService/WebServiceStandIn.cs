@@ -1,5 +1,5 @@
 // Stands in for the game's web service (play sessions, hi-scores, session checks, player names):
-// HttpListener on 127.0.0.1, in memory. Protocol: /work/notes/WEBSERVICE.md.
+// HttpListener on 127.0.0.1, in memory. Protocol: the paths and fields handled below.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
