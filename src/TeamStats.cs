@@ -1,5 +1,5 @@
 /// <summary>
-/// A team's counters: rounds, times and results.
+/// A team's counters: rounds, times and results (a player's stats add the crash kinds).
 /// </summary>
 public class TeamStats {
     private int sessionCount;
@@ -29,7 +29,10 @@ public class TeamStats {
     public int Loses { get { return loses; } }
     public int TieCount { get { return tieCount; } }
 
-    /// <summary>Set once the round's ride was counted; a new round clears it.</summary>
+    /// <summary>
+    /// Set once the round's ride was counted, so a crash and the round's end do not both add it;
+    /// a new round clears it.
+    /// </summary>
     public bool PlayTimeAdded {
         get { return playTimeAdded; }
         set { playTimeAdded = value; }

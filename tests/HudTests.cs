@@ -142,6 +142,22 @@ public class HudTests
         Assert.True(Live(second.GetOverviewCamera(0)) && !Live(second.GetOverviewCamera(1)));
     }
 
+    [Fact]
+    public void SinglePlayerListShowsTheSpawnAndOnlyThenWhetherTheOpponentsAreGone()
+    {
+        Harness.Boot();
+        Assert.True(Harness.RunUntil(() => Harness.Screen("[S]ingle-Player"), 30f), GUIHost.Screen());
+        Harness.Click("[S]ingle-Player");
+        Harness.Click("[P]lay");
+        Assert.True(Harness.RunUntil(() => Harness.Screen(Self.PlayerName + ": Spawned in Level"), 10f), GUIHost.Screen());
+        Assert.False(Harness.Screen("You WON!!!"));
+        Assert.True(Harness.RunUntil(() => Self.IsAlive && Riders.Length > 0, 10f), GUIHost.Screen());
+        foreach (PlayerData p in GameManager.Instance.CurrentGameGroup.Players.Where(p => p.Team != Self.Team)) {
+            Crash(p);
+        }
+        Assert.True(Harness.RunUntil(() => Harness.Screen("You WON!!!"), 2f), GUIHost.Screen());
+    }
+
     static readonly FieldInfo windowField = typeof(ResizableWindow).GetField("window", BindingFlags.NonPublic | BindingFlags.Instance);
     static Rect Window { get { return (Rect)windowField.GetValue(Object.FindObjectOfType(typeof(GUILevelStatus))); } }
 

@@ -145,9 +145,11 @@ public class MenuTests
         Assert.True(Harness.RunUntil(() => !sound.lobbyLoop.isPlaying, 1f), "the music plays on");
         Assert.True(Menu.soundBump.isPlaying, "effects are off");
 
-        Assert.True(Harness.RunUntil(() => !Menu.soundBump.isPlaying, 1f));
         Harness.Click("Mute (Total Silence)");
         Assert.Equal(SoundManager.AudioMode.Mute, sound.CurrentAudioMode);
-        Assert.False(Menu.soundBump.isPlaying, "an effect plays while muted");
+        // muted, the page switch plays no fade sound
+        OpenPage("Game Configuration", "Individualization");
+        Engine.Frames(15);
+        Assert.False(Menu.soundFadeOut.isPlaying || Menu.soundFadeIn.isPlaying, "an effect plays while muted");
     }
 }

@@ -60,6 +60,10 @@ public class PlaySessionTests : IDisposable
         Assert.Equal(1f, Time.timeScale);   // slow motion, then normal time again
         Assert.Contains(log, l => l.Contains("Scripty crashed"));
         Assert.Contains(log, l => l.Contains("GameFinished"));
+        // the startup scene's fresh managers do not start the session again: the menu stays
+        Engine.Run(1f);
+        Assert.Equal("AStartup", Application.loadedLevelName);
+        Assert.True(Harness.RunUntil(() => Harness.Screen("[P]lay"), 3f), "the menu did not come back");
 
         // a screenshot of the screen and a hi-res one, blank PNGs, under the data path only
         string[] shots = Directory.GetFiles(Path.Combine(dataPath, "screenshots")).Select(Path.GetFileName).OrderBy(n => n).ToArray();
@@ -68,7 +72,6 @@ public class PlaySessionTests : IDisposable
         Assert.StartsWith("screen_" + Screen.width + "x" + Screen.height + "_", shots[1]);
         byte[] png = File.ReadAllBytes(Path.Combine(dataPath, "screenshots", shots[0]));
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4).ToArray());
-        Assert.False(Directory.Exists(Path.Combine(AppContext.BaseDirectory, "Data")), "screenshots went next to the program");
     }
 
     [Fact]

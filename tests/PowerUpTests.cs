@@ -86,26 +86,32 @@ public class PowerUpTests
         Assert.True(shot.velocity > speed + 4f, "the shot does not speed up");
         Assert.InRange(Mathf.Abs(shot.transform.position.z - z), speed * 0.5f, shot.velocity * 0.5f);
 
-        // another rider crosses the shot's way: it bounces off
+        // the shot flies across the other rider's wall: the wall goes
         MoveCycleDigitally other = Other.CycleParameters.MoveCycleDigitally;
-        Vector3 at = shot.transform.position + shot.transform.forward * 8f;
-        other.transform.position = new Vector3(at.x, other.transform.position.y, at.z);
-        Assert.True(Harness.RunUntil(() => shot.LastBouncedPlayer == Other, 0.5f), "no bounce");
-        Assert.True(Other.IsAlive && Self.IsAlive);
-
-        // the second shot flies across the other rider's wall
-        Assert.True(Harness.RunUntil(() => other.ActiveWalls.Count > 0, 1f));
         WallTimer wall = other.ActiveWalls[0];
+        shot.transform.rotation = Quaternion.Euler(0, 90, 0);
+        shot.transform.position = new Vector3(wall.transform.position.x - 3f, shot.transform.position.y, wall.transform.position.z);
+        float wallY = wall.transform.position.y;
+        Assert.True(Harness.RunUntil(() => Said(Self.PlayerName + " has shot one of " + Other.PlayerName + "'s trace walls"), 0.5f), "no hit");
+        Engine.Run(0.5f);
+        Assert.True(wall.transform.position.y < wallY - 0.5f, "the shot wall does not sink away");
+        Assert.True(shot.lightSource.intensity == 8f, "the shot did not explode on the wall");
+
+        // the second shot: another rider crosses its way, it bounces off
         Harness.Key("x");
         Projectile second = Self.Projectiles.First(p => p != shot);
-        second.transform.rotation = Quaternion.Euler(0, 90, 0);
-        second.transform.position = wall.transform.position - new Vector3(4f, 0f, 0f);
-        Assert.True(Harness.RunUntil(() => wall == null, 1f), "the wall was not removed");
-        Assert.True(Said(Self.PlayerName + " has shot one of " + Other.PlayerName + "'s trace walls"));
+        second.transform.position -= me.transform.right * 8f;   // off the own lane, or the own cycle rides into it
+        Vector3 at = second.transform.position + second.transform.forward * 8f;
+        other.transform.position = new Vector3(at.x, other.transform.position.y, at.z);
+        Assert.True(Harness.RunUntil(() => second.LastBouncedPlayer == Other, 0.5f), "no bounce");
+        Assert.True(Other.IsAlive && Self.IsAlive);
 
-        // the first shot explodes after its lifetime, then goes
-        Assert.True(Harness.RunUntil(() => shot.lightSource.intensity == 8f, 4f), "no explosion after the lifetime");
-        Assert.True(Harness.RunUntil(() => shot == null, 5f), "the exploded shot stays");
+        // the second shot explodes after its lifetime, then goes
+        Engine.Run(3f);
+        Assert.NotEqual(8f, second.lightSource.intensity);
+        Assert.True(Harness.RunUntil(() => second.lightSource.intensity == 8f, 1.5f), "no explosion after the lifetime");
+        Assert.True(Harness.RunUntil(() => second == null, 5f), "the exploded shot stays");
+        Assert.True(shot == null && wall == null, "the shot wall or the first shot stays");
         Assert.DoesNotContain(log, l => l.Contains("Exception"));
     }
 
@@ -114,15 +120,20 @@ public class PowerUpTests
     {
         StartRound();
         Hold(T.SloMo);
+        Hold(T.ShootWall, 2);
+        Harness.Key("x");
+        AudioSource flying = Self.Projectiles[0].soundProjectileFly;
         Harness.Key("b");
         Assert.Equal(0, Self.PowerUpCount(T.SloMo));
         Assert.True(Said("Entering Bullet Time!!!"));
         Engine.Run(0.1f);
         Assert.InRange(Time.timeScale, 0.3f, 0.95f);
-        AudioSource sound = Self.Projectiles.Count > 0 ? null : me.audio;
+        Assert.InRange(flying.pitch, 0.65f, 0.98f);   // halfway between the time scale and 1
         Assert.True(Harness.RunUntil(() => Said("Bullet Time established - will last 3 seconds!!!"), 1f));
         Assert.Equal(TM.bulletTimeScale, Time.timeScale);
         Assert.True(Said("5 Seconds of Bullet Time left..."));
+        Harness.Key("x");   // a sound started in bullet time
+        Assert.Equal(0.6f, Self.Projectiles.Last().soundWallShoot.pitch, 3);
         Assert.True(Harness.RunUntil(() => Said("Last Second of Bullet Time!"), 4.1f));
         Assert.Equal(TM.bulletTimeScale, Time.timeScale);
         Assert.True(Harness.RunUntil(() => Said("Time/Space Continuum Re-Established!!!"), 1.5f));
