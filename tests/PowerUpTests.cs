@@ -119,6 +119,7 @@ public class PowerUpTests
     public void BKeyRunsBulletTime_TimeScaleDownToItsFloorWithTheCountdownAndBack_PitchFollows()
     {
         StartRound();
+        SoundManager.Instance.CurrentAudioMode = SoundManager.AudioMode.AllSound;   // the test-client login muted it
         Hold(T.SloMo);
         Hold(T.ShootWall, 2);
         Harness.Key("x");
