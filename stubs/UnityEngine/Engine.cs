@@ -148,26 +148,6 @@ namespace UnityEngine
             return g;
         }
 
-        /// <summary>Calls a method by name (private ones too) whose parameters take these arguments; false when none.</summary>
-        public static bool Invoke(Component c, string method, object[] args)
-        {
-            args = args ?? new object[0];
-            for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
-                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (m.Name != method) continue;
-                    ParameterInfo[] ps = m.GetParameters();
-                    if (ps.Length != args.Length) continue;
-                    bool fits = true;
-                    for (int i = 0; i < ps.Length && fits; i++)
-                        fits = args[i] == null ? !ps[i].ParameterType.IsValueType : ps[i].ParameterType.IsInstanceOfType(args[i]);
-                    if (!fits) continue;
-                    Call(c, m, args);
-                    return true;
-                }
-            return false;
-        }
-
         // ---- messages ----
 
         internal static MethodInfo FindMethod(Type type, string name)
