@@ -891,7 +891,7 @@ public static class Scenes
         box.rotationTime = 0.5f;
         box.bumpTime = 0.3f;
         box.bumpFrequency = 10f;
-        box.bumpAmplitude = 4f;
+        box.bumpAmplitude = 0.04f;
         box.bumpRotationFrequency = 8f;
         box.bumpRotationDegrees = 2f;
         box.soundFadeIn = Sound("SoundFadeIn", soundParent, 0.5f, false);

@@ -15,6 +15,8 @@ namespace UnityEngine
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
         internal static readonly List<GameObject> live = new List<GameObject>();
+        /// <summary>Counts objects and components made, so a search can tell it is still current.</summary>
+        internal static int changes;
         static readonly List<string> sceneNames = new List<string>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static List<Component> building;

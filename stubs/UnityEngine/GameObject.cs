@@ -24,6 +24,7 @@ namespace UnityEngine
             objectName = name;
             isAsset = asset;
             if (!asset) Engine.live.Add(this);
+            Engine.changes++;
         }
 
         internal bool IsLive { get { return !isAsset && !destroyed; } }
@@ -64,6 +65,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.go = this;
             components.Add(c);
+            Engine.changes++;
             if (c is Transform) trans = (Transform)c;
             if (IsLive) Engine.BecameLive(new List<Component> { c });
             return c;

@@ -116,11 +116,21 @@ namespace UnityEngine
             b.gameObject.SendMessage(message, a, SendMessageOptions.DontRequireReceiver);
         }
 
+        static List<Collider> found = new List<Collider>();
+        static int foundFrame = -1, foundChanges = -1;
+
+        /// <summary>The enabled colliders of live, active objects; the search is kept while the frame lasts and nothing new was made.</summary>
         static List<Collider> LiveColliders()
         {
+            if (foundFrame != Time.frameCount || foundChanges != Engine.changes) {
+                found.Clear();
+                foreach (Collider c in Object.FindObjectsOfType(typeof(Collider))) found.Add(c);
+                foundFrame = Time.frameCount;
+                foundChanges = Engine.changes;
+            }
             List<Collider> list = new List<Collider>();
-            foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
-                if (c.enabled) list.Add(c);
+            foreach (Collider c in found)
+                if (c && c.enabled && c.gameObject.active) list.Add(c);
             return list;
         }
 
