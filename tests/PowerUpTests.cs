@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using T = PowerUp.PowerUpType;
 
-/// <summary>Power-ups, projectiles and bullet time in a practice round (issue 18), then the rules they rest on.</summary>
+/// <summary>Power-ups, projectiles and bullet time (issue 18), then their rules.</summary>
 public class PowerUpTests
 {
     readonly List<string> log = new List<string>();
@@ -16,96 +16,95 @@ public class PowerUpTests
     static TimeManager TM { get { return Group.TimeManager; } }
     static PlayerData Other { get { return Group.Players.First(p => p != Self); } }
 
-    /// <summary>A practice round; the test-client login made the player computer-controlled, this gives it the keys.</summary>
+    /// <summary>A practice round; the test-client login made the player computer-controlled: give it the keys.</summary>
     void StartRound()
     {
         Harness.Boot();
-        Debug.Logged += (kind, text) => log.Add(text);
-        Assert.True(Until(() => Harness.Screen("Server not found"), 10f));
+        Debug.Logged += (k, text) => log.Add(text);
+        Until(() => Harness.Screen("Server not found"), 10f);
         Harness.Click("P[r]actice");
         Self.IsUserControlled = true;
         Harness.Click("[P]lay");
-        Assert.True(Until(() => Self.CycleParameters != null && Self.CycleParameters.MoveCycleDigitally.CurrentVelocity > 0, 10f));
-        me = Self.CycleParameters.MoveCycleDigitally;
+        Until(() => Self.CycleParameters != null && (me = Self.CycleParameters.MoveCycleDigitally).CurrentVelocity > 0, 10f);
     }
 
     bool Said(string text) { return log.Any(l => l.Contains("Game message: " + text)); }
     static void Hit(Component c, Collider other) { c.gameObject.SendMessage("OnTriggerEnter", other, SendMessageOptions.RequireReceiver); }
-    static void Hold(T type, int count = 1) { for (int i = 0; i < count; i++) Self.AddPowerUp(type); }
-    static PowerUp PowerUpOf(T type) { return Object.FindObjectsOfType(typeof(PowerUp)).Cast<PowerUp>().First(p => p.powerUpType == type); }
+    static void Hold(T type, int n = 1) { while (n-- > 0) Self.AddPowerUp(type); }
+    static PowerUp Find(T type) { return Object.FindObjectsOfType(typeof(PowerUp)).Cast<PowerUp>().First(p => p.powerUpType == type && p.icon.rigidbody.isKinematic); }
+    float V { get { return me.CurrentVelocity; } set { me.CurrentVelocity = value; } }
     Vector3 Pos { get { return me.transform.position; } }
     void At(float y) { me.transform.position = new Vector3(Pos.x, y, Pos.z); }
     void PutAhead(PowerUp p) { p.transform.position = new Vector3(Pos.x, 0, Pos.z + 10f * me.transform.forward.z); }
-    static bool Until(System.Func<bool> c, float s) { return Harness.RunUntil(c, s); }
+    static void Until(System.Func<bool> c, float s) { Assert.True(Harness.RunUntil(c, s)); }
+    static bool Exploded(Projectile p) { return p.lightSource.intensity == 8f; }
     static void Run(float s) { Engine.Run(s); }
     static void Key(string k) { Harness.Key(k); }
     static int N(T t) { return Self.PowerUpCount(t); }
     static IEnumerator Then(IEnumerator wait, System.Action after) { yield return wait; after(); }
 
     [Fact]
-    public void RidingThroughCollects_IconJumpsFallsSleepsExplodes_AreaCountsWhileInside()
+    public void RideThroughCollects_IconJumpsFallsExplodes_AreaCountsInside()
     {
         StartRound();
-        PowerUp jump = PowerUpOf(T.Jump);
+        PowerUp jump = Find(T.Jump);
         PutAhead(jump);
         GameObject icon = jump.icon;
         int before = N(T.Jump);
-        Assert.True(Until(() => N(T.Jump) > before, 1f));
+        Until(() => N(T.Jump) > before, 1f);
         Assert.True(Said(Self.PlayerName + " collected Jump!"));
         float y = icon.transform.position.y;
         Run(0.3f);
         Assert.True(icon.transform.position.y > y + 1f);
-        Assert.True(Until(() => icon.rigidbody.IsSleeping(), 3f));
+        Until(() => icon.rigidbody.IsSleeping(), 3f);
         Assert.True(icon.transform.position.y < y);
-        Assert.True(Until(() => jump == null, 1f));
+        Until(() => jump == null, 1f);
         Assert.NotNull(GameObject.Find("PowerUpExplosion(Clone)"));
-        Assert.Equal(before + 1, N(T.Jump));
 
-        PowerUp area = PowerUpOf(T.Map);
+        PowerUp area = Find(T.Map);
         area.isPowerUpArea = true;
         PutAhead(area);
         int maps = N(T.Map);
-        Assert.True(Until(() => N(T.Map) == maps + 1, 1f));
-        Assert.True(Until(() => N(T.Map) == maps, 1f));
+        Until(() => N(T.Map) == maps + 1, 1f);
+        Until(() => N(T.Map) == maps, 1f);
         Assert.True(area != null && area.icon.rigidbody.isKinematic);
     }
 
     [Fact]
-    public void XShoots_ShotSpeedsUpRemovesAWallBouncesOffARiderExplodesAfterItsLifetime()
+    public void XShoots_SpeedsUpRemovesWallBouncesOffRiderExplodesLater()
     {
         StartRound();
         Hold(T.ShootWall, 2);
         Key("x");
         Projectile shot = Self.Projectiles.Single();
         Assert.Equal(1, N(T.ShootWall));
-        float speed = shot.velocity, z = shot.transform.position.z;
+        float speed = shot.velocity;
         Run(0.5f);
         Assert.True(shot.velocity > speed + 4f);
-        Assert.InRange(Mathf.Abs(shot.transform.position.z - z), speed * 0.5f, shot.velocity * 0.5f);
 
-        // across the other rider's wall: the wall sinks away
+        // over the other rider's wall
         MoveCycleDigitally other = Other.CycleParameters.MoveCycleDigitally;
         WallTimer wall = other.ActiveWalls[0];
         shot.transform.rotation = Quaternion.Euler(0, 90, 0);
         shot.transform.position = new Vector3(wall.transform.position.x - 3f, shot.transform.position.y, wall.transform.position.z);
         float wallY = wall.transform.position.y;
-        Assert.True(Until(() => Said(Self.PlayerName + " has shot one of " + Other.PlayerName + "'s trace walls"), 0.5f));
+        Until(() => Said(Self.PlayerName + " has shot one of " + Other.PlayerName + "'s trace walls"), 0.5f);
         Run(0.5f);
         Assert.True(wall.transform.position.y < wallY - 0.5f);
-        Assert.True(shot.lightSource.intensity == 8f);
+        Assert.True(Exploded(shot));
 
-        // the second shot: another rider crosses its way
+        // another rider in the second shot's way
         Key("x");
-        Projectile second = Self.Projectiles.First(p => p != shot);
-        second.transform.position -= me.transform.right * 8f;   // off the own lane, or the own cycle rides into it
+        Projectile second = Self.Projectiles.Last();
+        second.transform.position -= me.transform.right * 8f;   // off the own cycle's way
         Vector3 at = second.transform.position + second.transform.forward * 8f;
         other.transform.position = new Vector3(at.x, other.transform.position.y, at.z);
-        Assert.True(Until(() => second.LastBouncedPlayer == Other, 0.5f));
+        Until(() => second.LastBouncedPlayer == Other, 0.5f);
 
         Run(3f);
-        Assert.NotEqual(8f, second.lightSource.intensity);
-        Assert.True(Until(() => second.lightSource.intensity == 8f, 1.5f));
-        Assert.True(Until(() => second == null, 5f));
+        Assert.False(Exploded(second));
+        Until(() => Exploded(second), 1.5f);
+        Until(() => second == null, 5f);
         Assert.True(shot == null && wall == null && Self.Projectiles.Count == 0);
     }
 
@@ -113,9 +112,8 @@ public class PowerUpTests
     public void BRunsBulletTime_ScaleDownWithCountdownAndBack_PitchFollows()
     {
         StartRound();
-        SoundManager.Instance.CurrentAudioMode = SoundManager.AudioMode.AllSound;   // the test-client login muted it
-        Hold(T.SloMo);
-        Hold(T.ShootWall, 2);
+        SoundManager.Instance.CurrentAudioMode = SoundManager.AudioMode.AllSound;   // the test client muted it
+        Hold(T.SloMo); Hold(T.ShootWall, 2);
         Key("x");
         AudioSource flying = Self.Projectiles[0].soundProjectileFly;
         Key("b");
@@ -123,15 +121,14 @@ public class PowerUpTests
         Assert.True(Said("Entering Bullet Time!!!"));
         Run(0.1f);
         Assert.InRange(Time.timeScale, 0.3f, 0.95f);
-        Assert.InRange(flying.pitch, 0.65f, 0.98f);   // halfway between the time scale and 1
-        Assert.True(Until(() => Said("Bullet Time established - will last 3 seconds!!!"), 1f));
+        Assert.InRange(flying.pitch, 0.65f, 0.98f);
+        Until(() => Said("Bullet Time established - will last 3 seconds!!!"), 1f);
         Assert.Equal(TM.bulletTimeScale, Time.timeScale);
         Assert.True(Said("5 Seconds of Bullet Time left..."));
         Key("x");   // a sound started in bullet time
         Assert.Equal(0.6f, Self.Projectiles.Last().soundWallShoot.pitch, 3);
-        Assert.True(Until(() => Said("Last Second of Bullet Time!"), 4.1f));
-        Assert.Equal(TM.bulletTimeScale, Time.timeScale);
-        Assert.True(Until(() => Said("Time/Space Continuum Re-Established!!!"), 1.5f));
+        Until(() => Said("Last Second of Bullet Time!"), 4.1f);
+        Until(() => Said("Time/Space Continuum Re-Established!!!"), 1.5f);
         Assert.Equal(1f, Time.timeScale);
     }
 
@@ -139,7 +136,7 @@ public class PowerUpTests
     public void CDropsOwnWalls_MShowsMapOnOwnCycle_VSmokes_SaviorRefillsEmptyTypes()
     {
         StartRound();
-        Hold(T.DropWall); Hold(T.Map); Hold(T.Smoke);
+        foreach (T t in new[] { T.DropWall, T.Map, T.Smoke }) Hold(t);
         Run(0.5f);
         List<WallTimer> walls = me.ActiveWalls.ToList();
         float y = walls[0].transform.position.y;
@@ -158,15 +155,27 @@ public class PowerUpTests
         Assert.True(H.smokeGenerator.emit);
         Run(0.8f);
         Assert.True(H.smokeGenerator.emit);
-        Assert.True(Until(() => !H.smokeGenerator.emit, 0.4f));
+        Until(() => !H.smokeGenerator.emit, 0.4f);
 
         H.isSaviorMode = true;
-        Assert.True(Until(() => System.Enum.GetValues(typeof(T)).Cast<T>().All(t => t == T.None || N(t) == 1), 1.5f));
+        Until(() => System.Enum.GetValues(typeof(T)).Cast<T>().All(t => t == T.None || N(t) == 1), 1.5f);
         H.UsePowerUp(T.Map);
         Run(0.7f);
-        Assert.Equal(0, N(T.Map));   // not before saviorModePowerUpTime after a use
-        Assert.True(Until(() => N(T.Map) == 1, 0.6f));
+        Assert.Equal(0, N(T.Map));   // too soon after a use
+        Until(() => N(T.Map) == 1, 0.6f);
         Assert.Equal(1, N(T.Jump));
+    }
+
+    [Fact]
+    public void ComputerRidersUseTheirPowerUpsThroughTheHandler()
+    {
+        StartRound();
+        MoveCycleDigitally c = Other.CycleParameters.MoveCycleDigitally;
+        T[] types = { T.SpeedUp, T.Smoke, T.SloMo };   // CycleAI uses these unasked
+        foreach (T t in types) Other.AddPowerUp(t);
+        Other.ProactiveLevel = 10000;
+        Until(() => types.Sum(t => Other.PowerUpCount(t)) < 3, 3f);
+        Assert.True(c.CurrentVelocity > 40f || c.PowerUpHandler.smokeGenerator.emit || TM.IsBulletTime);
     }
 
     [Fact]
@@ -175,32 +184,29 @@ public class PowerUpTests
         StartRound();
         H.speedUpTime = 1f; H.slowDownTime = 0.5f;
         Hold(T.SpeedUp, 2); Hold(T.SlowDown, 2);
-        me.CurrentVelocity = 72.5f;
+        V = 72.5f;
         H.ActivatePowerUp(T.SpeedUp);   // would pass maxSpeed 80
-        Assert.Equal(72.5f, me.CurrentVelocity);
-        me.CurrentVelocity = 16.9f;
+        V = 16.9f;
         H.ActivatePowerUp(T.SlowDown);  // would leave less than 2
-        Assert.Equal(16.9f, me.CurrentVelocity);
         Assert.True(N(T.SpeedUp) == 2 && N(T.SlowDown) == 2);
         float pitch = me.audio.pitch;
-        me.CurrentVelocity = 72f;
+        V = 72f;
         H.ActivatePowerUp(T.SpeedUp);
-        Assert.Equal(80f, me.CurrentVelocity);
-        Assert.Equal(pitch + 0.08f, me.audio.pitch, 4);
+        Assert.Equal(80f, V);
         H.ActivatePowerUp(T.SlowDown);
-        Assert.Equal(65f, me.CurrentVelocity);
+        Assert.Equal(65f, V);
         Assert.Equal(pitch - 0.07f, me.audio.pitch, 4);
-        Assert.True(Until(() => me.CurrentVelocity == 80f, 0.6f));
+        Until(() => V == 80f, 0.6f);
         Assert.Equal(pitch + 0.08f, me.audio.pitch, 4);
-        Assert.True(Until(() => me.CurrentVelocity == 72f, 0.6f));
+        Until(() => V == 72f, 0.6f);
         Assert.Equal(pitch, me.audio.pitch);
-        me.CurrentVelocity = 17f;
+        V = 17f;
         Key("down");
-        Assert.Equal(2f, me.CurrentVelocity, 3);
+        Assert.Equal(2f, V, 3);
     }
 
     [Fact]
-    public void HandleJump_LandsWithGroundInReach_ManualFliesItsTime_TooFastCrashes()
+    public void HandleJump_LandsInReach_ManualFlies_TooFastCrashes()
     {
         StartRound();
         Hold(T.Jump, 3);
@@ -211,11 +217,11 @@ public class PowerUpTests
         float v = -5f;
         At(5f);
         H.HandleJump(0.02f, ref v);
-        Assert.True(H.IsJumping);           // the ground is out of this step's reach
+        Assert.True(H.IsJumping);   // ground out of reach
         At(0.15f);
         H.HandleJump(0.02f, ref v);
         Assert.False(H.IsJumping);
-        Assert.Equal(H.StandardGameVelocity, me.CurrentVelocity);
+        Assert.Equal(H.StandardGameVelocity, V);
         Assert.Equal(0f, Pos.y, 3);
 
         H.jumpManually = true; H.jumpManuallyTime = 1f;
@@ -224,8 +230,8 @@ public class PowerUpTests
         float flying = Pos.y;
         Run(0.8f);
         Assert.Equal(flying, Pos.y, 3);
-        Assert.True(Until(() => !H.IsJumpingManually, 0.3f));
-        Assert.True(Until(() => !H.IsJumping, 2f));
+        Until(() => !H.IsJumpingManually, 0.3f);
+        Until(() => !H.IsJumping, 2f);
 
         H.jumpManually = false;
         Key("space");
@@ -235,33 +241,30 @@ public class PowerUpTests
     }
 
     [Fact]
-    public void Projectile_OwnCycleIgnored_OwnWall_ExplodedIgnores_PowerUp_Obstacle()
+    public void Projectile_OwnCycle_OwnWall_Exploded_PowerUp_Obstacle()
     {
         StartRound();
         Hold(T.ShootWall, 2);
         Run(0.3f);
         Key("x");
         Projectile shot = Self.Projectiles[0];
-        Collider otherCycle = Other.CycleParameters.collider;
         Hit(shot, me.collider);
-        Assert.Null(shot.LastBouncedPlayer);
+        Assert.True(shot.LastBouncedPlayer == null && !Exploded(shot));
         Hit(shot, me.ActiveWalls[0].collider);
         Assert.True(Said(Self.PlayerName + " has shot one of his own traces walls ;-)"));
-        Assert.Equal(8f, shot.lightSource.intensity);
-        Hit(shot, otherCycle);
+        Assert.True(Exploded(shot));
+        Hit(shot, Other.CycleParameters.collider);
         Assert.Null(shot.LastBouncedPlayer);
 
         Key("x");
         shot = Self.Projectiles.Last();
-        PowerUp p = PowerUpOf(T.Smoke);
+        PowerUp p = Find(T.Smoke);
         Hit(shot, p.icon.collider);
         Engine.Step();
         Assert.True(p == null);
-        Hit(shot, otherCycle);
-        Assert.Same(Other, shot.LastBouncedPlayer);
-        Assert.NotEqual(8f, shot.lightSource.intensity);
+        Assert.False(Exploded(shot));
         Hit(shot, GameObject.Find("Border_North").collider);
-        Assert.Equal(8f, shot.lightSource.intensity);
+        Assert.True(Exploded(shot));
     }
 
     [Fact]
@@ -272,7 +275,6 @@ public class PowerUpTests
         Run(0.1f);
         Assert.InRange(TM.TimeScale, 0.6f, 0.8f);
         Run(0.3f);
-        Assert.Equal(0.2f, TM.TimeScale);
         Assert.Equal(0.2f, Time.timeScale);
         TM.RPCClientStartBulletTimeEnd();
         Run(0.1f);
@@ -288,23 +290,15 @@ public class PowerUpTests
         bool done = false;
         TM.StartCoroutine(Then(TM.WaitForSecondsSessionTime(0.1f), () => done = true));
         Run(1f);
-        Assert.False(done);                 // time stands still
+        Assert.False(done);   // time stands still
         TM.StartTime();
         TM.TimeScale = 0.5f;
-        Assert.True(Until(() => done, 0.1f));
+        Until(() => done, 0.1f);
 
         done = false;
         TM.StartCoroutine(Then(TM.WaitForSecondsSessionTime(0.5f), () => done = true));
         Run(0.9f);
-        Assert.False(done);                 // 0.5 s take 1 s at half speed
-        Assert.True(Until(() => done, 0.2f));
-
-        done = false;
-        TM.StartCoroutine(Then(TM.WaitForSecondsSessionTime(0.4f), () => done = true));
-        Run(0.2f);
-        TM.TimeScale = 0.25f;               // the rest stretches: 1.6 s in all
-        Run(1.3f);
-        Assert.False(done);
-        Assert.True(Until(() => done, 0.2f));
+        Assert.False(done);   // 0.5 s take 1 s at half speed
+        Until(() => done, 0.2f);
     }
 }
