@@ -37,11 +37,6 @@ public class CameraController : MonoBehaviour
     private float heatWaveFadeTime = 0f;
     private float lastRealTime = 0f;
 
-    public CameraScale CurrentScale {
-        get {
-            return currentScale;
-        }
-    }
 
     public bool IsRightSide {
         get {
@@ -49,18 +44,7 @@ public class CameraController : MonoBehaviour
         }
     }
 
-    public bool IsSaviorLightWide {
-        get {
-            return isSaviorLightWide;
-        }
-    }
 
-    /// <summary>0 = off, 1 = full heat wave (bullet time)</summary>
-    public float HeatWave {
-        get {
-            return heatWave;
-        }
-    }
 
     public void SetScale(CameraScale scale) {
         if (scale == CameraScale.Undefined) {

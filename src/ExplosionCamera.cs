@@ -21,24 +21,8 @@ public class ExplosionCamera : MonoBehaviour
     private bool isFadingToWhite = false;
     private float lastRealTime = 0f;
 
-    public float Shake {
-        get {
-            return shake;
-        }
-    }
 
-    public float Flash {
-        get {
-            return flash;
-        }
-    }
 
-    /// <summary>0 = clear, 1 = all white</summary>
-    public float WhiteFade {
-        get {
-            return whiteFade;
-        }
-    }
 
     /// <summary>The camera's own cycle explodes (isCrash) or appears (spawn, cycle switch)</summary>
     public void ExplodeSelf(bool isCrash) {

@@ -16,12 +16,6 @@ public class MapCamController : MonoBehaviour
 
     private float height = 150f;
 
-    /// <summary>Height above the target of the current scale</summary>
-    public float Height {
-        get {
-            return height;
-        }
-    }
 
     public void CloseCameraScale() {
         height = closeHeight;

@@ -23,12 +23,6 @@ public class PlayerNameUpdate : MonoBehaviour
         }
     }
 
-    /// <summary>The label's text</summary>
-    public string PlayerName {
-        get {
-            return playerName;
-        }
-    }
 
     private void Awake() {
         Transform t = transform;
