@@ -485,11 +485,7 @@ public static class Scenes
         float h = ArenaHalfSize;
 
         // floor (top at y = 0) and four borders
-        GameObject floor = new GameObject("Floor");
-        floor.transform.position = new Vector3(0, -0.5f, 0);
-        BoxCollider floorBox = Add<BoxCollider>(floor);
-        floorBox.size = new Vector3(2 * h + 20, 1, 2 * h + 20);
-        Add<MeshRenderer>(floor).material = new Material(Shader.Find("Diffuse"));
+        Border("Floor", new Vector3(0, -0.5f, 0), new Vector3(2 * h + 20, 1, 2 * h + 20));
         Border("Border_North", new Vector3(0, 5, h + 1), new Vector3(2 * h + 4, 10, 2));
         Border("Border_South", new Vector3(0, 5, -h - 1), new Vector3(2 * h + 4, 10, 2));
         Border("Border_East", new Vector3(h + 1, 5, 0), new Vector3(2, 10, 2 * h + 4));

@@ -71,9 +71,7 @@ public class GUIChatManager : MonoBehaviour {
     /// </summary>
     public void SendGameMessage(GameGroupData gameGroup, string message) {
         RPCReceiveGameMessage(message);
-        if (IsNetworkActive) {
-            networkView.RPC("RPCReceiveGameMessage", RPCMode.Others, message);
-        }
+        RPCToOthers("RPCReceiveGameMessage", message);
     }
 
     /// <summary>
@@ -81,9 +79,7 @@ public class GUIChatManager : MonoBehaviour {
     /// </summary>
     public void SendNetworkMessage(string message) {
         RPCReceiveNetworkMessage(message);
-        if (IsNetworkActive) {
-            networkView.RPC("RPCReceiveNetworkMessage", RPCMode.Others, message);
-        }
+        RPCToOthers("RPCReceiveNetworkMessage", message);
     }
 
     /// <summary>
@@ -133,18 +129,16 @@ public class GUIChatManager : MonoBehaviour {
         }
     }
 
-    private bool IsNetworkActive {
-        get {
-            return NetworkManager.Instance != null && NetworkManager.Instance.IsNetworkActive && networkView != null;
+    private void RPCToOthers(string methodName, params object[] args) {
+        if (NetworkManager.Instance != null && NetworkManager.Instance.IsNetworkActive && networkView != null) {
+            networkView.RPC(methodName, RPCMode.Others, args);
         }
     }
 
     private void SendChatMessage() {
         string playerName = GameManager.Instance.PlayerSelfData.PlayerName;
         RPCReceiveChatMessage(playerName, chatInput);
-        if (IsNetworkActive) {
-            networkView.RPC("RPCReceiveChatMessage", RPCMode.Others, playerName, chatInput);
-        }
+        RPCToOthers("RPCReceiveChatMessage", playerName, chatInput);
         chatInput = "";
     }
 

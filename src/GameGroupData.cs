@@ -139,28 +139,12 @@ public class GameGroupData : MonoBehaviour, IEnumerable<TeamData> {
 
     /// <summary>Teams with at least one member.</summary>
     public int TeamsWithPlayersGeneral {
-        get {
-            int count = 0;
-            foreach (TeamData team in teams) {
-                if (team.TeamMembers.Count > 0) {
-                    count++;
-                }
-            }
-            return count;
-        }
+        get { return teams.FindAll(team => team.TeamMembers.Count > 0).Count; }
     }
 
     /// <summary>Teams that still have a riding member.</summary>
     public int TeamsWithPlayers {
-        get {
-            int count = 0;
-            foreach (TeamData team in teams) {
-                if (team.HasAlivePlayers) {
-                    count++;
-                }
-            }
-            return count;
-        }
+        get { return teams.FindAll(team => team.HasAlivePlayers).Count; }
     }
 
     public int TotalPlayerCount {
@@ -582,12 +566,7 @@ public class GameGroupData : MonoBehaviour, IEnumerable<TeamData> {
     }
 
     private void AddRoundStats(float levelTime) {
-        int ridingTeams = 0;
-        foreach (TeamData team in teams) {
-            if (IsRiding(team)) {
-                ridingTeams++;
-            }
-        }
+        int ridingTeams = teams.FindAll(IsRiding).Count;
         foreach (TeamData team in teams) {
             if (team.TeamMembers.Count == 0) {
                 continue;

@@ -39,9 +39,6 @@ public class JCsNetwork : MonoBehaviour {
     /// the level take them.
     /// </summary>
     public void RPCToAllInLevel(NetworkView view, string methodName, params object[] args) {
-        if (IsOnline) {
-            log.DebugFormat("RPCToAllInLevel: {0}", methodName);
-            view.RPC(methodName, RPCMode.Others, args);
-        }
+        RPCToAll(view, methodName, args);
     }
 }

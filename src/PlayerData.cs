@@ -192,47 +192,33 @@ public class PlayerData {
     /// Collected ones plus one while the cycle is inside an area of that type.
     /// </summary>
     public int PowerUpCount(PowerUp.PowerUpType type) {
-        int count;
-        powerUps.TryGetValue(type, out count);
-        if (IsInPowerUpArea(type)) {
-            count++;
-        }
-        return count;
+        return powerUps.GetValueOrDefault(type) + (IsInPowerUpArea(type) ? 1 : 0);
     }
 
     public void AddPowerUp(PowerUp.PowerUpType type) {
-        int count;
-        powerUps.TryGetValue(type, out count);
-        powerUps[type] = count + 1;
+        powerUps[type] = powerUps.GetValueOrDefault(type) + 1;
     }
 
     /// <summary>
     /// Inside an area of that type the use is free; otherwise one collected power-up is used.
     /// </summary>
     public void UsePowerUp(PowerUp.PowerUpType type) {
-        int count;
-        powerUps.TryGetValue(type, out count);
+        int count = powerUps.GetValueOrDefault(type);
         if (!IsInPowerUpArea(type) && count > 0) {
             powerUps[type] = count - 1;
         }
     }
 
     public void PowerUpAreaEntered(PowerUp.PowerUpType type) {
-        int count;
-        powerUpAreas.TryGetValue(type, out count);
-        powerUpAreas[type] = count + 1;
+        powerUpAreas[type] = powerUpAreas.GetValueOrDefault(type) + 1;
     }
 
     public void PowerUpAreaLeft(PowerUp.PowerUpType type) {
-        int count;
-        powerUpAreas.TryGetValue(type, out count);
-        powerUpAreas[type] = Math.Max(0, count - 1);
+        powerUpAreas[type] = Math.Max(0, powerUpAreas.GetValueOrDefault(type) - 1);
     }
 
     private bool IsInPowerUpArea(PowerUp.PowerUpType type) {
-        int count;
-        powerUpAreas.TryGetValue(type, out count);
-        return count > 0;
+        return powerUpAreas.GetValueOrDefault(type) > 0;
     }
 
     /// <summary>

@@ -323,13 +323,7 @@ public partial class TutorialStateManager : AnimEffectBox
 		stepRun++;
 		keepSpawning = false;
 		currentMessage = null;
-		foreach (CycleParameters cycle in spawnedCycles)
-		{
-			if (cycle != null)
-			{
-				cycle.MoveCycleDigitally.CycleCollisions.CycleCrashed(cycle.collider, null);
-			}
-		}
+		CrashSpawnedCycles();
 		ResetCyclesSpawned();
 	}
 
@@ -478,13 +472,7 @@ public partial class TutorialStateManager : AnimEffectBox
 		}
 		yield return new WaitForSeconds(shootWallChallengeTime);
 		// time is up for the ones still riding
-		foreach (CycleParameters cycle in spawnedCycles)
-		{
-			if (cycle != null)
-			{
-				cycle.MoveCycleDigitally.CycleCollisions.CycleCrashed(cycle.collider, null);
-			}
-		}
+		CrashSpawnedCycles();
 	}
 
 	/// <summary> True while a cycle the tutorial spawned is still riding </summary>
@@ -501,6 +489,17 @@ public partial class TutorialStateManager : AnimEffectBox
 			}
 		}
 		return false;
+	}
+
+	void CrashSpawnedCycles()
+	{
+		foreach (CycleParameters cycle in spawnedCycles)
+		{
+			if (cycle != null)
+			{
+				cycle.MoveCycleDigitally.CycleCollisions.CycleCrashed(cycle.collider, null);
+			}
+		}
 	}
 
 	void ResetCyclesSpawned()

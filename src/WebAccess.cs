@@ -73,11 +73,8 @@ public class WebAccess : MonoBehaviour {
         while (!www.isDone) {
             yield return null;
         }
-        int newLoggingID = 0;
-        string error = ErrorOf(www);
-        if (error == null && !int.TryParse(www.text.Trim(), out newLoggingID)) {
-            error = "unexpected answer: " + www.text;
-        }
+        int newLoggingID;
+        string error = ErrorOf(www, out newLoggingID);
         if (error != null) {
             log.WarnFormat("Could not register play session: {0}", error);
         } else {
@@ -127,11 +124,8 @@ public class WebAccess : MonoBehaviour {
         while (!www.isDone) {
             yield return null;
         }
-        int position = 0;
-        string error = ErrorOf(www);
-        if (error == null && !int.TryParse(www.text.Trim(), out position)) {
-            error = "unexpected answer: " + www.text;
-        }
+        int position;
+        string error = ErrorOf(www, out position);
         if (error != null) {
             log.WarnFormat("Could not save hi-score {0}: {1}", scoreTypeCode, error);
             caller.SavingHiScoreFailed(error);
@@ -153,11 +147,8 @@ public class WebAccess : MonoBehaviour {
         while (!www.isDone) {
             yield return null;
         }
-        int securityLevel = 0;
-        string error = ErrorOf(www);
-        if (error == null && !int.TryParse(www.text.Trim(), out securityLevel)) {
-            error = "unexpected answer: " + www.text;
-        }
+        int securityLevel;
+        string error = ErrorOf(www, out securityLevel);
         if (error != null) {
             log.WarnFormat("Could not check web session: {0}", error);
         } else {
@@ -208,5 +199,15 @@ public class WebAccess : MonoBehaviour {
             return www.text.Substring("ERROR".Length).Trim();
         }
         return null;
+    }
+
+    /// <summary>ErrorOf, or "unexpected answer" when it is not a whole number (value).</summary>
+    private static string ErrorOf(WWW www, out int value) {
+        value = 0;
+        string error = ErrorOf(www);
+        if (error == null && !int.TryParse(www.text.Trim(), out value)) {
+            error = "unexpected answer: " + www.text;
+        }
+        return error;
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
     public static class Application
     {
         public static string loadedLevelName { get; internal set; }
-        public static int loadedLevel { get; internal set; }
         public static bool runInBackground;
         /// <summary>$GAME_DATA_PATH when set, else "Data" next to the program.</summary>
         public static string dataPath { get { return (Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "Data")).Replace('\\', '/'); } }
@@ -20,7 +19,7 @@ namespace UnityEngine
         }
 
         static Application() { Reset(); }
-        internal static void Reset() { loadedLevelName = ""; loadedLevel = 0; runInBackground = false; }
+        internal static void Reset() { loadedLevelName = ""; runInBackground = false; }
 
         /// <summary>Loads a registered scene at the end of the frame.</summary>
         public static void LoadLevel(string name)

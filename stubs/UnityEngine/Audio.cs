@@ -21,7 +21,6 @@ namespace UnityEngine
         double last;
 
         public float pitch { get { return pitchValue; } set { Advance(); pitchValue = value; } }
-        public float time { get { Advance(); return position; } set { Advance(); position = value; } }
         public bool isPlaying { get { Advance(); return playing; } }
 
         void Advance()

@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         /// <summary>Host hook: called with the kind ("Log", "Warning", "Error") and the message of each log line.</summary>
         public static Action<string, string> Logged;
-        /// <summary>When false, log lines reach only the hook.</summary>
-        public static bool WriteToConsole = true;
 
         public static void Log(object message) { Write("Log", message); }
         public static void LogWarning(object message) { Write("Warning", message); }
@@ -18,7 +16,7 @@ namespace UnityEngine
         static void Write(string kind, object message)
         {
             string text = message == null ? "Null" : message.ToString();
-            if (WriteToConsole) Console.Out.WriteLine("[" + kind + "] " + text);
+            Console.Out.WriteLine("[" + kind + "] " + text);
             Action<string, string> hook = Logged;
             if (hook != null) hook(kind, text);
         }

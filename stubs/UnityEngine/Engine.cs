@@ -25,7 +25,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        internal static double time, realTime, fixedTime, levelTime;
+        internal static double time, realTime, fixedTime;
 
         // ---- host API ----
 
@@ -47,10 +47,8 @@ namespace UnityEngine
             catch (Exception e) { Report(e); }
             finally { building = null; }
             Application.loadedLevelName = name;
-            Application.loadedLevel = SceneIndex(name);
-            levelTime = time;
             Wake(made);
-            Broadcast("OnLevelWasLoaded", Application.loadedLevel);
+            Broadcast("OnLevelWasLoaded", SceneIndex(name));
             DestroyDue(); // what the new scene destroyed in Awake (duplicate singletons) goes before Start
         }
 
@@ -126,8 +124,7 @@ namespace UnityEngine
             pendingLevel = null;
             building = null;
             QuitRequested = false;
-            time = realTime = fixedTime = levelTime = 0;
-            FixedStep = 0.02f;
+            time = realTime = fixedTime = 0;
             Time.Reset();
             Input.Reset();
             Application.Reset();
@@ -450,8 +447,8 @@ namespace UnityEngine
             return g;
         }
 
-        /// <summary>Copies the fields the engine would serialize: the stand-in's own, and the game's public or
-        /// [SerializeField] ones, of serializable types (values, strings, engine objects, [Serializable] classes,
+        /// <summary>Copies the fields the engine would serialize: the stand-in's own, and the game's public
+        /// ones, of serializable types (values, strings, engine objects, [Serializable] classes,
         /// arrays and Lists of them). Arrays and Lists are new, other objects are shared, and references into the
         /// copied tree point to the copies. Other fields keep the new instance's initial values, so copies share
         /// no private lists.</summary>
@@ -463,7 +460,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || !Serializable(f.FieldType)) continue;
-                    if (!engine && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+                    if (!engine && !f.IsPublic) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map));
                 }
             }

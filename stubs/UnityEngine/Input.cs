@@ -59,9 +59,8 @@ namespace UnityEngine
     /// <summary>Key codes with the engine's values; ASCII ones name the key by their character.</summary>
     public enum KeyCode
     {
-        None = 0, Return = 13, Escape = 27, Space = 32, Period = 46,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Return = 13, Escape = 27, Space = 32,
+        A = 97, B, C, D, M = 109, V = 118, X = 120, Y, Z,
         UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
         RightControl = 305, LeftControl = 306
     }

@@ -33,7 +33,7 @@ namespace UnityEngine
 
         public static void Disconnect()
         {
-            NetworkHost.Disconnect(NetworkDisconnection.Disconnected);
+            NetworkHost.Disconnect();
         }
 
         public static void SetLevelPrefix(int prefix)

@@ -43,14 +43,6 @@ namespace UnityEngine
             servers[Key(ip, port)] = new ServerEntry { ip = ip, port = port, server = server };
         }
 
-        public static void UnregisterGameServer(string ip, int port)
-        {
-            ServerEntry entry;
-            if (!servers.TryGetValue(Key(ip, port), out entry)) return;
-            servers.Remove(Key(ip, port));
-            if (connected == entry) Drop(NetworkDisconnection.LostConnection, false);
-        }
-
         // clears connections, servers, master server, ids and queued messages (tests call it with Engine.Reset)
         public static void Reset()
         {
@@ -175,7 +167,7 @@ namespace UnityEngine
             return NetworkConnectionError.NoError;
         }
 
-        internal static void Disconnect(NetworkDisconnection reason)
+        internal static void Disconnect()
         {
             if (connecting)
             {
@@ -186,19 +178,19 @@ namespace UnityEngine
             {
                 // what the client sent before disconnecting still reaches the server
                 Run(TakeToServer());
-                if (connected != null) Drop(reason, true);
+                if (connected != null) Drop();
             }
         }
 
-        private static void Drop(NetworkDisconnection reason, bool tellServer)
+        private static void Drop()
         {
             ServerEntry entry = connected;
             NetworkPlayer player = self;
             connected = null;
             self = new NetworkPlayer();
             generation++;
-            if (tellServer) entry.server.OnPlayerDisconnected(player);
-            SendNetworkMessage("OnDisconnectedFromServer", reason);
+            entry.server.OnPlayerDisconnected(player);
+            SendNetworkMessage("OnDisconnectedFromServer");
         }
 
         internal static void SendFromClient(NetworkView view, string name, RPCMode mode, object[] args)
@@ -209,7 +201,7 @@ namespace UnityEngine
                 return;
             }
             NetworkViewID viewID = view.viewID;
-            if (mode == RPCMode.All || mode == RPCMode.AllBuffered)
+            if (mode == RPCMode.All)
             {
                 InvokeRPC(view, name, args, new NetworkMessageInfo(Network.time, self, view));
             }

@@ -8,8 +8,6 @@ namespace UnityEngine
 
         internal NetworkViewID(int id) { this.id = id; }
 
-        public static NetworkViewID unassigned { get { return new NetworkViewID(0); } }
-
         public override bool Equals(object other)
         {
             return other is NetworkViewID && ((NetworkViewID)other).id == id;

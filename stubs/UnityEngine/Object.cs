@@ -43,5 +43,5 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type) { List<Object> all = Engine.FindAll(type, true); return all.Count > 0 ? all[0] : null; }
     }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 13 }
+    public enum HideFlags { HideAndDontSave = 13 }
 }

@@ -35,7 +35,6 @@ namespace UnityEngine
                 if (RayBox(origin, dir, min, max, out t, out normal) && t <= distance && (hitInfo.collider == null || t < hitInfo.distance)) {
                     hitInfo.collider = c;
                     hitInfo.distance = t;
-                    hitInfo.point = origin + dir * t;
                     hitInfo.normal = normal;
                 }
             }

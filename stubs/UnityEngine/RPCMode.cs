@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         Server = 0,
         Others = 1,
-        OthersBuffered = 5,
-        All = 2,
-        AllBuffered = 6
+        All = 2
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public float distance;
-        public Vector3 point;
         public Vector3 normal;
         public Collider collider;
 

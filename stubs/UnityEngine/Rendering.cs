@@ -65,7 +65,7 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { }
     }
 
-    public enum CubemapFace { PositiveX = 0, NegativeX = 1, PositiveY = 2, NegativeY = 3, PositiveZ = 4, NegativeZ = 5 }
+    public enum CubemapFace { PositiveY = 2 }
 }
 
 namespace UnityEngine

@@ -3,6 +3,6 @@ namespace UnityEngine
 {
     public enum TextAnchor
     {
-        UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight
+        UpperLeft, UpperRight = 2, MiddleCenter = 4, MiddleRight, LowerRight = 8
     }
 }

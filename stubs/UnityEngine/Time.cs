@@ -6,12 +6,10 @@ namespace UnityEngine
         /// <summary>Game time: each frame adds 0.02 s times timeScale.</summary>
         public static float time { get { return (float)Engine.time; } }
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime { get { return Engine.FixedStep; } set { Engine.FixedStep = value; } }
         /// <summary>Real time: each frame adds 0.02 s.</summary>
         public static float realtimeSinceStartup { get { return (float)Engine.realTime; } }
         public static float timeScale { get; set; }
         public static int frameCount { get; internal set; }
-        public static float timeSinceLevelLoad { get { return (float)(Engine.time - Engine.levelTime); } }
 
         static Time() { Reset(); }
         internal static void Reset() { timeScale = 1f; deltaTime = 0.02f; frameCount = 0; }

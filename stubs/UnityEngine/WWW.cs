@@ -1,5 +1,5 @@
 // Stands in for the engine's WWW: a GET (no form) or POST (form) that runs on a background thread
-// with HttpClient while frames go on; isDone, text, error, bytes.
+// with HttpClient while frames go on; isDone, text, error.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -11,11 +11,9 @@ namespace UnityEngine
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-        private readonly string requestUrl;
         private readonly Task task;
         private volatile bool done;
         private string answer = "";
-        private byte[] data = new byte[0];
         private string failure;
 
         public WWW(string url) : this(url, (WWWForm)null)
@@ -24,7 +22,6 @@ namespace UnityEngine
 
         public WWW(string url, WWWForm form)
         {
-            requestUrl = url;
             List<KeyValuePair<string, string>> fields = form != null ? new List<KeyValuePair<string, string>>(form.fields) : null;
             task = Task.Run(async delegate {
                 try
@@ -35,7 +32,6 @@ namespace UnityEngine
                     byte[] body = await response.Content.ReadAsByteArrayAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        data = body;
                         answer = System.Text.Encoding.UTF8.GetString(body);
                     }
                     else
@@ -54,13 +50,9 @@ namespace UnityEngine
             });
         }
 
-        public string url { get { return requestUrl; } }
-
         public bool isDone { get { return done; } }
 
         public string text { get { return done ? answer : ""; } }
-
-        public byte[] bytes { get { return done ? data : new byte[0]; } }
 
         public string error { get { return done ? failure : null; } }
     }
