@@ -250,11 +250,11 @@ public partial class TutorialStateManager : AnimEffectBox
 
 	/// <summary>
 	/// The user's cycle crashed: it is put back to its start and the current step starts again. A
-	/// crash within 2 s of the last one (into walls still sinking) only explodes.
+	/// crash within 2 s of the last one (into walls still sinking) or after the exit only explodes.
 	/// </summary>
 	public void RegisterCrash()
 	{
-		if (Time.time < lastCrashTime + 2f)
+		if (isExited || Time.time < lastCrashTime + 2f)
 		{
 			return;
 		}
