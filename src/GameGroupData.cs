@@ -572,6 +572,8 @@ public class GameGroupData : MonoBehaviour, IEnumerable<TeamData> {
                 continue;
             }
             bool riding = IsRiding(team);
+            bool won = riding && ridingTeams == 1;
+            bool lost = !riding && ridingTeams > 0;
             float teamPlayTime = 0;
             team.Stats.AddLevelTime(levelTime);
             foreach (PlayerData player in team.TeamMembers) {
@@ -583,16 +585,16 @@ public class GameGroupData : MonoBehaviour, IEnumerable<TeamData> {
                 if (playTimeAtStart.TryGetValue(player, out atStart)) {
                     teamPlayTime = Mathf.Max(teamPlayTime, player.Stats.PlayTime - atStart);
                 }
-                if (riding && ridingTeams == 1) {
+                if (won) {
                     player.Stats.AddWin();
-                } else if (!riding && ridingTeams > 0) {
+                } else if (lost) {
                     player.Stats.AddLose();
                 }
             }
             team.Stats.AddPlayTime(teamPlayTime);
-            if (riding && ridingTeams == 1) {
+            if (won) {
                 team.Stats.AddWin();
-            } else if (!riding && ridingTeams > 0) {
+            } else if (lost) {
                 team.Stats.AddLose();
             } else {
                 team.Stats.AddTie();
