@@ -469,7 +469,10 @@ public static class Scenes
         AudioSource bang = Add<AudioSource>(root);
         bang.clip = Clip(name, length);
         bang.playOnAwake = true;
-        Particles("Sparks", root.transform);
+        // one burst of sparks; the explosion is gone with them
+        ParticleEmitter sparks = Add<ParticleEmitter>(root);
+        sparks.minEnergy = sparks.maxEnergy = length;
+        Add<ParticleAnimator>(root).autodestruct = true;
         return root.transform;
     }
 

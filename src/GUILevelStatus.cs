@@ -131,7 +131,9 @@ public class GUILevelStatus : ResizableWindow {
 		if (!this.Minimized) {
 			window.height = Mathf.Max (window.height, height);
 		}
-		GUI.Window (myHint, window, RenderPlayerList, "Players");
+		if (!GameManager.Instance.HasNoGameGroup) {
+			GUI.Window (myHint, window, RenderPlayerList, "Players");
+		}
 	}
 	
 	/// <summary>

@@ -417,6 +417,7 @@ public class GUIMainConfig : AnimEffectBox {
         GamePreferences gp = GamePreferences.Instance;
         PlayerData playerSelfData = GameManager.Instance.PlayerSelfData;
         playerSelfData.WallColor = gp.GetColor("WallColor", PickRandomDefaultColor());
+        playerSelfData.PlayerName = gp.GetString("PlayerName", playerSelfData.PlayerName);
         userName = gp.GetString("UserName", "");
         playerSelfData.UniqueID = gp.GetInt("PlayerID", playerSelfData.UniqueID);
         // Stored login data that cannot be decrypted is replaced with an empty string instead of

@@ -547,6 +547,7 @@ public class GameGroupData : MonoBehaviour, IEnumerable<TeamData> {
             player.CycleParameters = null;
             player.IsReadyToPlay = false;
             player.WantsForcePlay = false;
+            player.ClearPowerUps();
             if (player.SpectatorOf != null) {
                 player.SpectatorOf.RemoveSpectator(player);
             }

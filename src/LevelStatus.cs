@@ -468,8 +468,10 @@ public class LevelStatus : MonoBehaviour
                 }
                 else
                 {
-                    // practice mode: only check if player is alive (or still watching as spectator)
-                    gameIsPlaying = GameManager.Instance.PlayerSelfData.IsAlive || cameraManager.IsSpectatorMode;
+                    // practice mode: only check if player is alive (or still viewing his explosion
+                    // or other riders, until spectating is finished)
+                    gameIsPlaying = (GameManager.Instance.PlayerSelfData.IsAlive || cameraManager.KeepAliveForViewing)
+                        && !cameraManager.IsSpectatorModeFinished;
                 }
             }
             else if (!NetworkManager.Instance.IsStandaloneServer)

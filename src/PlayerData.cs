@@ -217,6 +217,14 @@ public class PlayerData {
         powerUpAreas[type] = Math.Max(0, powerUpAreas.GetValueOrDefault(type) - 1);
     }
 
+    /// <summary>
+    /// Power-ups belong to a round.
+    /// </summary>
+    public void ClearPowerUps() {
+        powerUps.Clear();
+        powerUpAreas.Clear();
+    }
+
     private bool IsInPowerUpArea(PowerUp.PowerUpType type) {
         return powerUpAreas.GetValueOrDefault(type) > 0;
     }

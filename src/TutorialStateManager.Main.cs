@@ -151,10 +151,10 @@ public partial class TutorialStateManager : AnimEffectBox
 				new NamedStep("Welcome", () => Steps(
 					new TutorialStep(waitTimeUsual, "Welcome to the tutorial, {0}! Your cycle rides on its own - you steer it.", PlayerName))),
 				new NamedStep("Turning Left", () => Steps(
-					new TutorialStep(waitTimeLong, KeyCode.LeftArrow, KeyCode.A, "Press the LEFT cursor key (or A) to turn left!"),
+					new TutorialStep(waitTimeLong, KeyCode.LeftArrow, "Press the LEFT cursor key to turn left!"),
 					new TutorialStep(waitTimeUsual, "Well done - every turn is a sharp 90 degrees."))),
 				new NamedStep("Turning Right", () => Steps(
-					new TutorialStep(waitTimeLong, KeyCode.RightArrow, KeyCode.D, "Now press the RIGHT cursor key (or D) to turn right!"),
+					new TutorialStep(waitTimeLong, KeyCode.RightArrow, "Now press the RIGHT cursor key to turn right!"),
 					new TutorialStep(waitTimeUsual, "Perfect, {0}!", PlayerName))),
 				new NamedStep("The Impact of Walls", () => Steps(
 					new TutorialStep(waitTimeUsual, "Your cycle leaves a trace-wall behind it, in your color."),
@@ -179,8 +179,7 @@ public partial class TutorialStateManager : AnimEffectBox
 			new List<NamedStep> {
 				new NamedStep("Collecting Power-Ups", () => Steps(
 					new TutorialStep(waitTimeUsual, "Welcome to the Pro part, {0} - it's all about power-ups.", PlayerName),
-					new TutorialStep(waitTimeUsual, () => InitSpawnPowerUps(PowerUp.PowerUpType.SpeedUp), null, false, "You collect power-ups by riding through them - here come some!"),
-					new TutorialStep(waitTimeLong, "The counters show how many of each you carry."))),
+					new TutorialStep(waitTimeUsual, () => InitSpawnPowerUps(PowerUp.PowerUpType.SpeedUp), null, false, "You collect power-ups by riding through them - here come some!"))),
 				new NamedStep("Speed-Up and Slow-Down", () => Steps(
 					new TutorialStep(waitTimeUsual, () => InitSpawnPowerUps(PowerUp.PowerUpType.SlowDown), null, false, "Speed-Up makes your cycle faster, Slow-Down makes it slower."),
 					new TutorialStep(waitTimeLong, KeyCode.UpArrow, "Press UP to use a Speed-Up!"),
@@ -260,9 +259,12 @@ public partial class TutorialStateManager : AnimEffectBox
 		}
 		lastCrashTime = Time.time;
 		log.InfoFormat("{0} crashed - restarting step {1}: {2}", PlayerName, CurrentStepHuman, CurrentStepName);
-		Transform player = GameManager.Instance.PlayerSelfData.CycleParameters.transform;
+		MoveCycleDigitally moveCycle = GameManager.Instance.PlayerSelfData.CycleParameters.MoveCycleDigitally;
+		Transform player = moveCycle.transform;
 		player.position = startPosition;
 		player.rotation = startRotation;
+		// a new trace-wall from the start, as a turn lays one
+		moveCycle.RPCHandleTurn(moveCycle.ReferenceObject.position, moveCycle.ReferenceObject.rotation, true);
 		StartStep();
 	}
 
@@ -365,6 +367,15 @@ public partial class TutorialStateManager : AnimEffectBox
 		log.Info(message);
 	}
 
+	IEnumerator FadeEffectsBackUpAfter(AudioSource voice)
+	{
+		while (voice != null && voice.isPlaying)
+		{
+			yield return null;
+		}
+		SoundManager.Instance.FadeEffectsBackUp();
+	}
+
 	/// <summary>
 	/// Runs the sub-steps from start: shows each message, plays its voice, starts its init once,
 	/// then waits its time (RETURN skips the wait), ending early when its key is pressed. A step
@@ -388,7 +399,9 @@ public partial class TutorialStateManager : AnimEffectBox
 				}
 				if (step.AudioSource != null)
 				{
-					SoundManager.Instance.PlayEffect(step.AudioSource);
+					SoundManager.Instance.PlayVoice(step.AudioSource);
+					SoundManager.Instance.FadeEffectsToLow();
+					StartCoroutine(FadeEffectsBackUpAfter(step.AudioSource));
 				}
 				if (first && step.InitMethod != null)
 				{

@@ -40,12 +40,10 @@ public class HudTests
         Engine.Step();
         Assert.True(Harness.Screen("Velocity: 40.0 m/s") && Harness.Screen(Self.PlayerName + ": Riding"), GUIHost.Screen());
         Assert.False(Harness.Screen("\"View\""));
-        Harness.Key("left");   // towards the west border; "View" is clicked in the frame it first shows
-        float end = Time.time + 10f;
-        while (Self.IsAlive && Time.time < end) {
-            GUIHost.Click("View");
-            Engine.Step();
-        }
+        Harness.Key("left");   // towards the west border
+        Assert.True(Harness.RunUntil(() => !Self.IsAlive, 10f), "the player did not crash");
+        Engine.Run(1.5f);   // the round waits while the player views the explosion
+        Harness.Click("View");
         CameraManager cams = Cams;
         PlayerData star = Self.SpectatorOf;
         Assert.True(star != null && cams.IsSpectatorMode, GUIHost.Screen());

@@ -61,7 +61,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void GameTypeAndTeamsAreStoredAndReloadedUntilCtrlXDeletesThePreferences()
+    public void GameTypeTeamsAndNameAreStoredAndReloadedUntilCtrlXDeletesThePreferences()
     {
         string prefs = Path.Combine(Path.GetTempPath(), "game-menu-prefs-" + Guid.NewGuid().ToString("N") + ".txt");
         BootToMenu(prefs);
@@ -72,6 +72,7 @@ public class MenuTests
         GUIHost.Slide(1, 0.5f);
         GUIHost.Slide(3, 1f);
         GUIHost.Slide(4, 1f);
+        GUIHost.Type(Self.PlayerName, "Neo");
         Engine.Frames(2);
         Assert.True(Harness.Screen("You'll be playing alone!"), GUIHost.Screen());
         Color wall = Self.WallColor;
@@ -83,6 +84,7 @@ public class MenuTests
         Engine.Frames(2);
         Assert.True(Harness.Screen("toggle [x] \"P[r]actice\""), GUIHost.Screen());
         Assert.Equal(wall, Self.WallColor);
+        Assert.Equal("Neo", Self.PlayerName);
         Assert.Equal(1, GameManager.Instance.TeamCount);
         Assert.Equal(1, GameManager.Instance.TeamSize);
         Assert.True(Harness.Screen("You'll be playing alone!"), GUIHost.Screen());

@@ -20,10 +20,9 @@ public class PlaySessionTests : IDisposable
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
     }
 
-    /// <summary>Boots offline with the example's settings for a play session or test play, as the runner does.</summary>
+    /// <summary>Boots without the web service with the example's settings for a play session or test play, as the runner does.</summary>
     void Boot(Settings settings, string scene)
     {
-        settings.GameServer = false;
         settings.WebService = false;
         settings.PrefsFile = Path.Combine(Path.GetTempPath(), "game-test-prefs-" + Guid.NewGuid().ToString("N") + ".txt");
         Environment.SetEnvironmentVariable("GAME_PREFS_FILE", settings.PrefsFile);
@@ -37,7 +36,7 @@ public class PlaySessionTests : IDisposable
     [Fact]
     public void APlaySessionRunsItsActionsInOrderAndReloadsTheStartupScene()
     {
-        Boot(new Settings { PlaySession = true }, Scenes.BootScene);
+        Boot(new Settings { PlaySession = true, GameServer = false }, Scenes.BootScene);
         Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "Level_01_TheGrid", 30f), "the session's level did not load");
         PlaySessionGameGroup session = PlaySessionManager.Instance.playSessionGameGroups[0];
         PlaySession scripty = session.playSessionTeams[0].playSessions[0];
@@ -78,14 +77,17 @@ public class PlaySessionTests : IDisposable
     public void TestPlayStartsTheLevelItIsInWithoutSpawningTeams()
     {
         Boot(new Settings { TestPlay = true }, Scenes.TestPlayScene);
-        Assert.True(Harness.RunUntil(() => GameManager.Instance != null && !GameManager.Instance.HasNoGameGroup && Group.IsPlaying, 5f), "test play did not start");
-        Engine.Run(3f);
-        Assert.Equal("TestPlay", Application.loadedLevelName);   // no level load: the scene's level is used
+        Assert.True(Harness.RunUntil(() => GameManager.Instance != null && !GameManager.Instance.HasNoGameGroup && Group.IsPlaying && Group.IsSpawningFinished, 5f), "test play did not start");
         Assert.Equal("Level_01_TheGrid", Group.CurrentLevel.fileName);
-        Assert.True(Group.IsSpawningFinished);
         Assert.NotNull(LevelStatus.GetLevelByData(Group.CurrentLevel));
+
+        // the test-client login leaves no current group: the HUD draws no player list then
+        Assert.True(Harness.RunUntil(() => GameManager.Instance.HasNoGameGroup, 5f), "the test-client login did not run");
+        Engine.Run(1f);
+        Assert.Equal("TestPlay", Application.loadedLevelName);   // no level load: the scene's level is used
         Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(CycleParameters)));
         Assert.DoesNotContain(log, l => l.Contains("SpawnTeams"));
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]

@@ -68,6 +68,12 @@ public class PowerUpTests
         Until(() => N(T.Map) == maps + 1, 1f);
         Until(() => N(T.Map) == maps, 1f);
         Assert.True(area != null && area.icon.rigidbody.isKinematic);
+
+        // power-ups belong to the round
+        Assert.True(N(T.Jump) > 0);
+        Hit(me, GameObject.Find("Border_East").collider);
+        Until(() => Application.loadedLevelName == "AStartup", 6f);
+        Assert.Equal(0, N(T.Jump));
     }
 
     [Fact]

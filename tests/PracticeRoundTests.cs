@@ -214,7 +214,9 @@ public class PracticeRoundTests
         Assert.Equal("Level_01_TheGrid", Application.loadedLevelName);
         Assert.True(Self.IsAlive);
         Hit(Self.CycleParameters.MoveCycleDigitally, border);
-        Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 1f), "no game over after the player crashed");
+        Run(1f);   // the player still views the explosion
+        Assert.Equal("Level_01_TheGrid", Application.loadedLevelName);
+        Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 4f), "no game over once the explosion was over");
         Assert.All(Group, t => Assert.True(t.Stats.LevelTime > 3f));
     }
 }

@@ -39,8 +39,10 @@ public class TutorialTests
         Assert.True(Harness.RunUntil(() => Harness.Screen("2/4: Turning Left"), 5f));
         // the key step outlasts its wait until the key comes; the user, not the computer, steers
         Engine.Run(7f);
-        Assert.True(Harness.Screen("2/4: Turning Left") && Harness.Screen("Press the LEFT cursor key"));
+        Assert.True(Harness.Screen("2/4: Turning Left") && Harness.Screen("Press the LEFT cursor key to turn left!"));
         Assert.True(Cycle.transform.forward.z > 0.99f);
+        Harness.Key("a");   // only the cursor keys steer in the default key mode
+        Assert.Equal("Press the LEFT cursor key to turn left!", T.CurrentMessage);
         Harness.Key("left");
         Assert.True(Harness.RunUntil(() => Cycle.transform.forward.x < -0.99f, 0.5f));
         Assert.True(Harness.Screen("Well done"));
@@ -141,6 +143,22 @@ public class TutorialTests
         Assert.Equal(step, T.CurrentStep);
     }
 
+    [Fact]
+    public void AStepsVoiceFadesTheEffectsLowWhileItPlays()
+    {
+        Harness.Boot(gameServer: false);
+        Assert.True(Harness.RunUntil(() => Harness.Screen("Server not found"), 10f), "the test-client login did not end");
+        SoundManager.Instance.CurrentAudioMode = SoundManager.AudioMode.AllSound;   // the login muted the audio
+        AudioSource effect = Scenes.Sound("Engine", T.transform, 60f, true);
+        AudioSource voice = Scenes.Sound("Voice", T.transform, 2f, false);
+        SoundManager.Instance.PlayEffect(effect);
+        T.StartCoroutine(T.ExecuteSteps(new List<TutorialStep> { new TutorialStep(3f, voice, "listen") }, 0, false));
+        Engine.Run(1f);
+        Assert.True(voice.isPlaying);
+        Assert.True(effect.volume < 1f, "the effects did not fade low");
+        Assert.True(Harness.RunUntil(() => effect.volume == 1f, 12f), "the effects did not come back up");
+    }
+
     static IEnumerator Run(IEnumerator routine, System.Action after)
     {
         yield return routine;
@@ -156,6 +174,7 @@ public class TutorialTests
             Harness.Click(">");
         }
         Assert.Equal("Your cycle leaves a trace-wall behind it, in your color.", T.CurrentMessage);
+        WallTimer before = Cycle.moveCycleDigitally.CurrentWallTimer;
         // rides straight on into the arena border (z = 200), two messages later
         Assert.True(Harness.RunUntil(() => Cycle.transform.position.z > 190f, 15f));
         Assert.True(T.CurrentSubStepHuman > 1);
@@ -168,6 +187,11 @@ public class TutorialTests
         Engine.Run(1f);
         Assert.True(Cycle.moveCycleDigitally.enabled && Cycle.PlayerData.IsAlive);
         Assert.True(Cycle.transform.position.z > start.z + 20f, "the cycle rides on after the restart");
+        // with a new trace-wall from its start
+        WallTimer wall = Cycle.moveCycleDigitally.CurrentWallTimer;
+        Assert.True(wall != null && wall != before && wall.gameObject.active, "no new trace-wall after the restart");
+        Assert.InRange(wall.transform.position.z, start.z, Cycle.transform.position.z);
+        Assert.True(wall.transform.localScale.z > 20f);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -178,10 +202,10 @@ public class TutorialTests
         Assert.True(Harness.Screen("(disabled) button \">\""));
         T.NextStep();
         Assert.Equal(0, T.CurrentStep);
-        // pass step 1 (three messages, RETURN skips each wait)
-        for (int i = 0; i < 3; i++) {
-            Harness.Key("return");
-        }
+        // pass step 1 (two messages, RETURN skips each wait)
+        Harness.Key("return");
+        Assert.StartsWith("You collect power-ups", T.CurrentMessage);
+        Harness.Key("return");
         Assert.Equal(1, T.CurrentStep);
         Assert.Equal(1, T.MaxAllowedProStep);
         Assert.Equal(1, PlayerPrefs.GetInt("MaxAllowedProStep", 0));

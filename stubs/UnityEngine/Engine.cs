@@ -21,6 +21,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static List<Component> building;
         static readonly List<Object> pendingDestroy = new List<Object>();
+        static readonly List<ParticleAnimator> autodestructs = new List<ParticleAnimator>();
         internal static string pendingLevel;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
@@ -95,6 +96,11 @@ namespace UnityEngine
             }
             GUI.EndFrame();
             Resume(c => c.wait == Coroutine.Wait.EndOfFrame);
+            foreach (ParticleAnimator p in autodestructs.Where(p => time >= p.dueTime).ToList())
+            {
+                autodestructs.Remove(p);
+                Destroy(p.go);
+            }
             DestroyDue();
             if (pendingLevel != null)
             {
@@ -118,6 +124,7 @@ namespace UnityEngine
             coroutines.Clear();
             unstarted.Clear();
             pendingDestroy.Clear();
+            autodestructs.Clear();
             scenes.Clear();
             sceneNames.Clear();
             Exceptions.Clear();
@@ -248,6 +255,12 @@ namespace UnityEngine
                 unstarted.Add((MonoBehaviour)c);
                 Send(c, "Awake", null);
                 if (((Behaviour)c).isEnabled && !c.destroyed && c.go.isActive) Send(c, "OnEnable", null);
+            }
+            else if (c is ParticleAnimator && ((ParticleAnimator)c).autodestruct)
+            {
+                ParticleEmitter emitter = (ParticleEmitter)c.go.GetComponent(typeof(ParticleEmitter));
+                ((ParticleAnimator)c).dueTime = time + (emitter != null ? emitter.maxEnergy : 0f);
+                autodestructs.Add((ParticleAnimator)c);
             }
             else if (c is AudioSource && ((AudioSource)c).playOnAwake && ((AudioSource)c).isEnabled && ((AudioSource)c).clip != null) ((AudioSource)c).Play();
         }

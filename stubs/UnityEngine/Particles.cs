@@ -8,9 +8,11 @@ namespace UnityEngine
         public Vector3 rndVelocity;
     }
 
+    /// <summary>With autodestruct its GameObject is destroyed once the emitted particles are gone (the emitter's maxEnergy after it became live).</summary>
     public sealed class ParticleAnimator : Component
     {
-        public bool doesAnimateColor = true;
+        public bool doesAnimateColor = true, autodestruct;
+        [System.NonSerialized] internal double dueTime;
         public Vector3 force;
         public float sizeGrow;
     }
