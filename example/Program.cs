@@ -9,8 +9,8 @@ using UnityEngine;
 /// <summary>
 /// Plays the engine player's part: settings, the stand-in servers on loopback, the scenes, the
 /// frame loop, and typed commands from standard input (one per line):
-///   wait SECONDS | frames N | click TEXT | key [ctrl+]KEY | type OLD NEW | slide N VALUE | screen | quit
-/// End of input ends the run.
+///   wait SECONDS | frames N | click TEXT[#N] | key [ctrl+]KEY | type OLD[#N] NEW | slide N VALUE | drag X Y DX DY | screen | quit
+/// (#N: the Nth control of the frame with that text). End of input ends the run.
 /// </summary>
 public static class Program
 {
@@ -32,6 +32,7 @@ public static class Program
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 
         Scenes.Setup(settings);
+        Console.WriteLine("Seed: {0} (--seed={0} replays this run)", settings.Seed);
         Engine.LoadScene(settings.TestPlay ? Scenes.TestPlayScene : Scenes.BootScene);
 
         bool realTime = settings.RealTime == "on" || (settings.RealTime == "auto" && !Console.IsInputRedirected);
@@ -133,6 +134,9 @@ public static class Program
                     GUIHost.Slide((int)Float(words, 1), Float(words, 2));
                     Engine.Step();
                     break;
+                case "drag":
+                    Drag(Float(words, 1), Float(words, 2), Float(words, 3), Float(words, 4));
+                    break;
                 case "screen":
                     Console.Write(GUIHost.Screen());
                     Console.Out.Flush();
@@ -140,7 +144,7 @@ public static class Program
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("Unknown command: {0} (wait SECONDS, frames N, click TEXT, key [ctrl+]KEY, type OLD NEW, slide N VALUE, screen, quit)", words[0]);
+                    Console.WriteLine("Unknown command: {0} (wait SECONDS, frames N, click TEXT[#N], key [ctrl+]KEY, type OLD[#N] NEW, slide N VALUE, drag X Y DX DY, screen, quit)", words[0]);
                     break;
             }
         } catch (FormatException e) {
@@ -158,6 +162,22 @@ public static class Program
         for (int i = 0; i < n && !Engine.QuitRequested; i++) {
             Engine.Step();
         }
+    }
+
+    /// <summary>The left button pressed at (x, y) in screen pixels, moved by (dx, dy) over five frames, released.</summary>
+    static void Drag(float x, float y, float dx, float dy)
+    {
+        Vector2 at = new Vector2(x, y);
+        GUIHost.MouseEvent(EventType.MouseDown, at, Vector2.zero);
+        Engine.Step();
+        for (int i = 1; i <= 5; i++) {
+            Vector2 next = new Vector2(x + dx * i / 5, y + dy * i / 5);
+            GUIHost.MouseEvent(EventType.MouseDrag, next, new Vector2(next.x - at.x, next.y - at.y));
+            at = next;
+            Engine.Step();
+        }
+        GUIHost.MouseEvent(EventType.MouseUp, at, Vector2.zero);
+        Engine.Step();
     }
 
     static float Float(List<string> words, int index)
@@ -178,7 +198,7 @@ public static class Program
         return trimmed;
     }
 
-    /// <summary>Splits on blanks; "double quotes" keep blanks inside one word.</summary>
+    /// <summary>Splits on blanks; "double quotes" keep blanks inside one word (""#2 is the word #2 after an empty text).</summary>
     static List<string> Split(string line)
     {
         List<string> words = new List<string>();
@@ -189,8 +209,11 @@ public static class Program
             if (line[i] == '"') {
                 int end = line.IndexOf('"', i + 1);
                 if (end < 0) end = line.Length;
-                words.Add(line.Substring(i + 1, end - i - 1));
-                i = end + 1;
+                string quoted = line.Substring(i + 1, end - i - 1);
+                i = Math.Min(end + 1, line.Length);
+                int rest = i;
+                while (i < line.Length && !char.IsWhiteSpace(line[i])) i++;
+                words.Add(quoted + line.Substring(rest, i - rest));
             } else {
                 int start = i;
                 while (i < line.Length && !char.IsWhiteSpace(line[i])) i++;

@@ -36,13 +36,14 @@ public static class Scenes
     static Settings settings;
 
     /// <summary>
-    /// What the runner does before it loads the first scene: resets the engine, starts the
-    /// stand-in servers the settings name and registers the scenes. Tests call it, then
+    /// What the runner does before it loads the first scene: resets the engine, seeds Random,
+    /// starts the stand-in servers the settings name and registers the scenes. Tests call it, then
     /// Engine.LoadScene(BootScene, StartupScene or TestPlayScene).
     /// </summary>
     public static void Setup(Settings s)
     {
         Engine.Reset();
+        UnityEngine.Random.seed = s.Seed;
         Servers.Start(s);
         RegisterAll(s);
     }
@@ -650,7 +651,7 @@ public static class Scenes
         return cam;
     }
 
-    /// <summary>Power-ups of every type on the arena's lanes (count of them, types in turn).</summary>
+    /// <summary>Power-ups of every type on the arena's lanes (count of them, types in turn); the eleventh is a power-up area.</summary>
     static PowerUp[] PowerUps(int count)
     {
         Array types = Enum.GetValues(typeof(PowerUp.PowerUpType));
@@ -665,6 +666,8 @@ public static class Scenes
             float x = (i % 2 == 0 ? -60 : 60) + 6 * ((i / 2) % 5 - 2);
             float z = -100 + 40 * (i % 6);
             powerUps[i] = PowerUpObject(usable[i % usable.Count], new Vector3(x, 0, z), explosion, i);
+            // an area stays in place: its type counts while a rider is inside (here on the first rider's lane)
+            powerUps[i].isPowerUpArea = i == 10;
         }
         return powerUps;
     }

@@ -36,12 +36,15 @@ public class Settings
     /// <summary>on: frames run in real time between commands; off: only as commands say; auto: on for a keyboard, off for piped input.</summary>
     public string RealTime = "auto";
 
+    /// <summary>Random.seed at the start: from the clock unless a seed setting replays a run (code that makes its own Settings, as tests do, keeps 0).</summary>
+    public int Seed = 0;
+
     /// <summary>Print debug log lines too (JCsLogger debug level).</summary>
     public bool Debug = false;
 
     public static Settings Load(string[] args)
     {
-        Settings s = new Settings();
+        Settings s = new Settings { Seed = (int)DateTime.Now.Ticks };
         Dictionary<string, string> flags = ParseArgs(args);
         string file;
         if (!flags.TryGetValue("settings", out file)) {
@@ -116,6 +119,7 @@ public class Settings
             case "datapath": DataPath = value; break;
             case "realtime": RealTime = value.ToLowerInvariant(); break;
             case "debug": Debug = Bool(value); break;
+            case "seed": if (value != "") Seed = Int(value); break;
             default: Console.Error.WriteLine("Unknown setting: " + key); break;
         }
     }

@@ -161,6 +161,16 @@ public class LobbyTests
         Assert.False(Network.isClient);
     }
 
+    [Fact]
+    public void TheSecondEmptyFieldOfTheGameConfigurationPageSendsAChatLine()
+    {
+        LogIn();
+        Assert.True(Harness.RunUntil(() => Harness.Screen("button \"Send\""), 5f), GUIHost.Screen());
+        Program.Execute("type \"\"#2 Hello");
+        Harness.Key("return");
+        Assert.True(Harness.Screen("label \"" + GameManager.Instance.PlayerSelfData.PlayerName + ": Hello\""), GUIHost.Screen());
+    }
+
     static void LogIn()
     {
         Harness.Boot(gameServer: true);

@@ -152,4 +152,26 @@ public class MenuTests
         Engine.Frames(15);
         Assert.False(Menu.soundFadeOut.isPlaying || Menu.soundFadeIn.isPlaying, "an effect plays while muted");
     }
+
+    [Fact]
+    public void TextWithANumberClicksTheNthControlWithThatText()
+    {
+        BootToMenu();
+        OpenPage("System Settings", "Fancy Image Effects");
+        bool autoAdaptionOff = QualityManager.Instance.DisableAutoAdaption;
+        Assert.True(QualityManager.Instance.DisableAllImageEffects);
+        Harness.Click("On#2");
+        Assert.False(QualityManager.Instance.DisableAllImageEffects);
+        Assert.Equal(autoAdaptionOff, QualityManager.Instance.DisableAutoAdaption);
+    }
+
+    [Fact]
+    public void DraggingTheMouseTurnsTheModelViewer()
+    {
+        BootToMenu();
+        Transform viewer = GameObject.Find("ModelViewer").transform;
+        float yaw = viewer.eulerAngles.y;
+        Program.Execute("drag 400 300 100 0");
+        Assert.Equal(yaw + 10f, viewer.eulerAngles.y, 2);   // 0.1 degrees a pixel
+    }
 }

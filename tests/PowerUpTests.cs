@@ -61,12 +61,11 @@ public class PowerUpTests
         Until(() => jump == null, 1f);
         Assert.NotNull(GameObject.Find("PowerUpExplosion(Clone)"));
 
-        PowerUp area = Find(T.Map);
-        area.isPowerUpArea = true;
-        PutAhead(area);
-        int maps = N(T.Map);
-        Until(() => N(T.Map) == maps + 1, 1f);
-        Until(() => N(T.Map) == maps, 1f);
+        // the arena's power-up area lies on the player's lane
+        PowerUp area = Object.FindObjectsOfType(typeof(PowerUp)).Cast<PowerUp>().Single(p => p.isPowerUpArea);
+        int inside = N(area.powerUpType);
+        Until(() => N(area.powerUpType) == inside + 1, 6f);
+        Until(() => N(area.powerUpType) == inside, 1f);
         Assert.True(area != null && area.icon.rigidbody.isKinematic);
     }
 

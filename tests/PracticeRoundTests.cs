@@ -217,4 +217,17 @@ public class PracticeRoundTests
         Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 1f), "no game over after the player crashed");
         Assert.All(Group, t => Assert.True(t.Stats.LevelTime > 3f));
     }
+
+    [Fact]
+    public void DraggingMovesThePlayerListWindowAndTheNextRoundOpensItThere()
+    {
+        StartPractice(2, 2, true);
+        Assert.True(Harness.Screen("window \"Players\" (x:0.00, y:0.00"), GUIHost.Screen());
+        Program.Execute("drag 20 30 100 50");
+        Assert.True(Harness.Screen("window \"Players\" (x:100.00, y:50.00"), GUIHost.Screen());
+        Hit(Self.CycleParameters.MoveCycleDigitally, GameObject.Find("Border_East").collider);
+        Assert.True(Harness.RunUntil(() => Harness.Screen("[P]lay"), 10f), "the menu did not come back");
+        Harness.Click("[P]lay");
+        Assert.True(Harness.RunUntil(() => Harness.Screen("window \"Players\" (x:100.00, y:50.00"), 10f), GUIHost.Screen());
+    }
 }

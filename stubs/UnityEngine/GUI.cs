@@ -51,10 +51,11 @@ namespace UnityEngine
             return DoScrollbar(value, size, leftValue, rightValue);
         }
 
-        /// <summary>Records the window's title and draws its contents at once.</summary>
+        /// <summary>Records the window's title and place and draws its contents at once.</summary>
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
             Record("window", text);
+            GUIHost.frame[GUIHost.frame.Count - 1].Place = clientRect;
             func(id);
             return clientRect;
         }
@@ -85,7 +86,9 @@ namespace UnityEngine
         static bool TakeClick(GUIContent content)
         {
             string text = content == null ? "" : content.text;
-            if (!enabled || !GUIHost.clicks.Remove(text)) return false;
+            string asked = enabled ? GUIHost.clicks.Find(c => GUIHost.Names(c, text, "button", "toggle")) : null;
+            if (asked == null) return false;
+            GUIHost.clicks.Remove(asked);
             changed = true;
             return true;
         }
@@ -93,7 +96,7 @@ namespace UnityEngine
         internal static string DoTextField(string text, int maxLength)
         {
             if (enabled) {
-                string[] typed = GUIHost.types.Find(t => t[0] == text);
+                string[] typed = GUIHost.types.Find(t => GUIHost.Names(t[0], text ?? "", "textfield"));
                 if (typed != null) {
                     GUIHost.types.Remove(typed);
                     string now = (maxLength >= 0 && typed[1].Length > maxLength) ? typed[1].Substring(0, maxLength) : typed[1];
