@@ -182,8 +182,8 @@ public class HudTests
         Assert.Equal(start.y + 50f, moved.y);
 
         // the bottom right corner resizes, not below the minimums
-        Mouse(EventType.MouseDown, moved.width - 5f, moved.height - 5f, 0f, 0f);
-        Mouse(EventType.MouseDrag, moved.width - 5f, moved.height - 5f, -1000f, -1000f);
+        Mouse(EventType.MouseDown, moved.x + moved.width - 5f, moved.y + moved.height - 5f, 0f, 0f);
+        Mouse(EventType.MouseDrag, moved.x + moved.width - 5f, moved.y + moved.height - 5f, -1000f, -1000f);
         Assert.Equal(hud.minWidth, Window.width);
         Assert.Equal(hud.minHeight, Window.height);
         Assert.Equal(moved.x, Window.x);
@@ -193,7 +193,7 @@ public class HudTests
         Harness.Click("-");
         Assert.Equal(hud.minimizedHeight, Window.height);
         Assert.False(Harness.Screen(Self.PlayerName + ": Riding"));
-        Mouse(EventType.MouseDown, Window.width - 5f, Window.height - 5f, 0f, 0f);
+        Mouse(EventType.MouseDown, Window.x + Window.width - 5f, Window.y + Window.height - 5f, 0f, 0f);
         Mouse(EventType.MouseDrag, 0f, 0f, -1000f, 0f);
         Mouse(EventType.MouseUp, 0f, 0f, 0f, 0f);
         Assert.Equal(hud.minimizedHeight, Window.height);

@@ -20,7 +20,7 @@ namespace UnityEngine
             get { return GUIHost.mouse != null ? GUIHost.mouse.type : Input.AnyKeyDownThisFrame ? EventType.KeyDown : EventType.Repaint; }
         }
 
-        public Vector2 mousePosition { get { return GUIHost.mouse != null ? GUIHost.mouse.position : Vector2.zero; } }
+        public Vector2 mousePosition { get { return GUIHost.mouse != null ? new Vector2(GUIHost.mouse.position.x - GUIHost.windowOffset.x, GUIHost.mouse.position.y - GUIHost.windowOffset.y) : Vector2.zero; } }
         public Vector2 delta { get { return GUIHost.mouse != null ? GUIHost.mouse.delta : Vector2.zero; } }
     }
 }

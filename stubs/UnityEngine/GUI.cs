@@ -56,7 +56,9 @@ namespace UnityEngine
         {
             Record("window", text);
             GUIHost.frame[GUIHost.frame.Count - 1].Place = clientRect;
+            GUIHost.windowOffset = new Vector2(clientRect.x, clientRect.y);   // the window sees the mouse from its own corner
             func(id);
+            GUIHost.windowOffset = Vector2.zero;
             return clientRect;
         }
 

@@ -22,6 +22,7 @@ namespace UnityEngine
         internal static Dictionary<int, float> pendingSlides = new Dictionary<int, float>(), slides = new Dictionary<int, float>();
         internal class Mouse { internal EventType type; internal Vector2 position, delta; }
         internal static Mouse pendingMouse, mouse;
+        internal static Vector2 windowOffset;
         internal static List<Entry> frame = new List<Entry>();
         static List<Entry> lastFrame = new List<Entry>();
 
