@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The main follow camera: rides behind and to one side of its target at the distance and
-/// height of the current scale; heat wave and savior light are plain state.
+/// height of the current scale; the savior light is switched on, the heat wave is not drawn.
 /// </summary>
 public class CameraController : MonoBehaviour
 {
@@ -27,24 +27,9 @@ public class CameraController : MonoBehaviour
     public float damping = 5f;
 
     public Light saviorLight;
-    private bool isSaviorLightWide = false;
 
     private CameraScale currentScale = CameraScale.Medium;
     private float side = 1f;
-
-    private float heatWave = 0f;
-    private float heatWaveTarget = 0f;
-    private float heatWaveFadeTime = 0f;
-    private float lastRealTime = 0f;
-
-
-    public bool IsRightSide {
-        get {
-            return side > 0;
-        }
-    }
-
-
 
     public void SetScale(CameraScale scale) {
         if (scale == CameraScale.Undefined) {
@@ -66,32 +51,15 @@ public class CameraController : MonoBehaviour
         side = -side;
     }
 
-    /// <summary>Switches the light that shines on the followed cycle on, wide for the tutorial</summary>
+    /// <summary>Switches the light that shines on the followed cycle on (a wide view is not drawn here)</summary>
     public void ActivateSaviorLight(bool wideView) {
-        isSaviorLightWide = wideView;
         if (saviorLight != null) {
             saviorLight.enabled = true;
         }
     }
 
-    /// <summary>Fades the heat-wave effect in or out within fadeTime seconds (real time)</summary>
+    /// <summary>The heat-wave screen effect of bullet time: nothing is rendered here</summary>
     public void SwitchHeatWave(bool on, float fadeTime) {
-        heatWaveTarget = on ? 1f : 0f;
-        heatWaveFadeTime = fadeTime;
-        lastRealTime = Time.realtimeSinceStartup;
-        if (fadeTime <= 0f) {
-            heatWave = heatWaveTarget;
-        }
-    }
-
-    private void Update() {
-        // real time, so bullet time does not slow the fade
-        float now = Time.realtimeSinceStartup;
-        float dt = now - lastRealTime;
-        lastRealTime = now;
-        if (heatWave != heatWaveTarget) {
-            heatWave = Mathf.MoveTowards(heatWave, heatWaveTarget, heatWaveFadeTime > 0f ? dt / heatWaveFadeTime : 1f);
-        }
     }
 
     private void LateUpdate() {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Threading;
 using JCsUnityCollections;
+using GameType = GUIMainConfig.GameType;
 
 [RequireComponent (typeof (MoveCycleDigitally))]
 [RequireComponent (typeof (CycleParameters))]
@@ -191,7 +192,7 @@ public class CycleCollisions : MonoBehaviour {
 				cycleParameters.PlayerData.GameGroup.PowerUpCollected (otherCollider.gameObject.GetInstanceID (), otherCollider.gameObject);
 			}
 			log.DebugFormat ("{0} collected {1}", cycleParameters.PlayerData.PlayerName, powerUp.powerUpType.ToString ());
-			if (GUIMainConfig.Instance != null && GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Tutorial &&
+			if (GUIMainConfig.Instance != null && GUIMainConfig.Instance.selectedGameType != GameType.Tutorial &&
 		    	NetworkManager.Instance != null && GUIChatManager.Instance != null) {
 				if (NetworkManager.Instance.IsStandaloneServer || !NetworkManager.Instance.IsNetworkActive) {
 					string msg = string.Format ("{0} collected {1}", 
@@ -254,7 +255,7 @@ public class CycleCollisions : MonoBehaviour {
 			}
 		}
 
-		if (isReady && GUIMainConfig.Instance.selectedGameType == GUIMainConfig.GameType.Tutorial && projectile != null &&
+		if (isReady && GUIMainConfig.Instance.selectedGameType == GameType.Tutorial && projectile != null &&
 		    projectile.LastBouncedPlayer != null) {
 			TutorialStateManager.Instance.InstantKarma();
 		}
@@ -262,10 +263,10 @@ public class CycleCollisions : MonoBehaviour {
 		string killerName;
 		PlayerData cyclePlayerData;
 
-		if (GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Tutorial || fellIntoNothing) {
+		if (GUIMainConfig.Instance.selectedGameType != GameType.Tutorial || fellIntoNothing) {
 
 			if (fellIntoNothing) {
-				if (GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Tutorial) {
+				if (GUIMainConfig.Instance.selectedGameType != GameType.Tutorial) {
 					exitMsg = string.Format ("{0} fell to Nirvana after {1} seconds", cycleParameters.PlayerData.PlayerName,
 						                 cycleParameters.PlayerData.GameGroup.TimePlayingInGame.ToString ("0"));
 					cycleParameters.PlayerData.Stats.AddSuicide ();;
@@ -316,10 +317,10 @@ public class CycleCollisions : MonoBehaviour {
 			}
 		}
 
-		bool restartTutorial = GUIMainConfig.Instance.selectedGameType == GUIMainConfig.GameType.Tutorial &&
+		bool restartTutorial = GUIMainConfig.Instance.selectedGameType == GameType.Tutorial &&
 			cycleParameters.PlayerData.IsUserControlled && !fellIntoNothing && projectile == null;
 
-		if (GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Tutorial) {
+		if (GUIMainConfig.Instance.selectedGameType != GameType.Tutorial) {
 			cycleParameters.PlayerData.IsAlive = false;
 			if (cycleParameters.PlayerData.GameGroup != null) {
 				cycleParameters.PlayerData.Stats.AddPlayTime (cycleParameters.PlayerData.GameGroup.TimePlayingInGame);
@@ -357,7 +358,7 @@ public class CycleCollisions : MonoBehaviour {
 				}
 			} else {
 				explosionCamera.ExplodeSelf(true);
-				if (GUIMainConfig.Instance.selectedGameType != GUIMainConfig.GameType.Tutorial) {
+				if (GUIMainConfig.Instance.selectedGameType != GameType.Tutorial) {
 					CameraController cc = CameraManager.Instance.CameraMainFollowSide;
 					cc.target = explosionObject;
 					cc.moveCycleDigitally = null;  // don't follow a dieing cycle in case of network play
@@ -367,7 +368,7 @@ public class CycleCollisions : MonoBehaviour {
 		} else if (!isReady) {
 			log.WarnFormat ("Entered CycleCollisions with isReady = false, {0}!", gameObject.name);
 		}
-		moveCycleDigitally.RemoveWalls (true, GUIMainConfig.Instance.selectedGameType == GUIMainConfig.GameType.Tutorial
+		moveCycleDigitally.RemoveWalls (true, GUIMainConfig.Instance.selectedGameType == GameType.Tutorial
 			&& cycleParameters.PlayerData.IsUserControlled);
 
 

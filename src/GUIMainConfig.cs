@@ -683,11 +683,6 @@ public class GUIMainConfig : AnimEffectBox {
 
                 // Hints for game users:
                 ShowHints();
-
-                // ctrl+c closes the configuration box again, as [C]onfigure opened it:
-                if (JCsInputManager.InputCtrlKey && Input.GetKeyDown("c") && Event.current.type == EventType.KeyDown) {
-                    isConfigurationScreen = false;
-                }
             }
 
             // Download progress bar

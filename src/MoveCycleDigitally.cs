@@ -644,13 +644,71 @@ public class MoveCycleDigitally : MonoBehaviour
 	
 	private void CheckControlKeys()
 	{
-		Direction keyTurn = Input.GetKeyDown(this.wasdMouse ? "a" : "left") ? Direction.Left : (Input.GetKeyDown(this.wasdMouse ? "d" : "right") ? Direction.Right : Direction.None);
-		// an immediate turn waits for the next motion step, which lays the new wall after it
-		if (keyTurn != Direction.None) { if (this.powerUpHandler.ImmediateTurns) this.QueueTurn(keyTurn); else this.ScheduleDelayedTurn(keyTurn); }
-		// one key per power-up type, in PowerUp.PowerUpType order: DropWall, Jump, Map, ShootWall, SloMo, SlowDown, Smoke, SpeedUp
-		string[] powerUpKeys = { "c", "space", "m", "x", "b", "down", "v", "up" };
-		for (int i = 0; i < powerUpKeys.Length; i++) if (Input.GetKeyDown(powerUpKeys[i])) this.powerUpHandler.ActivatePowerUp((PowerUp.PowerUpType)i);
-
+		// An immediate turn waits in the queue for the next motion step: Turn() called from here
+		// (as TurnLeft()/TurnRight() do) rotates the cycle, but the motion step then resets
+		// needsTurnUpdate before it lays the new wall, so the old wall would run on round the corner.
+		Direction keyTurn = Direction.None;
+		if (Input.GetKeyDown(this.wasdMouse ? "a" : "left"))
+		{
+			keyTurn = Direction.Left;
+		}
+		else if (Input.GetKeyDown(this.wasdMouse ? "d" : "right"))
+		{
+			keyTurn = Direction.Right;
+		}
+		
+		if (keyTurn != Direction.None)
+		{
+			if (this.PowerUpHandler.immediateTurns)
+			{
+				this.QueueTurn(keyTurn);
+			}
+			else
+			{
+				this.ScheduleDelayedTurn(keyTurn);
+			}
+		}
+		
+		if (Input.GetKeyDown("c"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.DropWall);
+		}
+		
+		if (Input.GetKeyDown("space"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.Jump);
+		}
+		
+		if (Input.GetKeyDown("m"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.Map);
+		}
+		
+		if (Input.GetKeyDown("x"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.ShootWall);
+		}
+		
+		if (Input.GetKeyDown("b"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.SloMo);
+		}
+		
+		if (Input.GetKeyDown("down"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.SlowDown);
+		}
+		
+		if (Input.GetKeyDown("v"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.Smoke);
+		}
+		
+		if (Input.GetKeyDown("up"))
+		{
+			this.powerUpHandler.ActivatePowerUp(PowerUp.PowerUpType.SpeedUp);
+		}
+		
 		if(Input.GetKeyDown ("y") || Input.GetKeyDown ("z"))
 		{
 				CameraManager.Instance.CameraMainFollowSide.ToggleSide();

@@ -15,12 +15,6 @@ public class SmoothJumpCam : MonoBehaviour
 
     private bool isDone = false;
 
-    public bool IsDone {
-        get {
-            return isDone;
-        }
-    }
-
     private void OnEnable() {
         isDone = false;
     }

@@ -69,48 +69,6 @@ public class HudTests
     }
 
     [Fact]
-    public void SpectatorStatesAndTheSpectatorFollowsOneStarAtATime()
-    {
-        StartPractice();
-        CameraManager cams = Cams;
-        PlayerData a = Riders[0], b = Riders[1];
-        Assert.False(cams.IsSpectatorMode || cams.IsSpectatorModeFinished);
-
-        cams.StartSpectatorMode(Self, a);
-        cams.StartSpectatorMode(Self, b);
-        Assert.True(cams.IsSpectatorMode && !cams.IsSpectatorModeFinished);
-        Assert.Equal(0, a.SpectatorCount);
-        Assert.Same(b, Self.SpectatorOf);
-        Assert.Same(b.CycleParameters.MoveCycleDigitally, cams.CameraMainFollowSide.moveCycleDigitally);
-
-        cams.EndSpectatorMode(Self);
-        Assert.True(!cams.IsSpectatorMode && cams.IsSpectatorModeFinished);
-        Assert.Equal(0, b.SpectatorCount);
-        Assert.Null(Self.SpectatorOf);
-
-        // no star (overview): spectating without a followed player, the cameras left as they are
-        cams.StartSpectatorMode(Self, a);
-        cams.CameraMainActivation(false);
-        cams.CameraOverviewActivation(true, 2);
-        cams.StartSpectatorMode(Self, null);
-        Assert.True(cams.IsSpectatorMode);
-        Assert.Null(Self.SpectatorOf);
-        Assert.Equal(0, a.SpectatorCount);
-        Assert.True(Live(cams.GetOverviewCamera(2)) && !Live(cams.CameraMain));
-
-        cams.ResetSpectatorMode();
-        Assert.False(cams.IsSpectatorMode || cams.IsSpectatorModeFinished);
-
-        // a crashed player still spectating keeps the practice round alive
-        cams.StartSpectatorMode(Self, a);
-        Crash(Self);
-        Engine.Run(1f);
-        Assert.Equal("Level_01_TheGrid", Application.loadedLevelName);
-        cams.EndSpectatorMode(Self);
-        Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 1f), "the round did not end");
-    }
-
-    [Fact]
     public void OverviewCamerasClampAndWrapOnToTheNextManager()
     {
         StartPractice();

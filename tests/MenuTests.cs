@@ -4,11 +4,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The main menu and its configuration box (issue 13, with issue 3's clicks and issue 9's pages):
-/// the configure toggle, the chooser, the game types and their stored preference, the tracer
-/// list and the audio mode. Offline: the test-client login that GUIMainConfig.Start runs finds
-/// no server, makes the player computer-controlled (qualified up to TOI-Cycle V0.1, muted) and
-/// fades the box back in.
+/// The main menu and its configuration box: the chooser, the game types and their stored
+/// preference, the tracer list and the audio mode. Offline: the test-client login that
+/// GUIMainConfig.Start runs opens the box, finds no server, makes the player computer-controlled
+/// (qualified up to TOI-Cycle V0.1, muted) and fades the box back in.
 /// </summary>
 public class MenuTests
 {
@@ -30,10 +29,12 @@ public class MenuTests
     }
 
     [Fact]
-    public void ConfigureOpensAndClosesTheBoxAndADisabledButtonIgnoresClicks()
+    public void TheLoginOpensTheBoxWithItsPagesAndADisabledButtonIgnoresClicks()
     {
         BootToMenu();
         Assert.True(Harness.Screen("toggle [x] \"[M]ultiplayer\""), GUIHost.Screen());
+        Assert.True(Harness.Screen("Game Configuration") && Harness.Screen("Individualization"), GUIHost.Screen());
+        Assert.False(Harness.Screen("[C]onfigure"), GUIHost.Screen());
 
         // offline multiplayer: [P]lay is drawn disabled and a click starts nothing
         Assert.True(Harness.Screen("(disabled) button \"[P]lay\""), GUIHost.Screen());
@@ -41,18 +42,6 @@ public class MenuTests
         Engine.Frames(10);
         Assert.False(GameManager.Instance.CurrentGameGroup.IsLoading);
         Assert.Equal("AStartup", Application.loadedLevelName);
-
-        Harness.Key("ctrl+c");
-        Assert.True(Harness.Screen("button \"[C]onfigure\""), GUIHost.Screen());
-        Assert.False(Harness.Screen("Game Configuration"), GUIHost.Screen());
-        Assert.True(Harness.Screen("Quit") && Harness.Screen("[F]ullscreen"), GUIHost.Screen());
-
-        Harness.Click("[C]onfigure");
-        Assert.True(Harness.Screen("Game Configuration") && Harness.Screen("Individualization"), GUIHost.Screen());
-        Assert.False(Harness.Screen("[C]onfigure"), GUIHost.Screen());
-        // it fades in, and the fade ends
-        Assert.False(Menu.AllAnimationsDone);
-        Assert.True(Harness.RunUntil(() => Menu.AllAnimationsDone, 1f));
 
         OpenPage("System Settings", "Screen Resolution");
         Assert.False(Harness.Screen("Individualization"), GUIHost.Screen());

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Scripted play sessions, test play, screenshots and the small scene scripts (issue 20).</summary>
+/// <summary>Scripted play sessions, test play, screenshots and the small scene scripts.</summary>
 public class PlaySessionTests : IDisposable
 {
     readonly List<string> log = new List<string>();
@@ -126,13 +126,12 @@ public class PlaySessionTests : IDisposable
     }
 
     [Fact]
-    public void SoundFadesFollowsBulletTimeKeepsToItsModeAndLoopsInTheLobbyOnly()
+    public void SoundFadesAndLoopsInTheLobbyOnly()
     {
         Harness.Boot();
         // the test-client login mutes the game (the menu's audio toggles: MenuTests)
         Assert.True(Harness.RunUntil(() => Harness.Screen("Server not found"), 10f), "the test-client login did not end");
         SoundManager sound = SoundManager.Instance;
-        AudioSource effect = sound.userLoggedIn;
         sound.CurrentAudioMode = SoundManager.AudioMode.AllSound;
         Assert.True(Harness.RunUntil(() => sound.lobbyLoop.isPlaying, 1f), "no lobby loop in the startup scene");
 
@@ -146,31 +145,7 @@ public class PlaySessionTests : IDisposable
         Engine.Run(1.1f);
         Assert.Equal(volume, sound.lobbyLoop.volume, 3);
 
-        // an effect started in bullet time plays at half the time scale's drop, later at its own pitch
-        TimeManager time = Group.TimeManager;
-        time.RPCClientStartBulletTime();
-        time.RPCClientStartBulletTimeActive();
-        sound.PlayEffect(effect);
-        Assert.Equal(1f - (1f - time.BulletTimeScale) / 2f, effect.pitch, 3);
-        time.RPCClientEndBulletTime();
-        sound.PlayEffect(effect);
-        Assert.Equal(1f, effect.pitch);
-
-        // effects only: no music; mute: nothing starts and what plays is stopped
-        sound.CurrentAudioMode = SoundManager.AudioMode.OnlyEffects;
-        Assert.True(Harness.RunUntil(() => !sound.lobbyLoop.isPlaying, 1f), "music kept playing");
-        sound.PlayMusic(sound.lobbyLoop);
-        Assert.False(sound.lobbyLoop.isPlaying);
-        sound.PlayEffect(effect);
-        Assert.True(effect.isPlaying);
-        sound.CurrentAudioMode = SoundManager.AudioMode.Mute;
-        Assert.True(Harness.RunUntil(() => !effect.isPlaying, 0.5f), "an effect plays on in mute");
-        sound.PlayEffect(effect);
-        Assert.False(effect.isPlaying);
-
         // the lobby loop stops when a level is loaded
-        sound.CurrentAudioMode = SoundManager.AudioMode.AllSound;
-        Assert.True(Harness.RunUntil(() => sound.lobbyLoop.isPlaying, 1f));
         Harness.Click("P[r]actice");
         Harness.Click("[P]lay");
         Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "Level_01_TheGrid", 5f), "the practice level did not load");

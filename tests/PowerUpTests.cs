@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using T = PowerUp.PowerUpType;
 
-/// <summary>Power-ups, projectiles and bullet time (issue 18), then their rules.</summary>
+/// <summary>Power-ups, projectiles and bullet time, then their rules.</summary>
 public class PowerUpTests
 {
     readonly List<string> log = new List<string>();

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A practice round from the menu's [P]lay to game over, and the rules it rests on (issues 14 and 4).</summary>
+/// <summary>A practice round from the menu's [P]lay to game over, and the rules it rests on.</summary>
 public class PracticeRoundTests
 {
     readonly List<string> log = new List<string>();

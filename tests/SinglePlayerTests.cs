@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The single-player campaign (issue 15) and its hi-score save through WebAccess (issue 11).
+/// The single-player campaign and its hi-score save through WebAccess.
 /// The player is as GUIMainConfig.Start leaves it (computer-controlled, Unregistered) unless a
 /// test's own setup registers it; a level is won or lost by crashing cycles through CycleCollisions.
 /// </summary>

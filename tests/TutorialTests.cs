@@ -41,8 +41,17 @@ public class TutorialTests
         Engine.Run(7f);
         Assert.True(Harness.Screen("2/4: Turning Left") && Harness.Screen("Press the LEFT cursor key"));
         Assert.True(Cycle.transform.forward.z > 0.99f);
+        float cornerX = Cycle.transform.position.x;
         Harness.Key("left");
         Assert.True(Harness.RunUntil(() => Cycle.transform.forward.x < -0.99f, 0.5f));
+        // the turn laid a new wall that runs west from the corner
+        Engine.Run(0.5f);
+        List<WallTimer> walls = Cycle.moveCycleDigitally.ActiveWalls;
+        Assert.NotEmpty(walls);
+        Transform wall = walls[walls.Count - 1].transform;
+        Assert.True(wall.forward.x < -0.99f && wall.localScale.z > 10f);
+        Assert.True(Mathf.Abs(wall.position.x + wall.localScale.z / 2 - cornerX) < 0.5f);
+        Assert.True(Mathf.Abs(wall.position.z - Cycle.transform.position.z) < 0.5f);
         Assert.True(Harness.Screen("Well done"));
         Harness.Click(">");
         Assert.True(Harness.Screen("3/4: Turning Right"));
@@ -56,10 +65,13 @@ public class TutorialTests
         Assert.True(Harness.Screen("Tutorial Part 2: Amateur") && Harness.Screen("1/3: The Camera"));
         Harness.Click(">");
         Assert.True(Harness.Screen("2/3: Switching Sides"));
-        bool side = CameraManager.Instance.CameraMainFollowSide.IsRightSide;
+        // the follow camera rides to the cycle's right, and after the key to its left
+        CameraController follow = CameraManager.Instance.CameraMainFollowSide;
+        System.Func<float> side = () => Vector3.Dot(follow.transform.position - follow.target.position, follow.target.right);
+        Assert.True(side() > 1f);
         Harness.Key("y");
-        Assert.NotEqual(side, CameraManager.Instance.CameraMainFollowSide.IsRightSide);
         Assert.True(Harness.Screen("Good - always look from the side"));
+        Assert.True(Harness.RunUntil(() => side() < -1f, 2f));
         Harness.Click("<");
         Assert.True(Harness.Screen("1/3: The Camera"));
         ExitToStartup();

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public string text = "";
 
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
         public GUIContent(string text, string tooltip) { this.text = text; }
 

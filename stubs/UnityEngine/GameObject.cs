@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool isActive = true, isAsset, keep;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { AddComponent(typeof(Transform)); }
         public GameObject(string name, params Type[] components) : this(name)
         {

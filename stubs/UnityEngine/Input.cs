@@ -27,7 +27,6 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) { return down.Contains(name.ToLowerInvariant()); }
         public static bool GetKey(string name) { return GetKeyDown(name) || held.Contains(name.ToLowerInvariant()); }
         public static bool GetKeyDown(KeyCode key) { return GetKeyDown(Name(key)); }
-        public static bool GetKey(KeyCode key) { return GetKey(Name(key)); }
         public static bool GetMouseButton(int button) { return GetKey("mouse " + button); }
 
         /// <summary>-1, 0 or 1 from the keys held or pressed for the axis; mouse axes are 0.</summary>
@@ -44,13 +43,10 @@ namespace UnityEngine
             {
                 case KeyCode.Return: return "return";
                 case KeyCode.Space: return "space";
-                case KeyCode.Escape: return "escape";
                 case KeyCode.UpArrow: return "up";
                 case KeyCode.DownArrow: return "down";
                 case KeyCode.RightArrow: return "right";
                 case KeyCode.LeftArrow: return "left";
-                case KeyCode.RightControl: return "right ctrl";
-                case KeyCode.LeftControl: return "left ctrl";
                 default: return ((char)(int)key).ToString();
             }
         }
@@ -59,9 +55,8 @@ namespace UnityEngine
     /// <summary>Key codes with the engine's values; ASCII ones name the key by their character.</summary>
     public enum KeyCode
     {
-        Return = 13, Escape = 27, Space = 32,
+        Return = 13, Space = 32,
         A = 97, B, C, D, M = 109, V = 118, X = 120, Y, Z,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        RightControl = 305, LeftControl = 306
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276
     }
 }

@@ -248,10 +248,6 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-        }
         public static float PingPong(float t, float length)
         {
             float r = t - (float)Math.Floor(t / (length * 2f)) * length * 2f;
@@ -263,9 +259,8 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random rng = new System.Random(0);
-        static int seedValue;
 
-        public static int seed { get { return seedValue; } set { seedValue = value; rng = new System.Random(value); } }
+        public static int seed { set { rng = new System.Random(value); } }
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
         /// <summary>The maximum is excluded (min when max &lt;= min).</summary>
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }

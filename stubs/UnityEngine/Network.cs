@@ -15,17 +15,6 @@ namespace UnityEngine
 
         public static NetworkPlayer player { get { return NetworkHost.Self; } }
 
-        public static NetworkConnectionError Connect(string IP, int remotePort)
-        {
-            return NetworkHost.Connect(new string[] { IP }, remotePort);
-        }
-
-        // the server stand-ins ask for no password
-        public static NetworkConnectionError Connect(string IP, int remotePort, string password)
-        {
-            return NetworkHost.Connect(new string[] { IP }, remotePort);
-        }
-
         public static NetworkConnectionError Connect(string[] IPs, int remotePort)
         {
             return NetworkHost.Connect(IPs, remotePort);
@@ -36,9 +25,9 @@ namespace UnityEngine
             NetworkHost.Disconnect();
         }
 
+        // in process, view IDs need no level prefix to keep levels apart
         public static void SetLevelPrefix(int prefix)
         {
-            NetworkHost.LevelPrefix = prefix;
         }
 
         public static NetworkViewID AllocateViewID()

@@ -32,8 +32,6 @@ namespace UnityEngine
         // "ip:port" of the master server stand-in (this machine); null: no master server, host lists fail
         public static string MasterServerAddress;
 
-        internal static int LevelPrefix;
-
         internal static bool IsConnected { get { return connected != null; } }
 
         internal static NetworkPlayer Self { get { return self; } }
@@ -59,7 +57,6 @@ namespace UnityEngine
             nextPlayerIndex = 0;
             self = new NetworkPlayer();
             MasterServerAddress = null;
-            LevelPrefix = 0;
             Network.useNat = false;
             MasterServer.Reset();
         }
@@ -88,7 +85,7 @@ namespace UnityEngine
                     Debug.LogWarning(string.Format("View ID {0} not found during lookup. Strange behaviour may occur ({1})", viewID, name));
                     return;
                 }
-                InvokeRPC(view, name, args, new NetworkMessageInfo(timestamp, new NetworkPlayer(0, connected.ip, connected.port), view));
+                InvokeRPC(view, name, args, new NetworkMessageInfo(timestamp, new NetworkPlayer(0, connected.ip, connected.port)));
             });
         }
 
@@ -203,7 +200,7 @@ namespace UnityEngine
             NetworkViewID viewID = view.viewID;
             if (mode == RPCMode.All)
             {
-                InvokeRPC(view, name, args, new NetworkMessageInfo(Network.time, self, view));
+                InvokeRPC(view, name, args, new NetworkMessageInfo(Network.time, self));
             }
             ServerEntry entry = connected;
             NetworkPlayer sender = self;

@@ -29,13 +29,12 @@ namespace UnityEngine
             if (length == 0) return false;
             Vector3 dir = direction / length;
             foreach (Collider c in LiveColliders()) {
-                Vector3 min, max, normal;
+                Vector3 min, max;
                 float t;
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || !c.GetBounds(out min, out max)) continue;
-                if (RayBox(origin, dir, min, max, out t, out normal) && t <= distance && (hitInfo.collider == null || t < hitInfo.distance)) {
+                if (RayBox(origin, dir, min, max, out t) && t <= distance && (hitInfo.collider == null || t < hitInfo.distance)) {
                     hitInfo.collider = c;
                     hitInfo.distance = t;
-                    hitInfo.normal = normal;
                 }
             }
             return hitInfo.collider != null;
@@ -141,23 +140,19 @@ namespace UnityEngine
         static float Axis(Vector3 v, int i) { return i == 0 ? v.x : i == 1 ? v.y : v.z; }
 
         /// <summary>Slab test: distance to where the ray enters the box; false when it misses or starts inside.</summary>
-        static bool RayBox(Vector3 origin, Vector3 dir, Vector3 min, Vector3 max, out float tNear, out Vector3 normal)
+        static bool RayBox(Vector3 origin, Vector3 dir, Vector3 min, Vector3 max, out float tNear)
         {
             tNear = float.NegativeInfinity;
             float tFar = float.PositiveInfinity;
-            normal = Vector3.zero;
             for (int i = 0; i < 3; i++) {
                 float o = Axis(origin, i), d = Axis(dir, i), lo = Axis(min, i), hi = Axis(max, i);
                 if (d == 0) {
                     if (o < lo || o > hi) return false;
                     continue;
                 }
-                float t1 = (lo - o) / d, t2 = (hi - o) / d, side = -1;
-                if (t1 > t2) { float s = t1; t1 = t2; t2 = s; side = 1; }
-                if (t1 > tNear) {
-                    tNear = t1;
-                    normal = new Vector3(i == 0 ? side : 0, i == 1 ? side : 0, i == 2 ? side : 0);
-                }
+                float t1 = (lo - o) / d, t2 = (hi - o) / d;
+                if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
+                tNear = Mathf.Max(tNear, t1);
                 tFar = Mathf.Min(tFar, t2);
             }
             return tNear >= 0 && tNear <= tFar;

@@ -4,9 +4,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public float distance;
-        public Vector3 normal;
         public Collider collider;
-
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 }

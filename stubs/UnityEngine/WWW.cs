@@ -1,5 +1,5 @@
-// Stands in for the engine's WWW: a GET (no form) or POST (form) that runs on a background thread
-// with HttpClient while frames go on; isDone, text, error.
+// Stands in for the engine's WWW: a POST of a form that runs on a background thread with
+// HttpClient while frames go on; isDone, text, error.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -11,24 +11,17 @@ namespace UnityEngine
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-        private readonly Task task;
         private volatile bool done;
         private string answer = "";
         private string failure;
 
-        public WWW(string url) : this(url, (WWWForm)null)
-        {
-        }
-
         public WWW(string url, WWWForm form)
         {
-            List<KeyValuePair<string, string>> fields = form != null ? new List<KeyValuePair<string, string>>(form.fields) : null;
-            task = Task.Run(async delegate {
+            List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>(form.fields);
+            Task.Run(async delegate {
                 try
                 {
-                    HttpResponseMessage response = fields == null
-                        ? await client.GetAsync(url)
-                        : await client.PostAsync(url, new FormUrlEncodedContent(fields));
+                    HttpResponseMessage response = await client.PostAsync(url, new FormUrlEncodedContent(fields));
                     byte[] body = await response.Content.ReadAsByteArrayAsync();
                     if (response.IsSuccessStatusCode)
                     {

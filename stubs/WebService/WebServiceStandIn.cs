@@ -14,9 +14,6 @@ public class WebServiceStandIn : IDisposable
     private class HiScore
     {
         public float time;
-        public int playerID;
-        public string playerName;
-        public string levelName;
     }
 
     private readonly HttpListener listener = new HttpListener();
@@ -27,7 +24,6 @@ public class WebServiceStandIn : IDisposable
     private readonly Dictionary<int, int[]> playSessions = new Dictionary<int, int[]>();     // loggingID -> gameType, playerID, status, seconds
     private readonly Dictionary<string, List<HiScore>> hiScores = new Dictionary<string, List<HiScore>>();
     private readonly Dictionary<int, string> playerNames = new Dictionary<int, string>();
-    private readonly HashSet<string> registeredUsers = new HashSet<string>();
     private readonly HashSet<int> registeredPlayerIDs = new HashSet<int>();
 
     // port 0: a free port on 127.0.0.1 is picked
@@ -40,7 +36,6 @@ public class WebServiceStandIn : IDisposable
             port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
         }
-        Port = port;
         BaseUrl = string.Format("http://127.0.0.1:{0}/", port);
         listener.Prefixes.Add(BaseUrl);
         listener.Start();
@@ -48,17 +43,10 @@ public class WebServiceStandIn : IDisposable
         thread.Start();
     }
 
-    public int Port { get; private set; }
-
     // with the trailing slash, e.g. http://127.0.0.1:8765/
     public string BaseUrl { get; private set; }
 
-    // a test's own setup only: session checks then answer RegisteredUser for this user (never more)
-    public void RegisterUser(string userName)
-    {
-        lock (sync) registeredUsers.Add(userName);
-    }
-
+    // a test's own setup only: session checks then answer RegisteredUser for this player (never more)
     public void RegisterUser(int playerID)
     {
         lock (sync) registeredPlayerIDs.Add(playerID);
@@ -156,14 +144,13 @@ public class WebServiceStandIn : IDisposable
                 int position = 1;
                 foreach (HiScore score in list)
                     if (score.time < time) position++;
-                list.Add(new HiScore { time = time, playerID = Int(form, "playerID"), playerName = Str(form, "playerName"), levelName = Str(form, "levelName") });
+                list.Add(new HiScore { time = time });
                 return position.ToString(CultureInfo.InvariantCulture);
             }
             case "checksession":
             {
                 // no registered or paid players here, only those a test's own setup registered
-                bool registered = registeredUsers.Contains(Str(form, "userName")) || registeredPlayerIDs.Contains(Int(form, "playerID"));
-                return registered ? "1" : "0";
+                return registeredPlayerIDs.Contains(Int(form, "playerID")) ? "1" : "0";
             }
             case "playerdata":
             {
