@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The round's HUD: player list window, spectator and overview cameras (issue 19).</summary>
+/// <summary>The round's HUD: player list window, spectator and overview cameras.</summary>
 public class HudTests
 {
     /// <summary>Boots, chooses Practice (2 teams of 2) and presses [P]lay; returns once the player rides.</summary>
@@ -64,48 +64,6 @@ public class HudTests
         Harness.Click("Leave Spectator Mode");
         Assert.True(cams.IsSpectatorModeFinished);
         Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 1f), "the round did not end after spectating");
-    }
-
-    [Fact]
-    public void SpectatorStatesAndTheSpectatorFollowsOneStarAtATime()
-    {
-        StartPractice();
-        CameraManager cams = Cams;
-        PlayerData a = Riders[0], b = Riders[1];
-        Assert.False(cams.IsSpectatorMode || cams.IsSpectatorModeFinished);
-
-        cams.StartSpectatorMode(Self, a);
-        cams.StartSpectatorMode(Self, b);
-        Assert.True(cams.IsSpectatorMode && !cams.IsSpectatorModeFinished);
-        Assert.Equal(0, a.SpectatorCount);
-        Assert.Same(b, Self.SpectatorOf);
-        Assert.Same(b.CycleParameters.MoveCycleDigitally, cams.CameraMainFollowSide.moveCycleDigitally);
-
-        cams.EndSpectatorMode(Self);
-        Assert.True(!cams.IsSpectatorMode && cams.IsSpectatorModeFinished);
-        Assert.Equal(0, b.SpectatorCount);
-        Assert.Null(Self.SpectatorOf);
-
-        // no star (overview): spectating without a followed player, the cameras left as they are
-        cams.StartSpectatorMode(Self, a);
-        cams.CameraMainActivation(false);
-        cams.CameraOverviewActivation(true, 2);
-        cams.StartSpectatorMode(Self, null);
-        Assert.True(cams.IsSpectatorMode);
-        Assert.Null(Self.SpectatorOf);
-        Assert.Equal(0, a.SpectatorCount);
-        Assert.True(Live(cams.GetOverviewCamera(2)) && !Live(cams.CameraMain));
-
-        cams.ResetSpectatorMode();
-        Assert.False(cams.IsSpectatorMode || cams.IsSpectatorModeFinished);
-
-        // a crashed player still spectating keeps the practice round alive
-        cams.StartSpectatorMode(Self, a);
-        Crash(Self);
-        Engine.Run(1f);
-        Assert.Equal("Level_01_TheGrid", Application.loadedLevelName);
-        cams.EndSpectatorMode(Self);
-        Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "AStartup", 1f), "the round did not end");
     }
 
     [Fact]

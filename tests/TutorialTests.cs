@@ -43,8 +43,17 @@ public class TutorialTests
         Assert.True(Cycle.transform.forward.z > 0.99f);
         Harness.Key("a");   // only the cursor keys steer in the default key mode
         Assert.Equal("Press the LEFT cursor key to turn left!", T.CurrentMessage);
+        float cornerX = Cycle.transform.position.x;
         Harness.Key("left");
         Assert.True(Harness.RunUntil(() => Cycle.transform.forward.x < -0.99f, 0.5f));
+        // the turn laid a new wall that runs west from the corner
+        Engine.Run(0.5f);
+        List<WallTimer> walls = Cycle.moveCycleDigitally.ActiveWalls;
+        Assert.NotEmpty(walls);
+        Transform wall = walls[walls.Count - 1].transform;
+        Assert.True(wall.forward.x < -0.99f && wall.localScale.z > 10f);
+        Assert.True(Mathf.Abs(wall.position.x + wall.localScale.z / 2 - cornerX) < 0.5f);
+        Assert.True(Mathf.Abs(wall.position.z - Cycle.transform.position.z) < 0.5f);
         Assert.True(Harness.Screen("Well done"));
         Harness.Click(">");
         Assert.True(Harness.Screen("3/4: Turning Right"));
@@ -58,10 +67,13 @@ public class TutorialTests
         Assert.True(Harness.Screen("Tutorial Part 2: Amateur") && Harness.Screen("1/3: The Camera"));
         Harness.Click(">");
         Assert.True(Harness.Screen("2/3: Switching Sides"));
-        bool side = CameraManager.Instance.CameraMainFollowSide.IsRightSide;
+        // the follow camera rides to the cycle's right, and after the key to its left
+        CameraController follow = CameraManager.Instance.CameraMainFollowSide;
+        System.Func<float> side = () => Vector3.Dot(follow.transform.position - follow.target.position, follow.target.right);
+        Assert.True(side() > 1f);
         Harness.Key("y");
-        Assert.NotEqual(side, CameraManager.Instance.CameraMainFollowSide.IsRightSide);
         Assert.True(Harness.Screen("Good - always look from the side"));
+        Assert.True(Harness.RunUntil(() => side() < -1f, 2f));
         Harness.Click("<");
         Assert.True(Harness.Screen("1/3: The Camera"));
         ExitToStartup();
