@@ -1,4 +1,4 @@
-// Stand-in for the engine's legacy particles (plain state, nothing is simulated or drawn).
+// Stand-in for the engine's legacy particles (plain state, nothing is simulated or drawn; an autodestruct animator's object goes when its particles' energy has run out).
 namespace UnityEngine
 {
     public class ParticleEmitter : Component
