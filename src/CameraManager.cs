@@ -204,7 +204,7 @@ public class CameraManager : MonoBehaviour
     }
     
     public void EndSpectatorMode(PlayerData spectator) {
-        if (NetworkManager.Instance.IsNetworkActive) {
+        if (NetworkManager.Instance != null && NetworkManager.Instance.IsNetworkActive) {
             networkView.RPC("RPCUnregisterSpectatorServer", RPCMode.Server, spectator.UniqueID);
         }
         UnregisterSpectator(spectator);

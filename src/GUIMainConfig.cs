@@ -661,7 +661,7 @@ public class GUIMainConfig : AnimEffectBox {
                     GUI.enabled &= selectedGameType != GameType.Multiplayer || NetworkManager.Instance.IsNetworkActive;
                     Rect powerButtonRect = new Rect(xPosButtons, yPosButtons, buttonWidth, buttonHeight);
                     if (GUI.Button(powerButtonRect, buttonLabel, powerButtonStyle) 
-                        || (JCsInputManager.InputCtrlKey && Input.GetKeyDown("p") && Event.current.type == EventType.KeyDown)) {
+                        || (GUI.enabled && JCsInputManager.InputCtrlKey && Input.GetKeyDown("p") && Event.current.type == EventType.KeyDown)) {
                         if (selectedGameType == GameType.Tutorial) {
                             // Launch tutorial
                             currentGameGroup.StartTutorialLevel();
@@ -2227,12 +2227,12 @@ public class GUIMainConfig : AnimEffectBox {
                         GUILayout.Space(5);
                         GUILayout.Label(hd.comment);// FOR SMALL SCREENS?!?
                         GUILayout.Space(5);
-                        GUILayout.Label(hd.useNat ? "direct" : "NAT");
+                        GUILayout.Label(hd.useNat ? "NAT" : "direct");
                         GUILayout.Space(5);
                         GUILayout.FlexibleSpace();
-                        // When NAT hosts are filtered, only hosts with useNat set can be connected
+                        // When NAT hosts are filtered, only hosts without useNat can be connected
                         // to.
-                        if (!NetworkManager.Instance.FilterNATHosts || hd.useNat) {
+                        if (!NetworkManager.Instance.FilterNATHosts || !hd.useNat) {
                             if (GUILayout.Button("Connect")) {
                                 Connect(hd);
                                 AEBInstance.StartAnimation(AnimType.Bump);

@@ -179,8 +179,9 @@ public class JCsLevelLoader : AnimEffectBox {
                                                 100f)));  // placeholder content, this is total height
                     // lastTime is reset on the first row that steps, so at most one step happens
                     // per call. copyCounter stays 0 in calls without a step, so the check below
-                    // fires only on a step.
-                    if (showProgress && Time.realtimeSinceStartup - lastTime > progress) {
+                    // fires only on a step. Stepping stops at the last row while the final scene
+                    // is still streaming.
+                    if (showProgress && levelsLoadedProgress < loaderLevels.Length && Time.realtimeSinceStartup - lastTime > progress) {
                         copyCounter = levelsLoadedProgress = levelsLoadedProgress + 1;
                         lastTime = Time.realtimeSinceStartup;
                     }

@@ -30,9 +30,9 @@ public class JCsModelViewer : MonoBehaviour {
         }
         // remember current viewer rotation
         leftRightRotation = cameraLeftRight.rotation.eulerAngles.y;
-        // eulerAngles.x is read in the 0 to 360 range, so an upward tilt such as 350 is clamped to
-        // upDownMaxAngle on the first frame.
+        // eulerAngles.x is read in the 0 to 360 range, so an upward tilt such as 350 is taken as -10.
         upDownRotation = cameraUpDown.rotation.eulerAngles.x;
+        if (upDownRotation > 180f) upDownRotation -= 360f;
     }
 
     // called once per frame after all Update calls

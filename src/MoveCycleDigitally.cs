@@ -374,7 +374,10 @@ public class MoveCycleDigitally : MonoBehaviour
 	public void MakeInactive ()
 	{
 		this.currentVelocity = 0;
-		SoundManager.Instance.Stop(this.engineSound);
+		if (SoundManager.Instance != null)
+		{
+			SoundManager.Instance.Stop(this.engineSound);
+		}
 		
 		this.enabled = false;
 	}

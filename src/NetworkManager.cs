@@ -625,7 +625,10 @@ public class NetworkManager : MonoBehaviour
             log.Info("Disconnecting from server");
             GUIChatManager.Instance.SendNetworkMessage(string.Format("{0} shut down game", GameManager.Instance.PlayerSelfData.PlayerName));
 
-            currentGameGroup.JoinTeam(null, GameManager.Instance.PlayerSelfData);
+            if (currentGameGroup != null)
+            {
+                currentGameGroup.JoinTeam(null, GameManager.Instance.PlayerSelfData);
+            }
             Network.Disconnect();
         }
     }

@@ -220,10 +220,9 @@ public class PowerUp : MonoBehaviour
 	{
 		if (this.isBumping)
 		{
-			// Each frame jitters every axis by up to the full bumpIntensity around the landing
-			// position; the decaying currentBumpIntensity only decides when shaking stops, it does
-			// not shrink the offsets.
-			this.transform.position = new Vector3(this.myTruePosition.x + Random.Range(-this.bumpIntensity, this.bumpIntensity), this.myTruePosition.y + Random.Range(-this.bumpIntensity, this.bumpIntensity), this.myTruePosition.z + Random.Range(-this.bumpIntensity, this.bumpIntensity));
+			// Each frame jitters every axis by up to the decaying currentBumpIntensity around the
+			// landing position, so the shaking damps out.
+			this.transform.position = new Vector3(this.myTruePosition.x + Random.Range(-this.currentBumpIntensity, this.currentBumpIntensity), this.myTruePosition.y + Random.Range(-this.currentBumpIntensity, this.currentBumpIntensity), this.myTruePosition.z + Random.Range(-this.currentBumpIntensity, this.currentBumpIntensity));
 			// Frame-rate dependent exponential decay: with bumpDamping 10 at 60 fps each frame
 			// keeps about 83% of the intensity, so from 3 it drops under 0.001 after roughly 45
 			// frames.

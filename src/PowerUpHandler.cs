@@ -435,8 +435,9 @@ public class PowerUpHandler : MonoBehaviour {
         } else if (NetworkManager.Instance.IsNetworkActive) {
             // On remote cycles the missed flight is caught up: half the gravity is applied before
             // moving and half after, a midpoint step. With timeDelta 0.2, gravity 15 and upward
-            // speed 20: speed 18.5, rise 3.7, then 17.
-            double timeDelta = (Network.time - info.timestamp) * GameGroup.TimeManager.TimeScale + serverTimeDelta;
+            // speed 20: speed 18.5, rise 3.7, then 17. A zero timestamp marks a local call, so only
+            // serverTimeDelta counts.
+            double timeDelta = (info.timestamp > 0) ? (Network.time - info.timestamp) * GameGroup.TimeManager.TimeScale + serverTimeDelta : serverTimeDelta;
             if (!IsJumpingManually) {
                 moveCycleDigitally.CurrentVelocityUp -= gravity * (float) timeDelta * 0.5f;
             }
@@ -627,7 +628,7 @@ public class PowerUpHandler : MonoBehaviour {
             CycleAI cycleAI = (CycleAI) transform.GetComponent(typeof(CycleAI));
             NetworkViewID viewID = new NetworkViewID();
             if (NetworkManager.Instance.IsNetworkActive) {
-                Network.AllocateViewID();
+                viewID = Network.AllocateViewID();
             }
             RPCShootWall(cycleAI.refPointFront2Medium.position, transform.rotation, viewID, 0, new NetworkMessageInfo());
             if (NetworkManager.Instance.IsNetworkActive) {

@@ -103,7 +103,7 @@ public class Projectile : MonoBehaviour
         owner.AddProjectile ( this );
 
         // Make sure projectiles as fast as cycle
-        if ( velocity < ( currentCycleVelocity - 10 ) )
+        if ( velocity < ( currentCycleVelocity + 10 ) )
         {
             velocity = currentCycleVelocity + 10;
         }
@@ -227,9 +227,9 @@ public class Projectile : MonoBehaviour
             myTransform.position = position;
         }
         
-        // Velocity is rebuilt from the sent velocity times acceleration and delta; with delta 0,
-        // as offline, it becomes 0.
-        velocity = otherVelocity * acceleration * timeDelta;
+        // Velocity is rebuilt from the sent velocity, advanced by the acceleration over the delta;
+        // with delta 0, as offline, it stays the sent velocity.
+        velocity = otherVelocity + Mathf.Sign ( otherVelocity ) * acceleration * timeDelta;
 
         log.DebugFormat ( "Handling collision with {0}, cycleParameters = {1}, wallTimer = {2}", collider.name,
                           cycleParameters, wallTimer );
@@ -294,8 +294,8 @@ public class Projectile : MonoBehaviour
                     {
                         log.WarnFormat ( "owner = {0}, wallTimer = {1}", owner, wallTimer );
                         log.WarnFormat ( "wallTimer.OwnerPlayer = {0}", wallTimer.OwnerPlayer );
-                        log.WarnFormat ( "{0} has shot one of {1}'s trace walls", owner.PlayerName,
-                                         wallTimer.OwnerPlayer.PlayerName );
+                        log.WarnFormat ( "{0} has shot one of {1}'s trace walls", owner,
+                                         wallTimer.OwnerPlayer );
                     }
                 }
             }

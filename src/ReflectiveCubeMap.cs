@@ -71,6 +71,8 @@ public class ReflectiveCubeMap : MonoBehaviour {
 			if (lastCam == null)
 				return; // Cannot make cube map. No main camera.
 			
+			if (cam != null)
+				Object.DestroyImmediate (cam.gameObject);
 			GameObject go = new GameObject("CubemapCamera", typeof(Camera));
 			// Use current main cam to override property values.
 			if (lastCam != null)
@@ -102,7 +104,8 @@ public class ReflectiveCubeMap : MonoBehaviour {
 
 	public void OnDisable ()
 	{
-		Object.DestroyImmediate(cam);
+		if (cam != null)
+			Object.DestroyImmediate(cam.gameObject);
 		Object.DestroyImmediate(rtex);
 	}
 	

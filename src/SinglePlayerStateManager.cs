@@ -305,7 +305,7 @@ public class SinglePlayerStateManager : MonoBehaviour {
 		hasSavedHiScore = false;
 		
 		// Allow for some seconds to see messages on screen
-		IEnumerator current = gameGroup.TimeManager.WaitForSecondsRealtime (waitTimeNextLevel);
+		IEnumerator current = gameGroup.TimeManager.WaitForSecondsRealtime (waitTimeWon);
 		// The loop ends on whichever comes first, the timed wait running out or UserActionOccured
 		// clearing the flag; the next loop then waits for the user only if the timer ran out
 		// first.

@@ -56,6 +56,7 @@ public class SoundManager : MonoBehaviour {
 
   private bool isFadeLow = false;
   private bool isFadeBackUp = false;
+  private bool isLow = false;
   /// <summary>
   /// A fraction of each source's original volume: at 0.15, a source first played at 0.8 fades to
   /// 0.12.
@@ -163,7 +164,7 @@ public class SoundManager : MonoBehaviour {
 
   private float GetVolumeFactor() {
     if (!isFadeLow && !isFadeBackUp) {
-      return 1.0f;
+      return isLow ? fadeLowLevel : 1.0f;
     }
 
     // Real time is used so fades keep their pace during bullet time or a frozen time scale.
@@ -174,9 +175,11 @@ public class SoundManager : MonoBehaviour {
     float newVol = Mathfx.Hermite(isFadeLow ? 1.0f : fadeLowLevel, isFadeLow ? fadeLowLevel : 1.0f, perc);
 
     // At the end the flag clears and the exact target is returned. Update applies this last value
-    // and then stops adjusting, so the volume stays at the low level.
+    // and then stops adjusting, so the volume stays at the low level; sounds played from then on
+    // start at that level too, until the fade back up.
     if (isFadeLow && perc == 1.0f) {
       isFadeLow = false;
+      isLow = true;
       newVol = fadeLowLevel;
     }
 
@@ -355,6 +358,7 @@ public class SoundManager : MonoBehaviour {
 
   public void FadeEffectsBackUp() {
     isFadeLow = false;
+    isLow = false;
     isFadeBackUp = true;
     fadeStartTime = Time.realtimeSinceStartup;
   }

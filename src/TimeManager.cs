@@ -76,7 +76,8 @@ public class TimeManager : MonoBehaviour {
   public void StartBulletTime() {
 
     // Offline the sequence runs locally as a coroutine. On a networked client it is requested from
-    // the server. A standalone server never starts it here.
+    // the server, which runs each client step itself and sends it to the clients. A standalone
+    // server never starts it here.
     if (!NetworkManager.Instance.IsNetworkActive) {
       StartCoroutine(RPCServerStartBulletTime());
     }
@@ -89,6 +90,7 @@ public class TimeManager : MonoBehaviour {
   public IEnumerator RPCServerStartBulletTime() {
 
     RPCClientStartBulletTime();
+    gameGroup.NetworkAccess.RPCToAll(networkView, "RPCClientStartBulletTime");
     GUIChatManager.Instance.SendGameMessage(gameGroup, "Entering Bullet Time!!!");
 
     // Real-time waits are used because the game's time scale is reduced during this sequence.
@@ -99,6 +101,7 @@ public class TimeManager : MonoBehaviour {
 
     GUIChatManager.Instance.SendGameMessage(gameGroup, string.Format("Bullet Time established - will last {0} seconds!!!", bulletTimeDurationSeconds.ToString("0")));
     RPCClientStartBulletTimeActive();
+    gameGroup.NetworkAccess.RPCToAll(networkView, "RPCClientStartBulletTimeActive");
       
     // The total length is bulletTimeDurationSeconds, counting the 5 s countdown. Values under 5
     // make this wait end immediately.
@@ -122,6 +125,7 @@ public class TimeManager : MonoBehaviour {
     }
     
     RPCClientStartBulletTimeEnd();
+    gameGroup.NetworkAccess.RPCToAll(networkView, "RPCClientStartBulletTimeEnd");
       
     wait = WaitForSecondsRealtime(bulletTimeFadeInOutTime);
     while (wait.MoveNext()) {
@@ -130,6 +134,7 @@ public class TimeManager : MonoBehaviour {
       
     GUIChatManager.Instance.SendGameMessage(gameGroup, "Time/Space Continuum Re-Established!!!");
     RPCClientEndBulletTime();
+    gameGroup.NetworkAccess.RPCToAll(networkView, "RPCClientEndBulletTime");
   }
 
   [RPC]

@@ -100,7 +100,7 @@ public class WallTimer : MonoBehaviour
     public void StartTimer ()
     {
         // Ignored once sinking has started, so repeated calls do not restart the long timer.
-        if ( waiting && !this.enabled )
+        if ( waiting )
         {
             StartCoroutine ( StartCoRoutineTimer ( waitTimeSeconds ) );
         }

@@ -138,11 +138,13 @@ public class PlaySessionTests : IDisposable
         Assert.True(Harness.RunUntil(() => sound.lobbyLoop.isPlaying, 1f), "no lobby loop in the startup scene");
 
         // fades go to 15 % of the volume and back
-        float volume = sound.lobbyLoop.volume;
+        float volume = sound.lobbyLoop.volume, chime = sound.userLoggedIn.volume;
         sound.fadeLowTime = 1f;
         sound.FadeEffectsToLow();
         Engine.Run(1.1f);
         Assert.Equal(volume * sound.fadeLowLevel, sound.lobbyLoop.volume, 3);
+        sound.PlayEffect(sound.userLoggedIn);   // an effect started once the fade is over stays low too
+        Assert.Equal(chime * sound.fadeLowLevel, sound.userLoggedIn.volume, 3);
         sound.FadeEffectsBackUp();
         Engine.Run(1.1f);
         Assert.Equal(volume, sound.lobbyLoop.volume, 3);

@@ -98,17 +98,19 @@ public class PowerUpTests
         Assert.True(wall.transform.position.y < wallY - 0.5f);
         Assert.True(Exploded(shot));
 
-        // another rider in the second shot's way
+        // another rider in the second shot's way: the shot flies back until its lifetime is over
+        ((Projectile)H.projectile.GetComponent(typeof(Projectile))).lifeTimeSeconds = 1.2f;
         Key("x");
         Projectile second = Self.Projectiles.Last();
         second.transform.position -= me.transform.right * 8f;   // off the own cycle's way
         Vector3 at = second.transform.position + second.transform.forward * 8f;
         other.transform.position = new Vector3(at.x, other.transform.position.y, at.z);
         Until(() => second.LastBouncedPlayer == Other, 0.5f);
+        Assert.True(second.velocity < -60f, "the bounced shot does not fly back");
 
-        Run(3f);
+        Run(0.7f);
         Assert.False(Exploded(second));
-        Until(() => Exploded(second), 1.5f);
+        Until(() => Exploded(second), 0.6f);
         Until(() => second == null, 5f);
         Assert.True(shot == null && wall == null && Self.Projectiles.Count == 0);
     }

@@ -160,6 +160,16 @@ public class PracticeRoundTests
         Assert.True(Harness.RunUntil(() => walls.All(w => w == null), 6f), "the crashed walls were not destroyed");
         Assert.Empty(crasher.ActiveWalls);
         Assert.True(turned != null && turned.transform.position.y == turnedY, "a turned wall went before its 30 seconds");
+
+        // a turn and a jump in one frame: the wall laid by the turn is timed before its first Update
+        Transform at = turner.ReferenceObject;
+        turner.RPCHandleTurn(at.position, at.rotation, true);
+        WallTimer fresh = turner.CurrentWallTimer;
+        fresh.waitTimeSeconds = 0.5f;
+        Group.Players.First(p => p.CycleParameters.MoveCycleDigitally == turner).AddPowerUp(PowerUp.PowerUpType.Jump);
+        turner.PowerUpHandler.Jump();
+        Run(1.5f);
+        Assert.True(fresh.transform.position.y < turnedY - 0.1f, "a wall timed in its first frame does not sink");
     }
 
     [Fact]
