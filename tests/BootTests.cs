@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -16,10 +14,8 @@ public class BootTests
     [Fact]
     public void TheLoaderWaitsOnItsLastRowWhileTheStartupSceneIsNotStreamed()
     {
-        Environment.SetEnvironmentVariable("GAME_PREFS_FILE", Path.Combine(Path.GetTempPath(), "game-test-prefs-" + Guid.NewGuid().ToString("N") + ".txt"));
-        Scenes.Setup(new Settings { GameServer = false, WebService = false });
-        Engine.LoadScene(Scenes.BootScene);
-        JCsLevelLoader loader = (JCsLevelLoader)UnityEngine.Object.FindObjectsOfType(typeof(JCsLevelLoader))[0];
+        Harness.Start();
+        JCsLevelLoader loader = (JCsLevelLoader)Object.FindObjectsOfType(typeof(JCsLevelLoader))[0];
         loader.levelWhenCompleted = "NotStreamedYet";
         Engine.Run(3f);   // the five rows take 1.5 s
         Assert.Empty(Engine.Exceptions);

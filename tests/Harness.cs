@@ -11,6 +11,14 @@ public static class Harness
     /// <summary>A fresh engine with its own preferences file, booted to the main menu.</summary>
     public static Settings Boot(bool gameServer = false, bool webService = false, string prefsFile = null)
     {
+        Settings settings = Start(gameServer, webService, prefsFile);
+        Assert(RunUntil(() => Application.loadedLevelName == "AStartup" && Screen("[F]ullscreen"), 30f), "the main menu did not come up");
+        return settings;
+    }
+
+    /// <summary>A fresh engine with its own preferences file and the boot-loader scene loaded, no frame run yet.</summary>
+    public static Settings Start(bool gameServer = false, bool webService = false, string prefsFile = null)
+    {
         if (prefsFile == null) {
             prefsFile = Path.Combine(Path.GetTempPath(), "game-test-prefs-" + Guid.NewGuid().ToString("N") + ".txt");
         }
@@ -18,7 +26,6 @@ public static class Harness
         Settings settings = new Settings { GameServer = gameServer, WebService = webService, PrefsFile = prefsFile };
         Scenes.Setup(settings);
         Engine.LoadScene(Scenes.BootScene);
-        Assert(RunUntil(() => Application.loadedLevelName == "AStartup" && Screen("[F]ullscreen"), 30f), "the main menu did not come up");
         return settings;
     }
 
