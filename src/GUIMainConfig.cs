@@ -204,7 +204,7 @@ public class GUIMainConfig : AnimEffectBox {
         // Any old login error is cleared before the new attempt, so only the result of this
         // attempt is shown.
         authenticationErrorMsg = null;
-        StartCoroutine(NetworkManager.Instance.GetHostList(userName, userDataTM));
+        StartCoroutine(NetworkManager.Instance.GetHostList(userName, password));
         AEBInstance.StartAnimation(AnimType.FadeOut);
     }
 
@@ -408,7 +408,7 @@ public class GUIMainConfig : AnimEffectBox {
     }
 
     String userName = "";
-    String userDataTM = "";
+    String password = "";
     bool storeLoginData = false;
     String authenticationErrorMsg = null;
     bool serverNotFoundShown = false;
@@ -424,22 +424,22 @@ public class GUIMainConfig : AnimEffectBox {
         // stopping the preference load.
         try
         {
-            userDataTM = JCsUnityUtils.Decrypt(gp.GetString("UserData", ""));
+            password = JCsUnityUtils.Decrypt(gp.GetString("UserData", ""));
         }
         catch (Exception e)
         {
             log.Debug("Exception with broken UserData, simply using empty UserData instead", e);
-            userDataTM = "";
+            password = "";
         }
         // The stored integer follows the GameType order. A stored 4 (TestPlay) or any unknown
         // value matches no case and leaves selectedGameType unchanged.
         switch (gp.GetInt("SelectedGameType", 0)) {
-            case 0: selectedGameType = GameType.Tutorial; break;
-            case 1: selectedGameType = GameType.Practice; break;
+            case (int)GameType.Tutorial: selectedGameType = GameType.Tutorial; break;
+            case (int)GameType.Practice: selectedGameType = GameType.Practice; break;
             // Single-player always runs at difficulty 10, the same value set when a single-player
             // session starts.
-            case 2: selectedGameType = GameType.SinglePlayer; GameManager.Instance.DifficultyLevel = 10;break;
-            case 3: selectedGameType = GameType.Multiplayer; break;
+            case (int)GameType.SinglePlayer: selectedGameType = GameType.SinglePlayer; GameManager.Instance.DifficultyLevel = 10;break;
+            case (int)GameType.Multiplayer: selectedGameType = GameType.Multiplayer; break;
         }
         StartCoroutine(WebAccess.Instance.CheckWebSession());
         hasLoadedPreferences = true;
@@ -484,7 +484,7 @@ public class GUIMainConfig : AnimEffectBox {
         if (!this.deletedPreferences && !NetworkManager.Instance.IsStandaloneServer) {
             GamePreferences gp = GamePreferences.Instance;
             gp.SetString("UserName", userName);
-            gp.SetString("UserData", JCsUnityUtils.Encrypt(userDataTM));
+            gp.SetString("UserData", JCsUnityUtils.Encrypt(password));
         }
     }
 
@@ -704,12 +704,12 @@ public class GUIMainConfig : AnimEffectBox {
         }
     }
 
-    private void PaintFullScreenToggleButton(float xPosButtons, float yPosButton2, float buttonwidth, float buttonHeight) {
+    private void PaintFullScreenToggleButton(float xPosButtons, float yPos, float buttonWidth, float buttonHeight) {
         const String BEFORE = "[F]ullscreen";
         const String AFTER = "[F]ullscreen off";
         string fullScreenLabel = Screen.fullScreen ? AFTER : BEFORE;
         GUIContent fullscreenButtonContent = new GUIContent(fullScreenLabel, "Use this button to toggle fullscreen on and off. You may get better framerates when using fullscreen ... besides:\n\nMan, it looks so much better!");
-        Rect fullscreenButtonRect = new Rect(xPosButtons, yPosButton2, buttonWidth, buttonHeight);
+        Rect fullscreenButtonRect = new Rect(xPosButtons, yPos, buttonWidth, buttonHeight);
         if (GUI.Button(fullscreenButtonRect, fullscreenButtonContent)
                   || (JCsInputManager.InputCtrlKey && Input.GetKeyDown("f") && Event.current.type == EventType.KeyDown)) {
             if (Screen.fullScreen) {
@@ -742,10 +742,10 @@ public class GUIMainConfig : AnimEffectBox {
             }
         }
         if (!hasUsedEnterKey && (GUIChatManager.ShowChat)) {
-            GUIContent ctrlHintContent = new GUIContent("Use enter to focus chat now, or to show or hide chat window during game session!");
-            Vector2 ctrlHintSize = GUI.skin.label.CalcSize(ctrlHintContent);
-            Rect ctrlHintRect = new Rect(Screen.width - (ctrlHintSize.x + sideMargin), Screen.height - (ctrlHintSize.y + sideMargin), ctrlHintSize.x, ctrlHintSize.y);
-            GUI.Label(ctrlHintRect, ctrlHintContent);
+            GUIContent enterHintContent = new GUIContent("Use enter to focus chat now, or to show or hide chat window during game session!");
+            Vector2 enterHintSize = GUI.skin.label.CalcSize(enterHintContent);
+            Rect enterHintRect = new Rect(Screen.width - (enterHintSize.x + sideMargin), Screen.height - (enterHintSize.y + sideMargin), enterHintSize.x, enterHintSize.y);
+            GUI.Label(enterHintRect, enterHintContent);
             if (Input.GetKey("return")) {
                 hasUsedEnterKey = true;
             }
@@ -1381,11 +1381,11 @@ public class GUIMainConfig : AnimEffectBox {
                 GUILayout.BeginVertical();
                 {
                     GUILayout.Label("Screen Resolution", guiTitleStyle);
-                    int depth = 0;
-                    int refreshRate = 0;
+                    int emptyWidth = 0;
+                    int emptyHeight = 0;
                     List<Resolution> resolutions = new List<Resolution>();
                     foreach (Resolution r in Screen.resolutions) {
-                        if (r.width != depth || r.height != refreshRate) {
+                        if (r.width != emptyWidth || r.height != emptyHeight) {
                             resolutions.Add(r);
                         }
                     }
@@ -1442,15 +1442,15 @@ public class GUIMainConfig : AnimEffectBox {
                     GUILayout.Label("Quality Settings", guiTitleStyle);
                     GUILayout.BeginHorizontal();
                     {
-                        GUILayoutOption autoQualityStyle = GUILayout.Width(185);
-                        GUILayout.Label("Auto-Adjust Quality Settings", autoQualityStyle);
+                        GUILayoutOption autoQualityLabelWidth = GUILayout.Width(185);
+                        GUILayout.Label("Auto-Adjust Quality Settings", autoQualityLabelWidth);
                         // The value holds the Disable flag: "Off" sets it to true and "On" sets it
                         // to false. Image effects and explosion effects below work the same way.
-                        bool newAutoAdaptionEnabled = QualityManager.Instance.DisableAutoAdaption;
-                        if (GUILayout.Toggle(newAutoAdaptionEnabled, "Off")) { newAutoAdaptionEnabled = true; }
-                        if (GUILayout.Toggle(!newAutoAdaptionEnabled, "On")) { newAutoAdaptionEnabled = false; }
-                        if (newAutoAdaptionEnabled != QualityManager.Instance.DisableAutoAdaption) {
-                            QualityManager.Instance.DisableAutoAdaption = newAutoAdaptionEnabled;
+                        bool newDisableAutoAdaption = QualityManager.Instance.DisableAutoAdaption;
+                        if (GUILayout.Toggle(newDisableAutoAdaption, "Off")) { newDisableAutoAdaption = true; }
+                        if (GUILayout.Toggle(!newDisableAutoAdaption, "On")) { newDisableAutoAdaption = false; }
+                        if (newDisableAutoAdaption != QualityManager.Instance.DisableAutoAdaption) {
+                            QualityManager.Instance.DisableAutoAdaption = newDisableAutoAdaption;
                             applied = true;
                         }
                     }
@@ -1662,8 +1662,8 @@ public class GUIMainConfig : AnimEffectBox {
                 GUIContent teamCountLabel  = new GUIContent("Team Count: ");
                 GUIContent teamSizeLabel   = new GUIContent("Team Size: ");
                 GUIContent diffLabel       = new GUIContent("Opponents Difficulty: ");
-                GUIContent proactivelLabel = new GUIContent("Opponents Proactivity: ");
-                Vector2 labelSize = GUI.skin.label.CalcSize(proactivelLabel);
+                GUIContent proactiveLabel = new GUIContent("Opponents Proactivity: ");
+                Vector2 labelSize = GUI.skin.label.CalcSize(proactiveLabel);
                 labelSize = new Vector2(labelSize.x + 10, labelSize.y); // padding
                 GUILayoutOption labelConfig   = GUILayout.Width(labelSize.x);
                 GUILayoutOption sliderConfig  = GUILayout.Width(120);
@@ -1695,8 +1695,8 @@ public class GUIMainConfig : AnimEffectBox {
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
                 {
-                    GUILayout.Label(proactivelLabel, labelConfig);
-                    GameManager.Instance.ProactiveLevel = Mathf.RoundToInt(GUILayout.HorizontalSlider((float)GameManager.Instance.ProactiveLevel, 0, 40, sliderConfig));
+                    GUILayout.Label(proactiveLabel, labelConfig);
+                    GameManager.Instance.ProactiveLevel = Mathf.RoundToInt(GUILayout.HorizontalSlider(GameManager.Instance.ProactiveLevel, 0, 40, sliderConfig));
                     GUILayout.Label(GameManager.Instance.ProactiveLevel.ToString(), descriptionStyle, numberConfig);
                 }
                 GUILayout.EndHorizontal();
@@ -1825,9 +1825,9 @@ public class GUIMainConfig : AnimEffectBox {
     }
 
     void DrawGameGroupConfiguration(GUIStyle guiTitleStyle, GameGroupData currentGameGroup) {
-        // playerPool ends as the smallest player count of any group, capped at 20. With no groups
-        // it stays 20.
-        int playerPool = 20;
+        // smallestGroupPlayers ends as the smallest player count of any group, capped at 20. With no
+        // groups it stays 20.
+        int smallestGroupPlayers = 20;
 
         GUILayout.Label("Game Groups", guiTitleStyle);
         GUIContent defaultGroup = new GUIContent("Game Group Name!!");
@@ -1853,14 +1853,13 @@ public class GUIMainConfig : AnimEffectBox {
         }
         GUILayout.EndHorizontal();
         scrollPositionStats = GUILayout.BeginScrollView(scrollPositionStats);
-        int idx = 0;
         foreach (GameGroupData ggd in GameManager.Instance) {
             GUILayout.BeginHorizontal();
             {
                 // is this group the playing group
-                bool amIHost = ggd.Equals(GameManager.Instance.CurrentGameGroup);
+                bool isCurrentGroup = ggd.Equals(GameManager.Instance.CurrentGameGroup);
                 // Only the group this player is in can be renamed, and not by a standalone server.
-                if (amIHost && !NetworkManager.Instance.IsStandaloneServer) {
+                if (isCurrentGroup && !NetworkManager.Instance.IsStandaloneServer) {
                     ggd.RenameGameGroup(GUILayout.TextField(ggd.GameGroupName, groupNameLayout));
                 } else {
                     GUILayout.Label(ggd.GameGroupName, groupNameLayout, groupNameHeight);
@@ -1881,12 +1880,11 @@ public class GUIMainConfig : AnimEffectBox {
                 }
             }
             GUILayout.EndHorizontal();
-            idx++;
-            playerPool = Mathf.Min(playerPool, ggd.Players.Count);
+            smallestGroupPlayers = Mathf.Min(smallestGroupPlayers, ggd.Players.Count);
         }
         // Creating a new group is offered only when every existing group has more players than the
         // per-group minimum.
-        if (playerPool > NetworkManager.Instance.MinPlayersPerGameGroup) {
+        if (smallestGroupPlayers > NetworkManager.Instance.MinPlayersPerGameGroup) {
             GUILayout.Space(5);
             GUILayout.BeginHorizontal();
             {
@@ -1929,14 +1927,14 @@ public class GUIMainConfig : AnimEffectBox {
                     {
                         // A team counts as human when its first member is user-controlled. Only
                         // such teams get an editable name.
-                        bool losedTeam = td.TeamMembers.Count > 0 && td.TeamMembers[0] != null && td.TeamMembers[0].IsUserControlled;
-                        if (losedTeam) { // teams with human players:
+                        bool isHumanTeam = td.TeamMembers.Count > 0 && td.TeamMembers[0] != null && td.TeamMembers[0].IsUserControlled;
+                        if (isHumanTeam) { // teams with human players:
                             currentGameGroup.RenameTeam(td, GUILayout.TextField(td.TeamName, teamNameConfig));
                         } else {
                           GUILayout.Label(td.TeamName, teamNameConfig, teamNameHeight);
                         }
                         // Clients may delete only empty AI teams. The server can delete any team.
-                        if (!losedTeam || Network.isServer) {
+                        if (!isHumanTeam || Network.isServer) {
                             if (td.TeamMembers.Count == 0 || Network.isServer) {
                                 if (GUILayout.Button("-", teamConfig)) {
                                     currentGameGroup.DeleteTeam(td);
@@ -1960,11 +1958,11 @@ public class GUIMainConfig : AnimEffectBox {
                             }
 
                             // Player exit status icon:
-                            string readyToPlay = " ";
+                            string readyMark = " ";
                             if (pd.IsReadyToPlay) {
-                                readyToPlay = pd.WantsForcePlay ? "F" : "P";
+                                readyMark = pd.WantsForcePlay ? "F" : "P";
                             }
-                            DrawColorButton(pd, pd.WallColor, 20, readyToPlay);
+                            DrawColorButton(pd, pd.WallColor, 20, readyMark);
 
                             joinedTeam = joinedTeam || pd.Equals(GameManager.Instance.PlayerSelfData);
                         }
