@@ -270,8 +270,7 @@ public class PowerUpHandler : MonoBehaviour {
 
     [RPC]
     public void RPCUseChangeSpeedPowerUp(int speedChangePowerUpType) {
-        PowerUp.PowerUpType type = (PowerUp.PowerUpType) speedChangePowerUpType;
-        UsePowerUp(type);
+        UsePowerUp((PowerUp.PowerUpType) speedChangePowerUpType);
     }
 
     [RPC]
@@ -453,7 +452,7 @@ public class PowerUpHandler : MonoBehaviour {
 
     /// <summary>
     /// Polls each fixed update until the end time in real time, then starts a gentle fall with
-    /// upward speed 5.
+    /// upward speed jumpImpulseStartFalling.
     /// </summary>
     public IEnumerator CountDownJumpManuallyTime() {
         log.InfoFormat("Waiting for: {0} ({1}, {2})", jumpManuallyEndsTime - Time.realtimeSinceStartup, jumpManuallyEndsTime, Time.realtimeSinceStartup);
@@ -461,7 +460,7 @@ public class PowerUpHandler : MonoBehaviour {
             yield return new WaitForFixedUpdate();
         }
         log.InfoFormat("Now falling: {0} ({1}, {2})", jumpManuallyEndsTime - Time.realtimeSinceStartup, jumpManuallyEndsTime, Time.realtimeSinceStartup);
-        moveCycleDigitally.CurrentVelocityUp = 5f;
+        moveCycleDigitally.CurrentVelocityUp = jumpImpulseStartFalling;
         isJumpingManually = false;
         transform.Translate(0, 0.3f, 0);
     }

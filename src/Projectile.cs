@@ -114,8 +114,7 @@ public class Projectile : MonoBehaviour
             // First half step for velocity
             velocity += Mathf.Sign ( velocity ) * acceleration * timeDelta * 0.5f;
 
-            float d = velocity * timeDelta;
-            myTransform.Translate ( 0, 0, d );
+            myTransform.Translate ( 0, 0, velocity * timeDelta );
 
             log.DebugFormat ( "Interpolated by {0} to {1}, velocity={2}", timeDelta, myTransform.position, velocity );
 
@@ -156,8 +155,8 @@ public class Projectile : MonoBehaviour
         // Handle hitting a power up
         if ( collider.GetComponent(typeof(PowerUpCollision)) != null)
         {
-            PowerUpCollision powerUpCollision = (PowerUpCollision)(((Component)collider).GetComponent(typeof(PowerUpCollision)));
-            PowerUp powerUp = (PowerUp)((Component)(powerUpCollision.transform.parent)).GetComponent(typeof(PowerUp));
+            PowerUpCollision powerUpCollision = (PowerUpCollision)collider.GetComponent(typeof(PowerUpCollision));
+            PowerUp powerUp = (PowerUp)powerUpCollision.transform.parent.GetComponent(typeof(PowerUp));
             powerUp.ExplodePowerUp ();
             return;
         }
@@ -192,7 +191,7 @@ public class Projectile : MonoBehaviour
 
     // Received RPC to handle collision
     [RPC]
-    public void RPCHandleCollision (Vector3 pos, NetworkViewID viewID, float otherVelocity, NetworkMessageInfo info)
+    public void RPCHandleCollision (Vector3 pos, NetworkViewID viewID, float sentVelocity, NetworkMessageInfo info)
     {
         // Don't handle if we have already exploded
         if ( hasExploded )
@@ -208,19 +207,19 @@ public class Projectile : MonoBehaviour
             return;
         }
 
-        HandleCollision ( view.collider, pos, ( float ) timeDelta, otherVelocity );
+        HandleCollision ( view.collider, pos, ( float ) timeDelta, sentVelocity );
     }
 
     // Handle collision with collider
-    private void HandleCollision (Collider collider, Vector3 position, float timeDelta, float otherVelocity)
+    private void HandleCollision (Collider collider, Vector3 position, float timeDelta, float sentVelocity)
     {
         // Ignore if already exploding
         if ( hasExploded )
             return;
 
         // Determine what we are hitting
-        CycleParameters cycleParameters = (CycleParameters)(((Component)collider).GetComponent(typeof(CycleParameters)));
-        WallTimer wallTimer = (WallTimer)(((Component)collider).GetComponent(typeof(WallTimer)));
+        CycleParameters cycleParameters = (CycleParameters)collider.GetComponent(typeof(CycleParameters));
+        WallTimer wallTimer = (WallTimer)collider.GetComponent(typeof(WallTimer));
 
         if ( myTransform != null )
         {
@@ -229,7 +228,7 @@ public class Projectile : MonoBehaviour
         
         // Velocity is rebuilt from the sent velocity, advanced by the acceleration over the delta;
         // with delta 0, as offline, it stays the sent velocity.
-        velocity = otherVelocity + Mathf.Sign ( otherVelocity ) * acceleration * timeDelta;
+        velocity = sentVelocity + Mathf.Sign ( sentVelocity ) * acceleration * timeDelta;
 
         log.DebugFormat ( "Handling collision with {0}, cycleParameters = {1}, wallTimer = {2}", collider.name,
                           cycleParameters, wallTimer );

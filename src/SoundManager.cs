@@ -24,7 +24,7 @@ public class SoundManager : MonoBehaviour {
   public AudioMode CurrentAudioMode {
     get {
       if (GamePreferences.Instance != null) {
-        return (AudioMode)GamePreferences.Instance.GetInt("CurrentAudioMode", 0);
+        return (AudioMode)GamePreferences.Instance.GetInt("CurrentAudioMode", (int)AudioMode.AllSound);
       } else {
         return AudioMode.AllSound;  
       }

@@ -183,8 +183,7 @@ public class TRaceONTeam : MonoBehaviour
 		GameGroupData gameGroup = GameManager.Instance.GetGameGroup(gameGroupID);
 		PlayerData playerData = gameGroup.GetTeamByIndex(teamIndex).TeamMembers[cycleIndex];
 		
-		Transform myVehicle;
-		myVehicle = (Transform)Instantiate(playerData.VehiclePrefab, position, rotation);
+		Transform myVehicle = (Transform)Instantiate(playerData.VehiclePrefab, position, rotation);
 		myVehicle.networkView.viewID = viewID;
 	}
 

@@ -110,14 +110,14 @@ public class TimeManager : MonoBehaviour {
       yield return wait.Current;
     }
     
-    GUIChatManager.Instance.SendGameMessage(gameGroup, string.Format("5 Seconds of Bullet Time left..."));
+    GUIChatManager.Instance.SendGameMessage(gameGroup, "5 Seconds of Bullet Time left...");
 
     wait = WaitForSecondsRealtime(4.0f);
     while (wait.MoveNext()) {
       yield return wait.Current;
     }
 
-    GUIChatManager.Instance.SendGameMessage(gameGroup, string.Format("Last Second of Bullet Time!"));
+    GUIChatManager.Instance.SendGameMessage(gameGroup, "Last Second of Bullet Time!");
     
     wait = WaitForSecondsRealtime(1.0f);
     while (wait.MoveNext()) {
