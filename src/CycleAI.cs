@@ -166,7 +166,7 @@ public class CycleAI : MonoBehaviour
 		foreach (MoveCycleDigitally.Direction side in sides)
 		{
 			// the same motion MoveCycleDigitally.HandleUpTurn makes after this turn
-			this.myTransform.Rotate(0, -(float)((int)side) * 90, 0);
+			this.myTransform.Rotate(0, -(int)side * 90, 0);
 			this.myTransform.Rotate(-90, 0, 0);
 			this.myTransform.Translate(0, 0, 3);
 			RaycastHit hit;

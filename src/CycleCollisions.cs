@@ -177,8 +177,7 @@ public class CycleCollisions : MonoBehaviour {
 
 	[RPC]
 	public void RPCPowerUpCollected (NetworkViewID viewID) {
-		NetworkView networkView = NetworkView.Find (viewID);
-		PowerUpCollected (networkView.collider);
+		PowerUpCollected (NetworkView.Find (viewID).collider);
 	}
 
 	public void PowerUpCollected (Collider otherCollider) {
@@ -209,9 +208,7 @@ public class CycleCollisions : MonoBehaviour {
 	public void RPCCycleCrashed (NetworkViewID viewID, NetworkMessageInfo info) {
 		CancelPendingCrash ();
 
-		NetworkView networkView = NetworkView.Find (viewID);
-
-		CycleCrashed (networkView.collider, null /* sender PlayerData */);
+		CycleCrashed (NetworkView.Find (viewID).collider, null /* sender PlayerData */);
 	}
 
 	public void CycleCrashed (Collider otherCollider, PlayerData playerSender) {
@@ -269,7 +266,7 @@ public class CycleCollisions : MonoBehaviour {
 				if (GUIMainConfig.Instance.selectedGameType != GameType.Tutorial) {
 					exitMsg = string.Format ("{0} fell to Nirvana after {1} seconds", cycleParameters.PlayerData.PlayerName,
 						                 cycleParameters.PlayerData.GameGroup.TimePlayingInGame.ToString ("0"));
-					cycleParameters.PlayerData.Stats.AddSuicide ();;
+					cycleParameters.PlayerData.Stats.AddSuicide ();
 				} else {
 					exitMsg = string.Format ("Ooops - that should never happen. {0}, please exit the tutorial and file a bug report!", 
 					                         cycleParameters.PlayerData.PlayerName);

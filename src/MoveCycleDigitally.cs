@@ -222,7 +222,7 @@ public class MoveCycleDigitally : MonoBehaviour
 	{
 		get
 		{
-			return this.cycleParameters.PlayerData.GameGroup as GameGroupData;
+			return this.cycleParameters.PlayerData.GameGroup;
 		}
 	}
 	
@@ -531,21 +531,20 @@ public class MoveCycleDigitally : MonoBehaviour
     private void HandleTurnIndicatorPositionUpdate(float deltaTime)
     {
         float turnDelaySeconds = this.powerUpHandler.TurnDelaySeconds;
-        float approxDistance = (float)((double)this.currentVelocity * turnDelaySeconds);
-        float approXupDistance = 0;
+        float approxDistance = this.currentVelocity * turnDelaySeconds;
+        float approxUpDistance = 0;
 
         if (this.powerUpHandler.IsJumping && this.powerUpHandler.IsJumpingManually == false)
         {
             // Sn = Vo * t + 1/2 * a * Sq(t)
-            approXupDistance = (float)((this.currentVelocityUp - (this.PowerUpHandler.Gravity * (turnDelaySeconds * 0.5))) * turnDelaySeconds);
+            approxUpDistance = (float)((this.currentVelocityUp - (this.PowerUpHandler.Gravity * (turnDelaySeconds * 0.5))) * turnDelaySeconds);
         }
 
         
         Vector3 localPos = this.turnIndicator.localPosition;
-        Vector3 turnIndPos = localPos;
-        Vector3 idealTurnPos = new Vector3(0, approXupDistance, approxDistance);
+        Vector3 idealTurnPos = new Vector3(0, approxUpDistance, approxDistance);
 
-        localPos = Vector3.Lerp(turnIndPos, idealTurnPos, deltaTime * this.turnIndicatorDamping);
+        localPos = Vector3.Lerp(localPos, idealTurnPos, deltaTime * this.turnIndicatorDamping);
         this.turnIndicator.localPosition = localPos;
     }
 	
@@ -610,8 +609,7 @@ public class MoveCycleDigitally : MonoBehaviour
 			cycleParameters.cycleModelLo.transform.rotation = rot; 
 						
 			
-			Vector3 pos = Vector3.Lerp(turn.StartPosition, turn.TurnPosition, dt/turn.TurnDelaySeconds);
-			myTransform.position = pos;
+			myTransform.position = Vector3.Lerp(turn.StartPosition, turn.TurnPosition, dt/turn.TurnDelaySeconds);
 			
 			this.UpdateWallSize(false);
 			
@@ -773,17 +771,17 @@ public class MoveCycleDigitally : MonoBehaviour
                 this.powerUpHandler.RPCJumpLanded(pos, 0f);
             }
         
-			double timeFactor = (Network.time - info.timestamp) * this.GameGroup.TimeManager.TimeScale;
+			double timeDelta = (Network.time - info.timestamp) * this.GameGroup.TimeManager.TimeScale;
 			
-			this.lastTimeDelta = timeFactor;
+			this.lastTimeDelta = timeDelta;
 
-			this.myTransform.position = new Vector3(pos.x, pos.y, pos.z);
+			this.myTransform.position = pos;
 				
-			this.myTransform.position = this.GetPositionByTimeDiff(timeFactor);
+			this.myTransform.position = this.GetPositionByTimeDiff(timeDelta);
 			
 			this.UpdateWallSize(false);
 		
-			log.DebugFormat ("RPCHandlePosUpdate(): Received position {0} of {1} after {2}, interpolated with to {3}", pos, name, timeFactor.ToString("0.###"), myTransform.position);
+			log.DebugFormat ("RPCHandlePosUpdate(): Received position {0} of {1} after {2}, interpolated with to {3}", pos, name, timeDelta.ToString("0.###"), myTransform.position);
 
 			}
 		else
@@ -798,9 +796,9 @@ public class MoveCycleDigitally : MonoBehaviour
 	{
         if (this.IgnoreServerMessages == 0 && this.IgnoreLocalMotion == 0 && this.IgnoreServerMotion == 0 && !this.cycleCollisions.WasInPlaneTransition)
 		{
-			double timeFactor = (Network.time - info.timestamp) * this.GameGroup.TimeManager.TimeScale;
+			double timeDelta = (Network.time - info.timestamp) * this.GameGroup.TimeManager.TimeScale;
 			
-			this.lastTimeDelta = timeFactor;
+			this.lastTimeDelta = timeDelta;
 
             this.currentVelocity = networkCurrentVelocity;
 			if (this.powerUpHandler.IsJumpingManually == false)
@@ -809,16 +807,16 @@ public class MoveCycleDigitally : MonoBehaviour
 				this.powerUpHandler.Gravity = networkGravity;
 			}
 			
-			this.myTransform.position = new Vector3(pos.x, pos.y, pos.z);
+			this.myTransform.position = pos;
 				
-			this.myTransform.position = this.GetPositionByTimeDiff(timeFactor);
+			this.myTransform.position = this.GetPositionByTimeDiff(timeDelta);
 			
 			if (this.powerUpHandler.IsJumpingManually == false)
 			{
-				this.currentVelocityUp -= (float)(this.powerUpHandler.Gravity * timeFactor);
+				this.currentVelocityUp -= (float)(this.powerUpHandler.Gravity * timeDelta);
 			}
 		
-			log.DebugFormat ("RPCHandlePosUpdateJump(): Received position {0} of {1} after {2}, interpolated with to {3}", pos, name, timeFactor.ToString("0.###"), myTransform.position);
+			log.DebugFormat ("RPCHandlePosUpdateJump(): Received position {0} of {1} after {2}, interpolated with to {3}", pos, name, timeDelta.ToString("0.###"), myTransform.position);
 
 
 		}
@@ -993,16 +991,14 @@ public class MoveCycleDigitally : MonoBehaviour
 	public Vector3 GetPositionByTimeDiff (double timeDiff)
 	{
         float approxDistance = (float)(this.currentVelocity * timeDiff);
-		float approXupDistance = 0;
+		float approxUpDistance = 0;
 		if (this.powerUpHandler.IsJumping && this.powerUpHandler.IsJumpingManually == false)
 		{
 			// Sn = Vo * t + 1/2 * a * Sq(t)
-			approXupDistance = (float)((this.currentVelocityUp - (this.PowerUpHandler.Gravity * (timeDiff * 0.5))) * timeDiff);
+			approxUpDistance = (float)((this.currentVelocityUp - (this.PowerUpHandler.Gravity * (timeDiff * 0.5))) * timeDiff);
 		}
 				
-		Vector3 turnPosition = base.transform.position + base.transform.up*approXupDistance + base.transform.forward*approxDistance; 
-		
-		return turnPosition;
+		return base.transform.position + base.transform.up*approxUpDistance + base.transform.forward*approxDistance;
 	}
 
 	public void TurnAway()
@@ -1021,7 +1017,7 @@ public class MoveCycleDigitally : MonoBehaviour
 		{
 			this.StartTurn(direction);
 			this.rotationDirection = direction;
-			myTransform.Rotate (0, -(float)((int)direction)*90, 0);
+			myTransform.Rotate (0, -(int)direction*90, 0);
 		}
 		else if (direction == Direction.TiltLeft || direction ==  Direction.TiltRight)
 		{
@@ -1270,7 +1266,7 @@ public class MoveCycleDigitally : MonoBehaviour
 	{
 		if (Mathf.Abs ((int)direction) < 2) // left or right
 		{
-			myTransform.Rotate (0, -(float)((int)direction)*90, 0);
+			myTransform.Rotate (0, -(int)direction*90, 0);
 			this.rotationDirection = direction;
 		}
 		else if (direction == Direction.TiltLeft || direction ==  Direction.TiltRight)
@@ -1348,17 +1344,17 @@ public class MoveCycleDigitally : MonoBehaviour
 	[RPC]
 	public void RPCFinishTurn (float serverTimeDelta, Vector3 position, Quaternion rotation, NetworkMessageInfo info)
 	{
-		double timeFactor = (Network.time - info.timestamp) * this.GameGroup.TimeManager.TimeScale + serverTimeDelta;
+		double timeDelta = (Network.time - info.timestamp) * this.GameGroup.TimeManager.TimeScale + serverTimeDelta;
 		
-		this.lastTimeDelta = timeFactor;
+		this.lastTimeDelta = timeDelta;
 		
-		double upwardMotionThisFrame = this.currentVelocityUp * timeFactor;
+		double upwardMotionThisFrame = this.currentVelocityUp * timeDelta;
 		if (this.powerUpHandler.IsJumpingManually)
 		{
 			upwardMotionThisFrame = 0;
 		}
 		
-		double forwardMotionThisFrame = this.currentVelocity * timeFactor;
+		double forwardMotionThisFrame = this.currentVelocity * timeDelta;
 		
 		this.myTransform.rotation = rotation;
 		this.myTransform.position = position;
@@ -1448,9 +1444,7 @@ public class MoveCycleDigitally : MonoBehaviour
 		log.DebugFormat("ConfigureCreatedWallObject(): Set lastPosition = {0} for {1}", lastPosition, this.name);
 		
 
-		Vector3 eulerAngles = myTransform.eulerAngles;
-		
-		if (Mathf.Round(eulerAngles.y) == 0)
+		if (Mathf.Round(myTransform.eulerAngles.y) == 0)
 		{
 			this.dirZ = 0.5f;
 			this.dirX = 0;
@@ -1596,7 +1590,7 @@ public class MoveCycleDigitally : MonoBehaviour
 				if (tint == true)
 				{
 					RootGODelegator rootDelegate = wall.GetComponent(typeof(RootGODelegator)) as RootGODelegator;
-					rootDelegate.ColorMaterial.color = new Color(1, 1, 1, 1);
+					rootDelegate.ColorMaterial.color = Color.white;
 				}
 
 				if (removeImmediately)
@@ -1625,7 +1619,7 @@ public class MoveCycleDigitally : MonoBehaviour
 				if (tint == true)
 				{
 					RootGODelegator rootDelegate = wallJoint.GetComponent(typeof(RootGODelegator)) as RootGODelegator;
-					rootDelegate.ColorMaterial.color = new Color(1, 1, 1, 1);
+					rootDelegate.ColorMaterial.color = Color.white;
 				}
 				
 				if (removeImmediately)
@@ -1645,9 +1639,9 @@ public class MoveCycleDigitally : MonoBehaviour
 		}
 	}
 	
-	public void RemoveWallObject (WallTimer wallObject)
+	public void RemoveWallObject (WallTimer wallTimer)
 	{
-		this.myWalls.Remove (wallObject);
-		this.myWallJoints.Remove (wallObject);
+		this.myWalls.Remove (wallTimer);
+		this.myWallJoints.Remove (wallTimer);
 	}
 }

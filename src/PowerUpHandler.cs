@@ -512,7 +512,7 @@ public class PowerUpHandler : MonoBehaviour {
             float delta = 2.0f * myDeltaTime * Mathf.Abs(currentVelocityUp);
 
             if (log.IsDebugEnabled) {
-                Color color = new Color(1, 1, 1);
+                Color color = Color.white;
                 if (Physics.Raycast(transform.position, -transform.up, out hit, 40.0f * delta, ignoreRaycastMask)) {
                     color = new Color(1, 0, 0);
                 }

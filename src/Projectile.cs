@@ -324,7 +324,7 @@ public class Projectile : MonoBehaviour
         upVelocity = upOnExplosion;
 
         lightSource.intensity = 8;
-        lightSource.color = new Color ( 1, 1, 1, 1 );
+        lightSource.color = Color.white;
         lightSource.range = 20;
         lightSource.attenuate = false;
 
