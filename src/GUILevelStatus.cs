@@ -453,7 +453,6 @@ public class GUILevelStatus : ResizableWindow {
 	/// </summary>
 	public void RenderSinglePlayerHUD() {
 		SinglePlayerStateManager sspm = SinglePlayerStateManager.Instance;
-		GameGroupData ggd = GameManager.Instance.CurrentGameGroup;
 		GUIStyle gsTitle = GUI.skin.GetStyle ("levelmaintitle");
 		// Copies are taken so that changing the alignment never alters the shared skin styles.
 		gsTitle =  new GUIStyle (gsTitle);
@@ -526,7 +525,6 @@ public class GUILevelStatus : ResizableWindow {
 	/// </summary>
 	public void RenderTutorialHUD() {
 		TutorialStateManager tsm =TutorialStateManager.Instance; 
-		GameGroupData ggd = GameManager.Instance.CurrentGameGroup;
 		GUIStyle gsNormal = GUI.skin.GetStyle ("levelsubtitle");	
 		
 		gsNormal = new GUIStyle (gsNormal);
@@ -569,7 +567,7 @@ public class GUILevelStatus : ResizableWindow {
 			GUILayout.Space (20.0f);		
 			
 			GUILayoutOption goButtonSize = GUILayout.Width (GUIMainConfig.Instance.buttonWidth / 2.0f);
-			GUILayoutOption goButtonSize2 = GUILayout.Width (GUIMainConfig.Instance.buttonWidth);
+			GUILayoutOption exitButtonSize = GUILayout.Width (GUIMainConfig.Instance.buttonWidth);
 			
 			// GUI.enabled is a global state, so it is set per button and reset to true before Exit
 			// so later controls are not greyed out.
@@ -579,7 +577,7 @@ public class GUILevelStatus : ResizableWindow {
 				AnimEffectBox.AEBInstance.StartAnimation(AnimEffectBox.AnimType.RotateFadeLeft);
 			}
 			// Forward is blocked on the last step, and on the Pro level also at MaxAllowedProStep.
-			GUI.enabled = tsm.CurrentStep < (int) (tsm.CurrentStepCount - 1);
+			GUI.enabled = tsm.CurrentStep < tsm.CurrentStepCount - 1;
 			if (tsm.CurrentTutorialLevel == TutorialStateManager.TutorialLevel.Pro) {
 				GUI.enabled &= tsm.CurrentStep < tsm.MaxAllowedProStep;
 			}
@@ -589,7 +587,7 @@ public class GUILevelStatus : ResizableWindow {
 			}		
 			GUI.enabled = true;
 			GUILayout.Space (20.0f);
-			if (GUILayout.Button("Exit Tutorial", goButtonSize2)) {
+			if (GUILayout.Button("Exit Tutorial", exitButtonSize)) {
 				tsm.ExitTutorial();	
 				AnimEffectBox.AEBInstance.StartAnimation(AnimEffectBox.AnimType.FadeOutToOff);
 				
@@ -676,7 +674,7 @@ public class GUILevelStatus : ResizableWindow {
 					GUIStyle gsTeam = new GUIStyle (GUI.skin.label);
 					gsTeam.font = GUI.skin.FindStyle ("alive").font;
 					GUIContent gcTeam = new GUIContent (
-						String.Format ("{0}", tdOuter.TeamName, gsTeam)
+						String.Format ("{0}", tdOuter.TeamName)
 						
 						);
 					Vector2 teamSize = gsTeam.CalcSize (gcTeam);
@@ -687,19 +685,19 @@ public class GUILevelStatus : ResizableWindow {
 					List<PlayerData> teamMembers = tdOuter.TeamMembers;
 
 					if (teamMembers.Count > 0) {
-						bool label = true;
+						bool showTeamHeader = true;
 						// Before spawning finishes, a team header is shown only if at least one
 						// member already has cycle parameters.
 						if (!GameManager.Instance.CurrentGameGroup.IsSpawningFinished) {
-							int countTemp = 0;
-							foreach (PlayerData pdInnerTmp in teamMembers) {
-								if (pdInnerTmp.CycleParameters != null) {
-									countTemp++;
+							int membersWithCycle = 0;
+							foreach (PlayerData member in teamMembers) {
+								if (member.CycleParameters != null) {
+									membersWithCycle++;
 								}
 							}
-							label = countTemp > 0;
+							showTeamHeader = membersWithCycle > 0;
 						}
-						if (label) {
+						if (showTeamHeader) {
 							GUILayout.Label (gcTeam, gsTeam);
 							height += teamSize.y + gsTeam.margin.top + gsTeam.margin.bottom;
 						}
@@ -740,7 +738,7 @@ public class GUILevelStatus : ResizableWindow {
 								labelWidth = Mathf.Max (labelWidth, teamSize.x);
 								GUILayout.Label (gcTeam, gsTeam, GUILayout.Width (labelWidth));
 								
-								bool tooFar = false;
+								bool hasViewButton = false;
 								
 								
 								
@@ -752,7 +750,7 @@ public class GUILevelStatus : ResizableWindow {
 									
 									if (GameManager.Instance.CurrentGameGroup.IsSpawningFinished) {
 										if (!cMain.gameObject.active || cFollow.target != tr) {
-											tooFar = true;
+											hasViewButton = true;
 											GUIContent gcView = new GUIContent ("View");
 											buttonSize = gsButton.CalcSize (gcView);
 											if (GUILayout.Button (gcView, GUILayout.Width (buttonSize.x + 5.0f))) {										
@@ -772,7 +770,7 @@ public class GUILevelStatus : ResizableWindow {
 										gsTeam.margin.left + gsTeam.margin.right +	
 										20.0f);
 								}
-								if (!tooFar) {
+								if (!hasViewButton) {
 									if (pdInner.SpectatorCount > 0) {
 										GUIContent spectatorList = 
 										new GUIContent (String.Format ("Spectator(s): {0}", 

@@ -310,10 +310,10 @@ public class GameManager : MonoBehaviour {
     /// Name "Alpha" gives GameGroup_Alpha and GameGroup_Alpha_NetworkAccess. The indexer replaces
     /// any group already stored under the same ID instead of throwing.
     /// </summary>
-    private GameGroupData PullSessionDataToDictionary(Transform goGameGroup, int gameGroupID, string name) {
+    private GameGroupData PullSessionDataToDictionary(Transform gameGroupTransform, int gameGroupID, string name) {
         log.DebugFormat("Pulling session data for {0}", name);
         // on all machines we:
-        GameGroupData gameGroup = (GameGroupData)goGameGroup.GetComponent(typeof(GameGroupData));
+        GameGroupData gameGroup = (GameGroupData)gameGroupTransform.GetComponent(typeof(GameGroupData));
         gameGroup.UniqueID = gameGroupID;
         gameGroup.RPCRenameGameGroup(name);
         gameGroup.name = String.Format("GameGroup_{0}", name);
@@ -393,7 +393,6 @@ public class GameManager : MonoBehaviour {
         PlayerData player = NetworkManager.Instance.GetPlayer(playerID);
         // The type arrives as an int and is cast back, so the sender must use the enum's own
         // values.
-        PlayerData.VehicleType vehicleType = (PlayerData.VehicleType) vehicleTypeInt;
-        player.CurrentVehicleType = vehicleType;
+        player.CurrentVehicleType = (PlayerData.VehicleType) vehicleTypeInt;
     }
 }

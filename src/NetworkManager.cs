@@ -31,10 +31,10 @@ public class NetworkManager : MonoBehaviour
 
     public bool forceRunInBackground = false;
     public bool isStandaloneServer = false;
-    public bool isServerWithCamera = false;            // only used when isStandalongServer == true
+    public bool isServerWithCamera = false;            // only used when isStandaloneServer == true
     public bool isServerWithTestMode = false;
     public int minPlayersPerGameGroup = 5;
-    public bool isServerSimplified = true;             // only used when isStandalongServer == true
+    public bool isServerSimplified = true;             // only used when isStandaloneServer == true
 
     // first part of the structured distribution of the players to games:
     // network management communication only occurs in the the first group - connecting, login, etc - will be filtered out in the near future when the gameGroup overhead is smaller 
@@ -428,13 +428,13 @@ public class NetworkManager : MonoBehaviour
     public String GetTestPlayerName(int playerID, NetworkMessageInfo info)
     {
         // the IP Adress will remain the same only for one session after setting up a new Internet connection (no dynamic IPs!)
-        string serverName = info.sender.ipAddress;
+        string senderAddress = info.sender.ipAddress;
 
         // remove first position
-        serverName = serverName.Substring(serverName.IndexOf('.') + 1);
-        serverName = serverName.Replace(".", "");
+        senderAddress = senderAddress.Substring(senderAddress.IndexOf('.') + 1);
+        senderAddress = senderAddress.Replace(".", "");
 
-        return String.Format("TP{0}{1}", serverName, playerID);
+        return String.Format("TP{0}{1}", senderAddress, playerID);
     }
 
 
@@ -474,10 +474,8 @@ public class NetworkManager : MonoBehaviour
     {
         SecurityLevel securityLevel = (SecurityLevel)securityLevelInt;
 
-        int    uniqueID = playerID;
-        string aPlayerName = playerName;
-        Color  color = new Color(r, g, b, 1.0f);
-        PlayerData playerData = new PlayerData(uniqueID, aPlayerName, color);
+        Color color = new Color(r, g, b, 1.0f);
+        PlayerData playerData = new PlayerData(playerID, playerName, color);
         playerData.SecurityLevel = securityLevel;
         NetworkPlayer networkPlayer = info.sender;
 
