@@ -141,7 +141,7 @@ public class JCsLevelLoader : AnimEffectBox {
         Rect pos = new Rect(0.5f*(Screen.width-boxWidth), 0.5f*(Screen.height-boxHeight), boxWidth, boxHeight);
         // Rebuilt every call. It ends up as the simulated step count in showProgress mode, or as
         // the number of rows already streamed otherwise.
-        int copyCounter = 0;
+        int levelsReadyCount = 0;
         // Only the drawing depends on this result; the loading logic below runs either way.
         if (AnimateBoxEffects(pos)) {
             GUI.BeginGroup(pos);
@@ -178,15 +178,15 @@ public class JCsLevelLoader : AnimEffectBox {
                                                 new GUIContent(""),
                                                 100f)));  // placeholder content, this is total height
                     // lastTime is reset on the first row that steps, so at most one step happens
-                    // per call. copyCounter stays 0 in calls without a step, so the check below
+                    // per call. levelsReadyCount stays 0 in calls without a step, so the check below
                     // fires only on a step. Stepping stops at the last row while the final scene
                     // is still streaming.
                     if (showProgress && levelsLoadedProgress < loaderLevels.Length && Time.realtimeSinceStartup - lastTime > progress) {
-                        copyCounter = levelsLoadedProgress = levelsLoadedProgress + 1;
+                        levelsReadyCount = levelsLoadedProgress = levelsLoadedProgress + 1;
                         lastTime = Time.realtimeSinceStartup;
                     }
                 } else {
-                    copyCounter++;
+                    levelsReadyCount++;
                     // showing full progressbar if level is already available
                     GUILayout.HorizontalScrollbar(0f, 10f, 0f, 10f, progressWidth);
                 }
@@ -223,8 +223,8 @@ public class JCsLevelLoader : AnimEffectBox {
             }
 
             // load next level bump-wise for smoth animation (bumpTime)
-            if (copyCounter > currentNumberOfLevelsLoaded) {
-                currentNumberOfLevelsLoaded = copyCounter;
+            if (levelsReadyCount > currentNumberOfLevelsLoaded) {
+                currentNumberOfLevelsLoaded = levelsReadyCount;
                 // A bump starts only when idle, so a running fade is not cut short.
                 if (AllAnimationsDone)
                     StartAnimation(AnimType.Bump);

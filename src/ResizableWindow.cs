@@ -9,7 +9,7 @@ public class ResizableWindow : MonoBehaviour {
     protected Rect window;
     protected int myHint;
     private Vector2 lastScreenSize;
-    private float lastWindowsHeight;
+    private float lastWindowHeight;
 
     protected bool doResizeOnScreenResize = false;
 
@@ -54,9 +54,9 @@ public class ResizableWindow : MonoBehaviour {
         if (GUI.Button(new Rect(window.width - 20f, 2f, 18f, 16f), minimized ? "+" : "-")) {
             minimized = !minimized;
             if (minimized) {
-                lastWindowsHeight = window.height;
+                lastWindowHeight = window.height;
             }
-            window.height = minimized ? minimizedHeight : Mathf.Max(lastWindowsHeight, minHeight);
+            window.height = minimized ? minimizedHeight : Mathf.Max(lastWindowHeight, minHeight);
             GamePreferences.Instance.SetBool("window.minimized." + gameObject.name, minimized);
         }
         Event e = Event.current;

@@ -175,7 +175,7 @@ public partial class TutorialStateManager : AnimEffectBox
 					new TutorialStep(waitTimeUsual, "View follows a rider, Overview shows the whole arena, > switches between its cameras."),
 					new TutorialStep(waitTimeLong, "That's all about the camera. Next: Part 3, Pro - the power-ups!")))
 			},
-			// Pro: the power-ups; step 6 and the shoot-wall step are the coroutines of the other part
+			// Pro: the power-ups; step 6 and the shoot-wall step are the coroutines in TutorialStateManager.cs
 			new List<NamedStep> {
 				new NamedStep("Collecting Power-Ups", () => Steps(
 					new TutorialStep(waitTimeUsual, "Welcome to the Pro part, {0} - it's all about power-ups.", PlayerName),
@@ -199,7 +199,7 @@ public partial class TutorialStateManager : AnimEffectBox
 					new TutorialStep(waitTimeUsual, () => InitSpawnPowerUps(PowerUp.PowerUpType.Map), null, false, "Map shows you the arena from above - see where everybody is."),
 					new TutorialStep(waitTimeLong, KeyCode.M, "Collect one and press M for the map!"))),
 				new NamedStep("Speed-Up Riders", () => Steps(
-					new TutorialStep(waitTimeUsual, EnterMainStep, null, false, "Meet Mr. Mean and Dr. Evil - they just took two Speed-Ups each!"),
+					new TutorialStep(waitTimeUsual, InitSpawnSpeedUpCycles, null, false, "Meet Mr. Mean and Dr. Evil - they just took two Speed-Ups each!"),
 					new TutorialStep(waitTimeLong, "Watch them weave to the music - and keep clear of their trace-walls!"),
 					new TutorialStep(waitTimeLong, "Fast riders leave long walls - give them room."),
 					new TutorialStep(waitTimeUsual, "Well done, {0}!", PlayerName))),

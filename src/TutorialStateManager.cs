@@ -6,8 +6,8 @@ using CyclingArena;
 
 public partial class TutorialStateManager : AnimEffectBox 
 {
-	// the main step Co-routine
-	IEnumerator EnterMainStep()
+	// the Speed-Up Riders step: spawns Mr. Mean and Dr. Evil
+	IEnumerator InitSpawnSpeedUpCycles()
 	{
 		// Marked before spawning; ResetCyclesSpawned at the end of this coroutine is what clears
 		// it again.
@@ -19,13 +19,13 @@ public partial class TutorialStateManager : AnimEffectBox
 		player.MoveCycleDigitally.RemoveWalls(false, true, false);
 		
 		// buff cycles
-		Vector3 powerUpLocationsSpeedUp1 = player.transform.position + player.transform.right * powerUpSpeedUpCycle[0].x + player.transform.up * powerUpSpeedUpCycle[0].y + player.transform.forward * powerUpSpeedUpCycle[0].z;
+		Vector3 cycleSpeedUp1Position = player.transform.position + player.transform.right * powerUpSpeedUpCycle[0].x + player.transform.up * powerUpSpeedUpCycle[0].y + player.transform.forward * powerUpSpeedUpCycle[0].z;
 		// Offsets in powerUpSpeedUpCycle are local to the player: x is right, y is up, z is
 		// forward. For example, (-5, 0, 20) puts the cycle 20 units ahead and 5 to the left. Both
 		// cycles copy the player's rotation, so they start out heading the same way.
-		CycleParameters cycleSpeedUp1 = SpawnCycle("Mr. Mean", new Color(0.2f, 0.2f, 0.2f, 1), powerUpLocationsSpeedUp1, player.transform.rotation);
-		Vector3 powerUpLocationsSpeedUp2 = player.transform.position + player.transform.right * powerUpSpeedUpCycle[1].x + player.transform.up * powerUpSpeedUpCycle[1].y + player.transform.forward * powerUpSpeedUpCycle[1].z;
-		CycleParameters cycleSpeedUp2 = SpawnCycle("Dr. Evil", new Color(0.1f, 0.1f, 0.4f, 1), powerUpLocationsSpeedUp2, player.transform.rotation);
+		CycleParameters cycleSpeedUp1 = SpawnCycle("Mr. Mean", new Color(0.2f, 0.2f, 0.2f, 1), cycleSpeedUp1Position, player.transform.rotation);
+		Vector3 cycleSpeedUp2Position = player.transform.position + player.transform.right * powerUpSpeedUpCycle[1].x + player.transform.up * powerUpSpeedUpCycle[1].y + player.transform.forward * powerUpSpeedUpCycle[1].z;
+		CycleParameters cycleSpeedUp2 = SpawnCycle("Dr. Evil", new Color(0.1f, 0.1f, 0.4f, 1), cycleSpeedUp2Position, player.transform.rotation);
 		
 		// Two rounds, a quarter second apart, each giving both cycles one SpeedUp and applying it
 		// to their speed. The loop stops early if the lesson leaves step 6.
@@ -175,7 +175,7 @@ public partial class TutorialStateManager : AnimEffectBox
 	
 	IEnumerator EnterShootWallIntroStep()
 	{
-		AudioFileManager af = AudioFileManager.GetInstanceByName("VoiceFiles_08");
+		AudioFileManager voiceFiles = AudioFileManager.GetInstanceByName("VoiceFiles_08");
 		
 		// first: Build a step list
 		var steps = new List<TutorialStep>();
@@ -183,16 +183,16 @@ public partial class TutorialStateManager : AnimEffectBox
 		// True while this step is not yet unlocked, which means a first play-through. For example,
 		// MaxAllowedProStep 5 and CurrentStep 5 gives 5 < 6, which is true; a repeat gets the
 		// shorter lines.
-		bool initialStep = MaxAllowedProStep < CurrentStep + 1;
+		bool firstPlayThrough = MaxAllowedProStep < CurrentStep + 1;
 		
-		if (initialStep)
+		if (firstPlayThrough)
 		{
 			steps.Add(new TutorialStep(waitTimeLong, "Relax, and take a deep breath, {0}!", PlayerName));
 			steps.Add(new TutorialStep(waitTimeLong, "Experience the unexpected, right?"));
 			steps.Add(new TutorialStep(waitTimeUsual, "Right! That's what this game really is about!"));
 			
-			steps.Add(new TutorialStep(8.1f, af.GetFile(0), "A true master expects nothing, but is prepared for everything ..."));
-			steps.Add(new TutorialStep(waitTimeUsual, af.GetFile(1), "... which is one of the keys to seeing what's going on below the surface!"));
+			steps.Add(new TutorialStep(8.1f, voiceFiles.GetFile(0), "A true master expects nothing, but is prepared for everything ..."));
+			steps.Add(new TutorialStep(waitTimeUsual, voiceFiles.GetFile(1), "... which is one of the keys to seeing what's going on below the surface!"));
 			steps.Add(new TutorialStep(waitTimeUsual, "I just had to get that straight before giving you shooting powers ;-)"));
 			steps.Add(new TutorialStep(waitTimeUsual, "So, it's time to learn about shooting trace-walls, {0}", PlayerName));
 			// Both branches end on a step that starts InitSpawnPowerUpsShootWall, so the power-ups
@@ -224,7 +224,7 @@ public partial class TutorialStateManager : AnimEffectBox
 		steps.Add(new TutorialStep(waitTimeLong, InitSpawnCyclesForShootWall, null, false, "Relax, take a deep breath - and just watch this (remember to use full camera control!)"));
 		
 		
-		if (initialStep)
+		if (firstPlayThrough)
 		{
 			steps.Add(new TutorialStep(waitTimeUsual, "It took me weeks to program this, it was SO difficult!"));
 			steps.Add(new TutorialStep(waitTimeUsual, "Just kidding ;-) with all the groundwork done, this was just another sunny Sunday noon."));

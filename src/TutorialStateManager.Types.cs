@@ -56,10 +56,10 @@ public class TutorialStep
 	}
 
 	/// <summary>
-	/// The cast selects the nullable-key constructor, so this step also gets the key and the repeat
+	/// Chains to the nullable-key constructor, so this step also gets the key and the repeat
 	/// flag.
 	/// </summary>
-	public TutorialStep (float waitTime, KeyCode keyCode, TutorialStepInitMethod initMethod, string message, params object[] msgPars) : this (waitTime, (KeyCode?)keyCode, message, msgPars)
+	public TutorialStep (float waitTime, KeyCode keyCode, TutorialStepInitMethod initMethod, string message, params object[] msgPars) : this (waitTime, keyCode, message, msgPars)
 	{
 		this.initMethod = initMethod;
 		this.doRepeat = true;
