@@ -25,7 +25,7 @@ public static class JCsUnityUtils {
     /// </summary>
     public static string FormatFloatTime(float time, bool showHours, bool showMinutes) {
         string sign = time < 0 ? "-" : "";
-        long hundredths = (long)(Math.Abs((double)time) * 100.0);
+        long hundredths = (long)(Math.Abs(time) * 100.0);
         long seconds = hundredths / 100;
         long fraction = hundredths % 100;
         if (showHours) {

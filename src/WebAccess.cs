@@ -6,7 +6,7 @@ using System.Globalization;
 /// Singleton of the startup scene that survives scene loads and talks to the game's web service:
 /// play sessions and their outcome, hi-scores, the web session check and player-data changes.
 /// Every request posts a form to baseURL + path and waits, frame by frame, for the answer: the
-/// value on success, "ERROR message" when refused. The protocol is the one stubs/WebService serves.
+/// value on success, "ERROR message" when refused.
 /// </summary>
 public class WebAccess : MonoBehaviour {
     private static readonly JCsLogger log = new JCsLogger(typeof(WebAccess));
